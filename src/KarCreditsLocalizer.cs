@@ -1,6 +1,5 @@
 using UnityEngine;
 using K;
-using PathologicalGames;
 using Teldelin;
 
 

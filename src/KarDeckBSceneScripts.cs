@@ -3,11 +3,7 @@ using K;
 using PM2;
 using PM2.Interactable;
 using PM2.AreaTrigger;
-using PM2.Cutscenes;
 using PM2.Char;
-using PM2.Light;
-using PM2.Items;
-using PM2.Mini;
 using PM2.Quest;
 
 

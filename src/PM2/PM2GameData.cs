@@ -6,12 +6,6 @@ using PM2.Quest;
 using PM2.Vignette;
 using PM2.Char;
 using PM2.Inventory;
-using PM2.Printing;
-using PM2.Checkpoints;
-using PM2.CustomAnims;
-using PM2.Interact;
-using PM2.Zones;
-using PM2.Waypoints;
 using K.Achievements;
 
 namespace PM2

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using K;
-using PM2.Checkpoints;
 
 namespace PM2
 {

@@ -5,7 +5,6 @@ using PM2.Char;
 using PM2.Quest;
 using PM2.Vignette;
 
-using _PracMan2.Externals;
 
 namespace PM2 {
 	public class PM2Scenario: MonoBehaviour {

@@ -1,6 +1,5 @@
 using System;
 using PM2.Inventory;
-using General;
 using PM2.Interactable;
 using PM2.Char;
 

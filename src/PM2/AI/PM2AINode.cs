@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using K;
 using PM2;
-using PM2.Cutscenes;
 
 namespace PM2.AI
 {

@@ -1,6 +1,5 @@
 using K;
 using UnityEngine;
-using PM2.Cutscenes;
 
 namespace PM2.Audio
 {

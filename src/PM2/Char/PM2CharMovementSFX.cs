@@ -1,4 +1,3 @@
-using K.Sfx;
 using UnityEngine;
 using PM2.Audio;
 

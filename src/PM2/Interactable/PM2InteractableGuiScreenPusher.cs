@@ -2,7 +2,6 @@ using UnityEngine;
 
 
 using PM2.Audio;
-using PM2.Camera;
 using PM2.Vignette;
 using PM2.Inventory;
 

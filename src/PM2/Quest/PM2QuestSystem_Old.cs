@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using K;
-using N;
 
 
 namespace PM2.Quest

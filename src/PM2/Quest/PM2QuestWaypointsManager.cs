@@ -1,6 +1,5 @@
 using UnityEngine;
 using K;
-using N;
 
 namespace PM2.Quest
 {

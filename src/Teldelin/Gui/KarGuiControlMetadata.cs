@@ -3,7 +3,6 @@ using K;
 using PM2;
 using Teldelin.Interactable;
 using Teldelin;
-using Teldelin.Sqlite;
 
 namespace Teldelin.Gui
 {

@@ -2,16 +2,12 @@ using UnityEngine;
 using K;
 using K.Gui;
 using PM2;
-using Teldelin.Inventory;
 using PM2.Inventory;
 using PM2.Interactable;
 using PM2.Char;
-using Teldelin.JSONData;
-using Teldelin.Ironsights;
 using System.Collections.Generic;
 using K.Achievements;
 using Teldelin.Interactable;
-using Teldelin.Contract;
 
 namespace Teldelin.Gui
 {

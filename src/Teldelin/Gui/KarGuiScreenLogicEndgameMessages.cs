@@ -3,8 +3,8 @@ using System;
 using System.Collections.Generic;
 using PM2;
 using PM2.Quest;
-using PM2.Actorx;
 using K;
+using K.Gui;
 
 namespace Teldelin.Gui
 {

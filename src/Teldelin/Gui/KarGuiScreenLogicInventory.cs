@@ -2,8 +2,8 @@ using UnityEngine;
 using PM2;
 using K;
 using System.Collections.Generic;
-using KaracterStats;
 using PM2.Inventory;
+using K.Gui;
 
 namespace Teldelin.Gui
 {

@@ -3,8 +3,8 @@ using PM2;
 using K;
 using System.Collections.Generic;
 using PM2.Quest;
-using PM2.Actorx;
 using PM2.Vignette;
+using K.Gui;
 
 namespace Teldelin.Gui
 {

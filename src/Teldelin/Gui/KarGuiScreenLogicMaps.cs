@@ -1,8 +1,8 @@
 using UnityEngine;
-using KaracterStats;
 using PM2;
 using K;
 using PM2.Vignette;
+using K.Gui;
 
 namespace Teldelin.Gui
 {

@@ -1,6 +1,7 @@
 using PM2;
 using K;
 using UnityEngine;
+using K.Gui;
 
 namespace Teldelin.Gui
 {

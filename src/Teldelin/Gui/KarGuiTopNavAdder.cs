@@ -4,7 +4,6 @@ using K.Gui;
 using PM2;
 using Teldelin.Interactable;
 using Teldelin;
-using Teldelin.Sqlite;
 
 namespace Teldelin.Gui
 {

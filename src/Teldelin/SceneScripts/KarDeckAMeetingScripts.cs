@@ -5,11 +5,7 @@ using PM2.Interactable;
 using PM2.AI;
 using PM2.AreaTrigger;
 using PM2.Audio;
-using PM2.Cutscenes;
 using PM2.Char;
-using PM2.Light;
-using PM2.Items;
-using PM2.Mini;
 using PM2.Quest;
 
 

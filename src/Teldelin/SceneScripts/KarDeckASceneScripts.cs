@@ -4,7 +4,6 @@ using PM2;
 using PM2.AI;
 using PM2.AI.State;
 using PM2.Interactable;
-using PM2.QuestSystem;
 using PM2.AreaTrigger;
 
 namespace Teldelin.SceneScripts

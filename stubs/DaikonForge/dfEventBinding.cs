@@ -1,0 +1,100 @@
+// Stand-in for Daikon Forge's event binding (the handlers the GUI editor binds): a source control's event by
+// name, bound when the object wakes to a method of a target component by name. And dfInput, the typed commands
+// that act through the controls: click NAME, type NAME TEXT, select NAME INDEX, show.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Reflection;
+using UnityEngine;
+
+public class dfEventBinding : MonoBehaviour
+{
+    public Component SourceComponent;
+    public string SourceEvent = "Click";
+    public Component TargetComponent;
+    public string TargetMethod;
+
+    void Awake()
+    {
+        if (SourceComponent == null || TargetComponent == null) return;
+        EventInfo ev = SourceComponent.GetType().GetEvent(SourceEvent);
+        MethodInfo target = TargetComponent.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+            .Where(m => m.Name == TargetMethod).OrderByDescending(m => m.GetParameters().Length).FirstOrDefault();
+        if (ev == null || target == null) { Debug.LogError("dfEventBinding: cannot bind " + SourceEvent + " to " + TargetMethod); return; }
+        // handler(args...) => target.Method(the leading args it takes)
+        ParameterInfo[] evParams = ev.EventHandlerType.GetMethod("Invoke").GetParameters();
+        ParameterExpression[] ps = evParams.Select(p => Expression.Parameter(p.ParameterType, p.Name)).ToArray();
+        ParameterInfo[] tp = target.GetParameters();
+        Expression[] args = tp.Select((p, i) => i < ps.Length && p.ParameterType.IsAssignableFrom(ps[i].Type)
+            ? (Expression)ps[i] : Expression.Default(p.ParameterType)).ToArray();
+        Expression call = Expression.Call(Expression.Constant(TargetComponent), target, args);
+        ev.AddEventHandler(SourceComponent, Expression.Lambda(ev.EventHandlerType, call, ps).Compile());
+    }
+}
+
+public static class dfInput
+{
+    public static void Register()
+    {
+        Player.Commands["click"] = Click;
+        Player.Commands["type"] = Type;
+        Player.Commands["select"] = Select;
+        Player.Commands["show"] = arg => Show();
+    }
+
+    // Visible controls, the screen made last first.
+    static IEnumerable<dfControl> Shown()
+    {
+        return UnityEngine.Object.FindObjectsOfType<dfControl>().Where(c => c.IsShown)
+            .GroupBy(c => c.transform.root).Reverse().SelectMany(g => g);
+    }
+    static T Named<T>(string name) where T : dfControl
+    {
+        T c = Shown().OfType<T>().FirstOrDefault(x => x.name == name);
+        if (c == null) Console.WriteLine("no visible " + typeof(T).Name + " named " + name);
+        return c;
+    }
+
+    public static void Click(string name)
+    {
+        dfControl c = Named<dfControl>(name);
+        if (c == null) return;
+        if (!c.IsEnabled || !c.IsInteractive) { Console.WriteLine(name + " is disabled"); return; }
+        c.RaiseClick();
+    }
+
+    public static void Type(string arg)
+    {
+        int sp = arg.IndexOf(' ');
+        dfTextbox box = Named<dfTextbox>(sp < 0 ? arg : arg.Substring(0, sp));
+        if (box == null) return;
+        box.Text = sp < 0 ? "" : arg.Substring(sp + 1);
+        box.Focus();
+        Input.QueuePress("Return");
+        Player.Frame();
+        Input.QueueRelease("Return");
+    }
+
+    public static void Select(string arg)
+    {
+        string[] parts = arg.Split(' ');
+        int index;
+        if (parts.Length < 2 || !int.TryParse(parts[1], out index)) { Console.WriteLine("select NAME INDEX"); return; }
+        dfControl c = Named<dfControl>(parts[0]);
+        if (c is dfListbox lb) lb.SelectedIndex = index;
+        else if (c is dfDropdown dd) dd.SelectedIndex = index;
+        else if (c != null) Console.WriteLine(parts[0] + " is not a listbox or dropdown");
+    }
+
+    public static void Show()
+    {
+        Console.WriteLine("--- screen ---");
+        foreach (dfControl c in Shown())
+        {
+            string text = c.ShownText;
+            if (text != null || c is dfButton) Console.WriteLine("  " + c.name + (string.IsNullOrEmpty(text) ? "" : ": " + text.Replace("\n", "\\n").Replace("\r", "")));
+        }
+        Console.WriteLine("--------------");
+    }
+}
