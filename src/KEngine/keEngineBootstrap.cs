@@ -14,6 +14,12 @@ namespace KEngine
 		// Use this for initialization
 		void Awake()
 		{
+			// The game starts from any scene: the first scene without a game controller makes one.
+			if (GameObject.FindGameObjectWithTag("GameController") == null && _GameControllerPrefab != null)
+			{
+				GameObject go = (GameObject)Instantiate(_GameControllerPrefab);
+				go.GetComponent<keGameController>().HandleBootstrapped();
+			}
 		}
 
 		// Update is called once per frame

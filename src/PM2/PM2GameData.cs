@@ -30,6 +30,9 @@ namespace PM2
 		public int _NPCsBribedCount;
 		public int _PlayerCaughtByGuardAndResetCount;
 		public int _PlayerCaughtTrespassingCount;
+		public int _GuardChaseCount;
+		public int _PlayerSuspicionLevel;
+		public int _PlayerSuspicionHighestEver;
 		
 		public bool _HasCheated;		// Set to true if the user uses the cheatmenu during their playthru
 
