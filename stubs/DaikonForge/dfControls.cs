@@ -73,7 +73,7 @@ public class dfControl : MonoBehaviour
             for (Transform t = transform; t != null; t = t.parent)
             {
                 dfControl c = t.GetComponent<dfControl>();
-                if (c != null && !c.IsVisible) return false;
+                if (c != null && (!c.IsVisible || c.Opacity <= 0)) return false;
             }
             return true;
         }

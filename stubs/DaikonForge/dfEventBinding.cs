@@ -93,8 +93,29 @@ public static class dfInput
         foreach (dfControl c in Shown())
         {
             string text = c.ShownText;
-            if (text != null || c is dfButton) Console.WriteLine("  " + c.name + (string.IsNullOrEmpty(text) ? "" : ": " + text.Replace("\n", "\\n").Replace("\r", "")));
+            if (!string.IsNullOrEmpty(text) || c is dfButton) Console.WriteLine("  " + c.name + (string.IsNullOrEmpty(text) ? "" : ": " + text.Replace("\n", "\\n").Replace("\r", "")));
         }
         Console.WriteLine("--------------");
+    }
+}
+
+// Stand-in for Daikon Forge's property binding (made in the GUI editor): copies a member of a source component to
+// a member of a target control every frame.
+public class dfPropertyBinding : MonoBehaviour
+{
+    public Component SourceComponent;
+    public string SourceMember;
+    public Component TargetComponent;
+    public string TargetMember = "Text";
+
+    void LateUpdate()
+    {
+        if (SourceComponent == null || TargetComponent == null) return;
+        const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        Type st = SourceComponent.GetType(), tt = TargetComponent.GetType();
+        object v = st.GetField(SourceMember, all) != null ? st.GetField(SourceMember, all).GetValue(SourceComponent) : st.GetProperty(SourceMember, all)?.GetValue(SourceComponent);
+        FieldInfo tf = tt.GetField(TargetMember, all);
+        if (tf != null) tf.SetValue(TargetComponent, v);
+        else tt.GetProperty(TargetMember, all)?.SetValue(TargetComponent, v);
     }
 }

@@ -125,6 +125,7 @@ namespace UnityEngine
                 if (GetComponent(rc.type) == null) AddComponentInternal(rc.type);
             Component c = (Component)Activator.CreateInstance(t, true);
             c._gameObject = this;
+            Cloner.FillNulls(c);
             _components.Add(c);
             return c;
         }

@@ -120,7 +120,7 @@ namespace UnityEngine
         {
             if (_pausedAt >= 0 && _playing) { _startedAt += Time.realtimeSinceStartup - _pausedAt; _pausedAt = -1; return; }
             _playing = true; _pausedAt = -1; _startedAt = Time.realtimeSinceStartup + delay;
-            Debug.Log("Audio: " + name + " plays " + (clip != null ? clip.name : "nothing") + " at volume " + volume);
+            if (clip != null) Debug.Log("Audio: " + name + " plays " + clip.name + " at volume " + volume);
         }
         public void Pause() { if (_playing && _pausedAt < 0) _pausedAt = Time.realtimeSinceStartup; }
         public void Stop() { _playing = false; _pausedAt = -1; }

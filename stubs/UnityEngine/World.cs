@@ -58,6 +58,7 @@ namespace UnityEngine
 
         internal static void Awaken(Component c)
         {
+            if (c is AudioSource src && src.playOnAwake && src.enabled && src.clip != null) src.Play();
             if (c is MonoBehaviour mb && !mb._awoken)
             {
                 mb._awoken = true;
@@ -208,6 +209,7 @@ namespace UnityEngine
                 if (c is Transform) continue;
                 Component n = (Component)Activator.CreateInstance(c.GetType(), true);
                 n._gameObject = go;
+                Cloner.FillNulls(n);
                 go._components.Add(n);
                 map[c] = n;
             }
@@ -253,6 +255,23 @@ namespace UnityEngine
             object copy = New(t);
             CopyInto(v, copy, map);
             return copy;
+        }
+
+        // Unity's serialization leaves no serialized field null: strings are empty, lists and serializable
+        // classes are made.
+        internal static void FillNulls(object o, int depth = 0)
+        {
+            if (depth > 4) return;
+            foreach (FieldInfo f in SerializedFields(o.GetType()))
+            {
+                if (f.GetValue(o) != null || typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+                Type t = f.FieldType;
+                object v = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0)
+                    : (t.IsClass && !t.IsAbstract) ? New(t) : null;
+                if (v == null) continue;
+                f.SetValue(o, v);
+                if (!(v is string) && !(v is IList)) FillNulls(v, depth + 1);
+            }
         }
 
         internal static object New(Type t)

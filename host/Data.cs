@@ -1,0 +1,131 @@
+// The Inspector data of the scenario's libraries: gameplay variables, characters, quests, items, vignettes.
+using System.Collections.Generic;
+using K;
+using K.Achievements;
+using PM2.Quest;
+using PM2.Vignette;
+using UnityEngine;
+
+namespace Teldelin.Host
+{
+	public static class Data
+	{
+		static void Put(CIStrStrMap map, params string[] nameValues)
+		{
+			for (int i = 0; i + 1 < nameValues.Length; i += 2)
+				map.SetOrAdd(nameValues[i], nameValues[i + 1]);
+		}
+
+		public static void GameplayVars(CIStrStrMap vars)
+		{
+			Put(vars,
+				"Player.FirstName", "Ada", "Player.LastName", "Morrow", "Player.FullName", "Ada Morrow", "Player.IsMale", "false",
+				"Player.Stats.FirstGizmo", "", "Player.Stats.FirstGizmo.HasBeenPickedUp", "false", "Player.Stats.HasBeenPickedUp", "false",
+				"Level.EngyS.FinishedIntro", "false", "Level.EngyS.PickedUpTicket", "false",
+				"Level.EngyS.PresentedTicketToTicketMaster", "false", "Level.EngyS.VisitedBoilerRoom", "false",
+				"Quest.Main.PlayerGaveParachuteTo", "", "Quest.Main.PlayerGaveSecondParachuteTo", "", "Quest.Main.PlayerParachuteLeft", "true",
+				"Quest.Main.IsInFinale", "false", "Quest.BorovikFavor.ActivatedAirPump", "false",
+				"Quest.MediaMogul.ToldAboutExplosives", "false", "Quest.MediaMogul.ToldShipIsRising", "false", "Quest.MediaMogul.ToldStowaway", "false",
+				"Story.AlignedWithSinclair", "false", "Story.AlignedWithRadio", "false", "Story.TrustedRadio", "false",
+				"Story.SuspectChosen", "", "Story.SuspectIsPlayer", "false", "Story.SuspectWasDecided", "false",
+				"Story.TicketMaster.ToldToGoAway", "false", "Story.CharConvoStage", "0", "Story.PlayerBlamedOrganization", "false",
+				"Story.PlayerConfessed", "false", "Story.PlayerSuspectsRadioIsFaction", "false", "Story.ShipFixWasAttempted", "false",
+				"Finale.PrisonerPresent", "false", "Finale.TeldelinMissing", "false",
+				"Char.Barman.WasGivenCamera", "false", "Char.Borovik.InfluencedToAbandonBeliefs", "false", "Char.Borovik.InfluencedToPursueBeliefs", "false",
+				"Char.Borovik.PCargoIsRevolutionary", "false", "Char.Borovik.PlayerIntroducedSelf", "false",
+				"Char.Boyel.InfluencedToPursueCompany", "false", "Char.Boyel.InfluencedToPursueExcitement", "false", "Char.Boyel.SmokedWithPlayer", "false",
+				"Char.Pogromski.InfluencedToPursueIndividual", "false", "Char.Pogromski.InfluencedToPursueSociety", "false", "Char.Pogromski.PCargoIsHijacking", "false",
+				"Char.Teldelin.PCargoIsDepression", "false", "Char.Teldelin.PCargoIsHatePlayer", "false", "Char.Teldelin.PCargoIsStalker", "false");
+		}
+	
+		// ---- quests: "id" [stages: "id" [tasks: "id" or "id|show condition|complete condition"]] ----
+
+		static CTask T(string spec)
+		{
+			string[] p = spec.Split('|');
+			CTask t = new CTask { _ID = p[0], _Title = p[0], _Description = p[0], _InitialState = EState.Active };
+			if (p.Length > 1) t._ShowCondition._Condition = p[1];
+			if (p.Length > 2) t._CompleteCondition._Condition = p[2];
+			if (p.Length > 3) { t._OnCompleteAdvanceStage = true; }
+			return t;
+		}
+
+		static CStage S(string id, params string[] tasks)
+		{
+			CStage s = new CStage { _ID = id, _Title = id, _Description = id };
+			foreach (string t in tasks) s._Tasks.Add(T(t));
+			return s;
+		}
+
+		static CQuest Q(string id, EState initial, params CStage[] stages)
+		{
+			CQuest q = new CQuest { _ID = id, _Title = id, _Description = id, _InitialState = initial };
+			q._Stages.AddRange(stages);
+			return q;
+		}
+
+		public static void Quests(List<CQuest> quests)
+		{
+			quests.Add(Q("TheOpening", EState.Active,
+				S("0", "TalkToRadio"), S("1", "PickUpTicket"), S("2", "GoToUpperDeck")));
+			quests.Add(Q("MainPlot", EState.Inactive,
+				S("10_10_ReportToRadio", "ReportToRadio"), S("10_20_GoToCrewDeck", "GoToCrewDeck"),
+				S("10_30_ExploreCrewDeck", "ExploreCrewDeck"), S("10_40_GoToDeckB", "GoToDeckB"),
+				S("10_50_MeetBoyel", "MeetBoyel"), S("10_60_MetAllReport", "Report"),
+				S("20_10_TheStowaway", "FindStowaway"), S("20_20_QuarterMaster", "TalkToQuarterMaster"),
+				S("20_30_RemeetSuspects", "MeetBorovik", "MeetBoyel", "MeetPogromski", "MeetTeldelin"),
+				S("20_40_ReportBack", "ReportBack"), S("20_50_TheMeeting", "MeetQuarterMaster", "Exit"),
+				S("30_10_FindParachutes", "FindParachutes"), S("30_20_ReturnUpstairs", "ReturnUpstairs"),
+				S("30_50_OneMustLive", "GiveParachute", "MoveUp"), S("30_60_LeapOfFaith", "TheJump")));
+			quests.Add(Q("FixTheShip", EState.Inactive,
+				S("00_Consult_Teldelin", "FindThePunchcard"), S("10_FixingTheShip", "InsertPunchcard", "Activate")));
+			foreach (string who in new[] { "Borovik", "Boyel", "Pogromski" })
+				quests.Add(Q("Investigate" + who, EState.Inactive, S("0", "TalkTo", "CheckRoom", "FindPCargo")));
+			quests.Add(Q("InvestigateTeldelin", EState.Inactive, S("0", "TalkTo", "CheckRoom", "CheckHidingHole")));
+			quests.Add(Q("FavorBorovik", EState.Inactive, S("0", "DoTheFavor")));
+			quests.Add(Q("FreeThePrisoner", EState.Inactive, S("0", "FreeHim")));
+			quests.Add(Q("PrisonEscape", EState.Inactive, S("0", "Escape")));
+			quests.Add(Q("BoyelSmokes", EState.Inactive, S("0", "FindTheSmokes")));
+			quests.Add(Q("TheCamera", EState.Inactive, S("0", "FindTheCamera")));
+		}
+	
+		// ---- achievements: id and goal; title and description tags "ACH_<id>" and "ACH_<id>_DESC" ----
+		public static void Achievements(CStrAchievementMap map)
+		{
+			string[] ids = {
+				"PickupMoney10:10", "PickupMoney20:20", "PickupMoney30:30", "PickupBooze10:10", "PickupBooze20:20",
+				"PickupCamera", "PickupSlippers", "PickupGearheart", "PickupLockateer", "PickupVenticator", "PickupDunabeBadge", "PickupPrybar",
+				"ReadVigs10:10", "ReadNewspapers10:10", "QuestFavorBorovik", "QuestBoyelSmokes", "QuestFixTheShip", "QuestFreeThePrisoner",
+				"QuestCameraBarman", "ConvoPissOffBorovik", "ConvoCommonwealthDog", "ConvoKindEar", "ConvoTatteltale",
+				"Investigation10:10", "Investigation20:20", "Investigation30:30", "PlotYouAreSaboteur", "PlotConfessToSabotage",
+				"PlotConfessToSabotageTriedFixShip", "PlotBlameBorovik", "PlotBlamePogromski", "PlotBlameTeldelin", "PlotBlameBoyel",
+				"PlotAlignWithSinclair", "PlotAlignWithRadio", "PlotDisalignWithRadio", "GameplayCrateLover:10", "GameplayDrink10:10",
+				"GameplayDrink20:20", "GameplayGoOutsideShip", "ProgressGetToDeckA", "EndNoToolsUsed", "EndNeverSuspicious", "EndNeverCaught",
+				"EndSelfSacrifice", "EndNeverDrank", "EndCompetionSpeed10", "EndCompetionSpeed20", "EndCompetionCount10", "EndCompetionCount20" };
+			foreach (string spec in ids)
+			{
+				string[] p = spec.Split(':');
+				map.Add(p[0], new CAchievement
+				{
+					_ID = p[0], _Title = "ACH_" + p[0], _Description = "ACH_" + p[0] + "_DESC", _Goal = p.Length > 1 ? int.Parse(p[1]) : 1,
+					_IconLocked = new Texture2D { name = "ach_locked" }, _IconUnlocked = new Texture2D { name = "ach_" + p[0] }
+				});
+			}
+		}
+	
+		// ---- vignettes (documents, maps, clues): "id:category"; titles are tags of the vignettes category ----
+		public static void Vignettes(List<GameObject> list)
+		{
+			string[] ids = {
+				"vig_map_decka:map", "vig_map_deckb:map", "vig_map_crew:map", "vig_map_cargo:map",
+				"vig_boyel_passport0:clue", "vig_pcargo_borovik_thecargo:clue", "vig_pcargo_pogromski_thecargo:clue",
+				"vig_pcargo_teldelin_thecargo:clue", "vig_bar:background", "vig_engy_logbook:background",
+				"vig_news_herald0:newspaper", "vig_news_herald1:newspaper" };
+			foreach (string spec in ids)
+			{
+				string[] p = spec.Split(':');
+				list.Add(Player.Prefab(p[0], go => go.Add<PM2VignetteObject>(v => { v._Title = p[0] + "_title"; v._Category = p[1]; })));
+			}
+		}
+	}
+}

@@ -1,0 +1,142 @@
+// The prefabs the Unity editor holds: the game controller, the scenario with its libraries' Inspector data, the
+// player, and the GUI screens with their named controls and editor bindings. Art is left blank.
+using System.Collections.Generic;
+using K;
+using K.Gui;
+using PM2;
+using PM2.Char;
+using PM2.Inventory;
+using PM2.Quest;
+using PM2.Vignette;
+using Teldelin.Gui;
+using Teldelin.Webstats;
+using UnityEngine;
+using static Teldelin.Host.Build;
+using EAction = Teldelin.Gui.KarGuiButtonAction.EAction;
+
+namespace Teldelin.Host
+{
+	public static class Prefabs
+	{
+		public static GameObject GameController, Scenario, ScenarioData, PlayerAvatar;
+		public static GameObject MainMenu, Eula, Hud, PauseMenu;
+
+		// The demo build differs from the full one only in its controller's values.
+		public static bool DemoBuild;
+
+		public static void Make()
+		{
+			ScenarioData = Player.Prefab("PM2ScenarioData", go =>
+			{
+				go.AddComponent<PM2GameData>();
+				go.AddComponent<KarGameData>();
+			});
+			Scenario = Player.Prefab("TeldelinScenario", go =>
+			{
+				go.Add<PM2Scenario>(s =>
+				{
+					s._ScenarioName = "Teldelin";
+					s._ScenarioShortName = "Tel";
+					s._ScenarioVersion = "0.7";
+					s._StartingScene = "EngySmall";
+					s._ScenarioGameDataPrefab = ScenarioData;
+				});
+				go.AddComponent<PM2Library_InventoryItems>();
+				go.AddComponent<PM2Library_Characters>();
+				go.Add<PM2Library_GameplayVars>(l => Data.GameplayVars(l._GameplayVars));
+				go.Add<PM2Library_Quests>(l => Data.Quests(l._Quests));
+				go.Add<PM2Library_Vignettes>(l => Data.Vignettes(l._Vignettes));
+				go.AddComponent<PM2Library_MaterialSounds>();
+			});
+			PlayerAvatar = Player.Prefab("Player", go =>
+			{
+				go.tag = "Player";
+				go.layer = LayerMask.NameToLayer("Player");
+				go.Add<CharacterController>(c => { c.height = 1.8f; c.radius = 0.4f; });
+				go.AddComponent<KPlayerFPSController>();
+				go.AddComponent<KPlayerFPSViewController>();
+				go.AddComponent<KPlayerFPSZoomer>();
+				go.AddComponent<PM2InventoryHandler>();
+				go.AddComponent<PM2CharPlayerSpotterTracker>();
+				go.AddComponent<PM2.Player.PM2PlayerNoiseLevel>();
+				go.AddComponent<PM2.Player.PM2PlayerMovementSFX>();
+				Obj("Camera", go, 0, 0.7f, 0).Tagged("MainCamera").AddComponent<Camera>();
+			});
+
+			Eula = Screen<KarGuiScreenLogicGenericMenu>("guiKarEula", (go, logic) =>
+			{
+				Label(go, "lblEulaTitle", "#gui@EulaTitle#");
+				Label(go, "lblEulaText", "#gui@EulaText#");
+				Button(go, "btnCloseMe", "#gui@EulaAgree#", logic, "OnCloseMeClick");
+				ActionButton(go, "btnDecline", "#gui@EulaDecline#", EAction.QuitToDesktop);
+			});
+			MainMenu = Screen<KarGuiScreenMainMenu>("guiKarMainMenu", (go, logic) =>
+			{
+				logic._ShouldPauseGame = false;
+				Label(go, "_lblVersion");
+				Button(go, "btnStart", "#gui@MenuStart#", logic, "OnStartClick");
+				Button(go, "btnLoad", "#gui@MenuLoad#");
+				ActionButton(go, "btnOptions", "#gui@MenuOptions#", EAction.LogMsg, null, "Options");
+				ActionButton(go, "btnCredits", "#gui@MenuCredits#", EAction.LogMsg, null, "Credits");
+				ActionButton(go, "btnAchievements", "#gui@MenuAchievements#", EAction.LogMsg, null, "Achievements");
+				Button(go, "btnExit", "#gui@MenuExit#", logic, "OnExitClick");
+				Panel(go, "courtain_left");
+				Panel(go, "courtain_right").RelativePosition = new Vector3(640, 0, 0);
+				Panel(go, "fade");
+				Label(go, "_lblDemo", "#gui@DemoLogo#");
+				GameObject info = Panel(go, "_DemoInfo").gameObject;
+				Label(info, "lblDemoText", "#gui@DemoInfo#");
+				Label(info, "_lblDemoURL");
+				Button(info, "btnBuyFullGame", "#gui@DemoBuy#", logic, "OnBuyFullGameClick");
+				Label(go, "lblConnectToSteam", "#gui@ConnectToSteam#");
+			});
+
+			Hud = Screen<KarGuiScreenHUD>("guiKarHUD", (go, hud) =>
+			{
+				hud._ShouldPauseGame = false;
+				BindText(Label(go, "lblNotifications"), hud, "_ActivePlayerNotifications");
+				BindText(Label(go, "lblFPS"), hud, "_CurrentGameFPS");
+				BindText(Label(go, "lblDevLog"), hud, "_ActiveConsoleLogMessages");
+				Label(go, "lblTutorialMessage");
+				Label(go, "lblEquippedItem");
+				Control<dfTextureSprite>(go, "sprOverlay");
+				Control<dfTextureSprite>(go, "sprOverlayChase");
+				GameObject cross = Panel(go, "pnlCrosshairs").gameObject;
+				foreach (string n in new[] { "normal", "interact", "view", "take", "talk" })
+					Control<dfSprite>(cross, n);
+				GameObject ach = Panel(go, "pnlAchievement").gameObject;
+				Label(ach, "lblAchievementName");
+				Control<dfTextureSprite>(ach, "texAchievementIcon");
+				Label(go, "lblDemo", "#gui@DemoLogo#");
+			});
+			PauseMenu = Screen<KarGuiScreenLogicPause>("guiKarPause", (go, logic) =>
+			{
+				GameObject main = Panel(go, "pnlMainButtons").gameObject;
+				Button(main, "btnResume", "#gui@PauseResume#", logic, "ClickResume");
+				ActionButton(main, "btnAchievements", "#gui@MenuAchievements#", EAction.LogMsg, null, "Achievements");
+				Button(main, "btnQuit", "#gui@PauseQuit#", logic, "ClickQuit");
+				GameObject confirm = Panel(go, "pnlQuitConfirm").gameObject;
+				Label(confirm, "lblQuitConfirm", "#gui@PauseQuitConfirm#");
+				Button(confirm, "btnYes", "#gui@Yes#", logic, "ClickQuitConfirmYes");
+				Button(confirm, "btnNo", "#gui@No#", logic, "ClickQuitConfirmNo");
+			});
+
+			GameController = Player.Prefab("GameController", go =>
+			{
+				go.tag = "GameController";
+				go.Add<KarGameController>(gc =>
+				{
+					gc._ScenarioPrefab = Scenario;
+					gc._MainMenuSceneName = "MainMenu";
+					gc._IsDemoBuild = DemoBuild;
+				});
+				go.AddComponent<KGuiManager>();
+				go.AddComponent<KarScriptEvaluator>();
+				go.AddComponent<PM2.Audio.PM2AudioController>();
+				go.Add<KarAchievementController>(a => Data.Achievements(a._Achievements));
+				go.AddComponent<KarWebstatsController>();
+				go.AddComponent<KUnityFPSCounter>();
+			});
+		}
+	}
+}
