@@ -102,7 +102,7 @@ namespace Teldelin.Host
 			Floor(40, 40);
 			Waypoint("wp_playerspawn", 0, 0.9f, 0);
 			Waypoint("wp_engy_upperdeck", 8, 0.9f, 8, 90);
-			GameObject door = Obj("door_to_decka", null, 0, 1, 3);
+			GameObject door = Obj("door_to_decka", null, 0, 1, 1.2f);
 			Box(door, 1.5f, 2, 0.2f);
 			door.Add<PM2InteractableLevelTransitionerLogic>(t => { t._TargetScene = "DeckA"; t._TargetWaypoint = "wp_from_engysmall"; });
 			GameObject area = Obj("area_boilerroom", null, -6, 1, 0);

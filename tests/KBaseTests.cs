@@ -14,7 +14,6 @@ namespace Teldelin.Tests
 			string dir = Unity.GetExecutablePath() + "Localization/english/";
 			File.WriteAllText(dir + "testcat.txt",
 				"##greeting\nHello there, $0$, you are a $1$.\n##--\n##hidden\nnever seen\n--##\n##poem\nline one\nline two\n");
-			string cats = Globals.sCfg.GetStr("Localization.Categories", "");
 			try
 			{
 				Globals.sCfg.SetStr("LOCALIZATION.Categories", "testcat");
@@ -26,7 +25,7 @@ namespace Teldelin.Tests
 			}
 			finally
 			{
-				Globals.sCfg.SetStr("Localization.Categories", cats);
+				Globals.sCfg = CConfig.Load();
 				File.Delete(dir + "testcat.txt");
 				Lang.sLocalizationManager.LoadAll();
 			}
