@@ -19,7 +19,7 @@ namespace Teldelin.Host
 	public static class Prefabs
 	{
 		public static GameObject GameController, Scenario, ScenarioData, PlayerAvatar;
-		public static GameObject MainMenu, Eula, Hud, PauseMenu;
+		public static GameObject MainMenu, Eula, Hud, PauseMenu, SaveDialog, SaveLoad;
 
 		// The demo build differs from the full one only in its controller's values.
 		public static bool DemoBuild;
@@ -30,6 +30,7 @@ namespace Teldelin.Host
 			{
 				go.AddComponent<PM2GameData>();
 				go.AddComponent<KarGameData>();
+				go.AddComponent<PrefabIdentifier>();
 			});
 			Scenario = Player.Prefab("TeldelinScenario", go =>
 			{
@@ -63,6 +64,23 @@ namespace Teldelin.Host
 				Obj("Camera", go, 0, 0.7f, 0).Tagged("MainCamera").AddComponent<Camera>();
 			});
 
+			SaveDialog = Screen<KarGuiScreenLogicSaveSingle>("guiKarSaveGame", (go, logic) =>
+			{
+				Label(go, "lblQuestion", "#gui@SaveQuestion#");
+				Label(go, "lblProgress");
+				Label(go, "lblSaveName");
+				Button(go, "btnYes", "#gui@Yes#");
+				ActionButton(go, "btnNo", "#gui@No#", EAction.PopTop);
+				ActionButton(go, "btnClose", "#gui@Close#", EAction.PopTop);
+			});
+			SaveLoad = Screen<KarGuiScreenLogicSaveLoad>("guiKarSaveLoad", (go, logic) =>
+			{
+				Control<dfListbox>(go, "SaveGameListbox");
+				Button(go, "btnSave", "#gui@SaveNew#");
+				Button(go, "btnLoad", "#gui@MenuLoad#");
+				Button(go, "btnErase", "#gui@Erase#");
+				ActionButton(go, "btnBack", "#gui@Back#", EAction.PopTop);
+			});
 			Eula = Screen<KarGuiScreenLogicGenericMenu>("guiKarEula", (go, logic) =>
 			{
 				Label(go, "lblEulaTitle", "#gui@EulaTitle#");
@@ -73,6 +91,7 @@ namespace Teldelin.Host
 			MainMenu = Screen<KarGuiScreenMainMenu>("guiKarMainMenu", (go, logic) =>
 			{
 				logic._ShouldPauseGame = false;
+				logic._LoadScreenPrefab = SaveLoad;
 				Label(go, "_lblVersion");
 				Button(go, "btnStart", "#gui@MenuStart#", logic, "OnStartClick");
 				Button(go, "btnLoad", "#gui@MenuLoad#");
@@ -113,6 +132,8 @@ namespace Teldelin.Host
 			{
 				GameObject main = Panel(go, "pnlMainButtons").gameObject;
 				Button(main, "btnResume", "#gui@PauseResume#", logic, "ClickResume");
+				ActionButton(main, "btnSave", "#gui@PauseSave#", EAction.PushScreen, SaveDialog);
+				ActionButton(main, "btnLoad", "#gui@MenuLoad#", EAction.PushScreen, SaveLoad);
 				ActionButton(main, "btnAchievements", "#gui@MenuAchievements#", EAction.LogMsg, null, "Achievements");
 				Button(main, "btnQuit", "#gui@PauseQuit#", logic, "ClickQuit");
 				GameObject confirm = Panel(go, "pnlQuitConfirm").gameObject;

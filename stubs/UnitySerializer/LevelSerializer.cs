@@ -17,8 +17,11 @@ using UnityEngine;
 [AttributeUsage(AttributeTargets.Class)] public class DoNotSerializePublicAttribute : Attribute { }
 [AttributeUsage(AttributeTargets.Class)] public class DontStoreAttribute : Attribute { }
 
-// Marks an object made from a prefab, so a load makes it again from that prefab.
-public class PrefabIdentifier : MonoBehaviour { }
+// Marks an object whose state is stored; a load puts it back, or removes it from the scene when it was gone.
+public class StoreInformation : MonoBehaviour { }
+
+// Marks a stored object made from a prefab, so a load makes it again from that prefab.
+public class PrefabIdentifier : StoreInformation { }
 
 public class Lookup<TK, TR> : Dictionary<TK, TR> where TR : new()
 {

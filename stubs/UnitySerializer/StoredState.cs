@@ -46,22 +46,29 @@ internal static class StoredState
     }
 
     // ---- capture ----
+    // The objects that carry StoreInformation (a whole tree for SaveObjectTree, where no level is given).
     internal static JsonData Capture(IEnumerable<GameObject> roots, string level)
     {
         JsonData d = new JsonData(), objs = new JsonData();
         objs.SetJsonType(JsonType.Array);
         if (level != null) d["level"] = level;
-        foreach (GameObject r in roots) Walk(r, objs);
+        foreach (GameObject r in roots) Walk(r, objs, level == null);
         d["objects"] = objs;
         return d;
     }
 
-    static void Walk(GameObject go, JsonData objs)
+    static void Walk(GameObject go, JsonData objs, bool all)
+    {
+        if (all || go.GetComponent<StoreInformation>() != null) Record(go, objs);
+        foreach (Transform child in go.transform._children.ToList()) Walk(child.gameObject, objs, all);
+    }
+
+    static void Record(GameObject go, JsonData objs)
     {
         JsonData rec = new JsonData();
         rec["path"] = PathOf(go);
         rec["active"] = go.activeSelf;
-        if (go._prefab != null) rec["prefab"] = go._prefab.name;
+        if (go._prefab != null && go.GetComponent<PrefabIdentifier>() != null) rec["prefab"] = go._prefab.name;
         Transform t = go.transform;
         rec["t"] = Encode(new[] { t.localPosition.x, t.localPosition.y, t.localPosition.z, t.localRotation.x, t.localRotation.y, t.localRotation.z, t.localRotation.w, t.localScale.x, t.localScale.y, t.localScale.z }, 0);
         JsonData comps = new JsonData(); comps.SetJsonType(JsonType.Array);
@@ -80,7 +87,6 @@ internal static class StoredState
         }
         rec["comps"] = comps;
         objs.Add(rec);
-        foreach (Transform child in t._children.ToList()) Walk(child.gameObject, objs);
     }
 
     static JsonData Encode(object v, int depth)
@@ -149,13 +155,15 @@ internal static class StoredState
             if (cut >= 0 && !idx.TryGetValue(path.Substring(0, cut), out parent)) continue;
             string name = path.Substring(cut + 1); int hash = name.LastIndexOf('#'); if (hash >= 0) name = name.Substring(0, hash);
             GameObject prefab = rec.ContainsKey("prefab") ? World.Prefabs.FirstOrDefault(p => p.name == (string)rec["prefab"]) : null;
-            GameObject go = prefab != null ? UnityEngine.Object.Instantiate(prefab) : new GameObject(name);
+            if (prefab == null) continue;
+            GameObject go = UnityEngine.Object.Instantiate(prefab);
             go.name = name;
             if (parent != null) go.transform.SetParent(parent.transform, false);
             foreach (GameObject g in go.transform.SelfAndDescendants()) idx[PathOf(g)] = g;
         }
         foreach (KeyValuePair<string, GameObject> kv in idx.ToList())
-            if (kv.Value._fromScene && !saved.Contains(kv.Key) && !UnityEngine.Object.IsNull(kv.Value)) World.DestroyNow(kv.Value);
+            if (kv.Value._fromScene && !saved.Contains(kv.Key) && !UnityEngine.Object.IsNull(kv.Value) && kv.Value.GetComponent<StoreInformation>() != null)
+                World.DestroyNow(kv.Value);
         foreach (JsonData rec in recs)
         {
             GameObject go;
