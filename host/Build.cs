@@ -75,9 +75,9 @@ namespace Teldelin.Host
 			return source.gameObject.Add<dfEventBinding>(e => { e.SourceComponent = source; e.SourceEvent = ev; e.TargetComponent = target; e.TargetMethod = method; });
 		}
 
-		public static dfPropertyBinding BindText(dfControl label, Component source, string member)
+		public static dfPropertyBinding BindText(dfControl label, Component source, string member, bool twoWay = false)
 		{
-			return label.gameObject.Add<dfPropertyBinding>(p => { p.SourceComponent = source; p.SourceMember = member; p.TargetComponent = label; p.TargetMember = "Text"; });
+			return label.gameObject.Add<dfPropertyBinding>(p => { p.SourceComponent = source; p.SourceMember = member; p.TargetComponent = label; p.TargetMember = "Text"; p.TwoWay = twoWay; });
 		}
 
 		// A button that acts as KarGuiButtonAction says (pop, push a screen, quit...).

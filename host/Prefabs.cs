@@ -19,13 +19,14 @@ namespace Teldelin.Host
 	public static class Prefabs
 	{
 		public static GameObject GameController, Scenario, ScenarioData, PlayerAvatar;
-		public static GameObject MainMenu, Eula, Hud, PauseMenu, SaveDialog, SaveLoad;
+		public static GameObject MainMenu, Eula, Hud, PauseMenu, SaveDialog, SaveLoad, Inventory, PlayerName, DevConsole;
 
 		// The demo build differs from the full one only in its controller's values.
 		public static bool DemoBuild;
 
 		public static void Make()
 		{
+			Items.Make();
 			ScenarioData = Player.Prefab("PM2ScenarioData", go =>
 			{
 				go.AddComponent<PM2GameData>();
@@ -42,11 +43,11 @@ namespace Teldelin.Host
 					s._StartingScene = "EngySmall";
 					s._ScenarioGameDataPrefab = ScenarioData;
 				});
-				go.AddComponent<PM2Library_InventoryItems>();
+				go.Add<PM2Library_InventoryItems>(l => l._ItemPrefabs.AddRange(Items.ById.Values));
 				go.AddComponent<PM2Library_Characters>();
 				go.Add<PM2Library_GameplayVars>(l => Data.GameplayVars(l._GameplayVars));
 				go.Add<PM2Library_Quests>(l => Data.Quests(l._Quests));
-				go.Add<PM2Library_Vignettes>(l => Data.Vignettes(l._Vignettes));
+				go.Add<PM2Library_Vignettes>(l => { Data.Vignettes(l._Vignettes); Items.LinkVignettes(l._Vignettes); });
 				go.AddComponent<PM2Library_MaterialSounds>();
 			});
 			PlayerAvatar = Player.Prefab("Player", go =>
@@ -57,7 +58,7 @@ namespace Teldelin.Host
 				go.AddComponent<KPlayerFPSController>();
 				go.AddComponent<KPlayerFPSViewController>();
 				go.AddComponent<KPlayerFPSZoomer>();
-				go.AddComponent<PM2InventoryHandler>();
+				go.Add<PM2InventoryHandler>(h => h._StartingItemsPrefabs.Add(Items.ById["item_battery0"]));
 				go.AddComponent<PM2CharPlayerSpotterTracker>();
 				go.AddComponent<PM2.Player.PM2PlayerNoiseLevel>();
 				go.AddComponent<PM2.Player.PM2PlayerMovementSFX>();
@@ -80,6 +81,38 @@ namespace Teldelin.Host
 				Button(go, "btnLoad", "#gui@MenuLoad#");
 				Button(go, "btnErase", "#gui@Erase#");
 				ActionButton(go, "btnBack", "#gui@Back#", EAction.PopTop);
+			});
+			Inventory = Screen<KarGuiScreenLogicInventory>("guiKarInventory", (go, logic) =>
+			{
+				GameObject list = Control<dfScrollPanel>(go, "_pnlItemlist").gameObject;
+				GameObject header = Panel(list, "templateHeader").gameObject;
+				Label(header, "Title");
+				Control<dfTextureSprite>(header, "Icon");
+				Control<dfButton>(list, "templateItem");
+				GameObject info = Panel(go, "pnlItemInfo").gameObject;
+				Control<dfTextureSprite>(info, "txtItemImage");
+				Label(info, "lblItemDescription");
+				BindText(Label(go, "lblLoot"), logic, "_DisplayLootAmount");
+				ActionButton(go, "btnClose", "#gui@Close#", EAction.PopTop);
+			});
+			PlayerName = Screen<KarGuiScreenLogicPlayerName>("guiKarPlayerName", (go, logic) =>
+			{
+				Label(go, "lblSignHere", "#gui@SignHere#");
+				Control<dfTextbox>(go, "txtboxFirstName");
+				Control<dfTextbox>(go, "txtboxLastName");
+				Button(go, "btnSign", "#gui@Sign#");
+			});
+			DevConsole = Screen<KarGuiScreenLogicDevConsole>("guiKarDevConsole", (go, logic) =>
+			{
+				GameObject main = Panel(go, "pnlMain").gameObject;
+				dfTextbox cmd = Control<dfTextbox>(main, "txtCommand", t => t.MaxLength = 200);
+				BindText(cmd, logic, "_CmdText", true);
+				Bind(cmd, "TextSubmitted", logic, "ExecuteCommand");
+				Button(main, "btnGo", "Go", logic, "OnGoClick");
+				Button(main, "btnHistoryPrev", "<", logic, "OnHistoryPrevClick");
+				Bind(Control<dfCheckbox>(main, "chkHistoryNext"), "CheckChanged", logic, "OnHistoryNextClick");
+				BindText(Label(main, "lblOutput"), logic, "_ConsoleOutput");
+				ActionButton(main, "btnClose", "#gui@Close#", EAction.PopTop);
 			});
 			Eula = Screen<KarGuiScreenLogicGenericMenu>("guiKarEula", (go, logic) =>
 			{

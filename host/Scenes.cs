@@ -6,6 +6,7 @@ using PM2;
 using PM2.AreaTrigger;
 using PM2.Interactable;
 using Teldelin.Gui;
+using Teldelin.Interactable;
 using UnityEngine;
 using UnityEngine.UI;
 using static Teldelin.Host.Build;
@@ -70,6 +71,9 @@ namespace Teldelin.Host
 				l._PlayerPrefab = Prefabs.PlayerAvatar;
 				l._GuiHUDPrefab = Prefabs.Hud;
 				l._GuiPauseMenuPrefab = Prefabs.PauseMenu;
+				l._GuiInventoryPrefab = Prefabs.Inventory;
+				l._GuiDevConsolePrefab = Prefabs.DevConsole;
+				l._PlayerInteractDistance = 2.5f;
 			});
 			go.AddComponent<PM2ConvoSystem>();
 			go.AddComponent<KarQuestSystem>();
@@ -94,6 +98,29 @@ namespace Teldelin.Host
 			Box(Obj("Floor", null, 0, -0.5f, 0), sizeX, 1, sizeZ);
 		}
 
+		// Around the spawn at 2 m, by bearing (0 = ahead), leaving the ways east, south and west free.
+		static Vector3 Around(float bearing, float radius = 2f, float y = 1f)
+		{
+			double r = bearing * System.Math.PI / 180.0;
+			return new Vector3(radius * (float)System.Math.Sin(r), y, radius * (float)System.Math.Cos(r));
+		}
+
+		static GameObject At(string name, Vector3 p, float sx = 0.5f, float sy = 0.5f, float sz = 0.5f)
+		{
+			GameObject go = Obj(name, null, p.x, p.y, p.z);
+			Box(go, sx, sy, sz);
+			go.AddComponent<MeshRenderer>();
+			return go;
+		}
+
+		static PM2InteractableDoorLogic Door(string name, Vector3 p, bool locked, string key = "", string picklock = "")
+		{
+			GameObject go = At(name, p, 0.8f, 2f, 0.1f);
+			go.transform.rotation = Quaternion.LookRotation(new Vector3(-p.x, 0, -p.z));
+			go.AddComponent<StoreInformation>();
+			return go.Add<PM2InteractableDoorLogic>(d => { d._IsLocked = locked; d._KeyID = key; d._PicklockID = picklock; });
+		}
+
 		// The engine room, where the game starts.
 		static void EngySmall()
 		{
@@ -102,9 +129,28 @@ namespace Teldelin.Host
 			Floor(40, 40);
 			Waypoint("wp_playerspawn", 0, 0.9f, 0);
 			Waypoint("wp_engy_upperdeck", 8, 0.9f, 8, 90);
-			GameObject door = Obj("door_to_decka", null, 0, 1, 1.2f);
-			Box(door, 1.5f, 2, 0.2f);
+			GameObject door = At("door_to_decka", Around(0), 1.5f, 2, 0.2f);
 			door.Add<PM2InteractableLevelTransitionerLogic>(t => { t._TargetScene = "DeckA"; t._TargetWaypoint = "wp_from_engysmall"; });
+			Items.Place("item_booze", Around(30).x, 1, Around(30).z);
+			At("loot_coins", Around(60), 0.3f, 0.2f, 0.3f).Add<KarInteractableLootLogic>(l => l._LootAmount = 5).gameObject.AddComponent<StoreInformation>();
+			Items.Place("item_battery0", Around(120).x, 1, Around(120).z);
+			Door("door_office", Around(150), true, "item_key_office");
+			Door("door_storage", Around(210), true);
+			PM2InteractableDoorLogic upper = Door("door_upperdeck", new Vector3(10, 1, 12), true, "", "none");
+			At("gearbox_engy", Around(240)).Add<KarInteractableGearboxLogic>(g =>
+			{
+				g._ItemThatActivates = Items.ById["item_gearheart0"];
+				g._DoorsToOpen = new[] { upper.gameObject };
+			}).gameObject.AddComponent<StoreInformation>();
+			At("gizmo_giver", Around(300)).Add<KarInteractableGizmoGiverLogic>(g => g._OnPickupSetGameVar = "Player.Stats.FirstGizmo.HasBeenPickedUp");
+			GameObject juke = At("jukebox", Around(330));
+			juke.Add<AudioSource>(a => a.playOnAwake = false);
+			juke.Add<PM2.Audio.PM2EntityJukebox>(j => j._Songs.Add(new AudioClip { name = "song_swing", length = 60 }));
+			juke.AddComponent<PM2InteractableJukebox>();
+			At("ticket_book", new Vector3(0, 1, -6)).Add<PM2InteractableGuiScreenPusher>(p => p._ScreenPrefab = Prefabs.PlayerName);
+			Items.Place("item_key_office", 6, 1, -2);
+			Items.Place("item_booze_lyska", 6, 1, 2);
+			Items.Place("item_battery0", 6, 1, 0);
 			GameObject area = Obj("area_boilerroom", null, -6, 1, 0);
 			area.layer = LayerMask.NameToLayer("Ignore Raycast");
 			Box(area, 4, 3, 4, true);
@@ -119,6 +165,15 @@ namespace Teldelin.Host
 			Waypoint("wp_playerspawn", 0, 0.9f, 0);
 			Waypoint("wp_from_engysmall", 5, 0.9f, -5, 180);
 			Waypoint("wp_diningroom_postmeeting", -5, 0.9f, 5);
+			PM2InteractableDoorLogic hatch = Door("door_machineroom", new Vector3(12, 1, 12), true, "", "none");
+			GameObject gearbox = At("gearbox_decka", Around(90, 2, 1) + new Vector3(5, 0, -5));
+			gearbox.AddComponent<StoreInformation>();
+			gearbox.Add<KarInteractableGearboxLogic>(g => { g._ItemThatActivates = Items.ById["item_gearheart0"]; g._DoorsToOpen = new[] { hatch.gameObject }; });
+			GameObject reader = At("punchcard_reader", Around(0, 2, 1) + new Vector3(5, 0, -5));
+			Obj("punchcard", reader);
+			reader.AddComponent<StoreInformation>();
+			reader.Add<KarInteractablePunchcardReaderLogic>(r => { r._ReqPunchcardID = "item_punchcard0"; r._GearboxToActivate = gearbox; });
+			Items.Place("item_punchcard0", 5, 1, -8);
 		}
 	}
 }

@@ -79,7 +79,7 @@ public class dfControl : MonoBehaviour
         }
     }
 
-    internal void RaiseClick() { Click?.Invoke(this, new dfMouseEventArgs { Source = this }); }
+    internal virtual void RaiseClick() { Click?.Invoke(this, new dfMouseEventArgs { Source = this }); }
     internal virtual string ShownText { get { return null; } }
 }
 
@@ -145,6 +145,8 @@ public class dfCheckbox : dfControl
         set { if (_checked == value) return; _checked = value; CheckChanged?.Invoke(this, value); }
     }
     internal override string ShownText { get { return _checked ? "[x]" : "[ ]"; } }
+    // a click toggles it
+    internal override void RaiseClick() { base.RaiseClick(); IsChecked = !IsChecked; }
 }
 
 public class dfSlider : dfControl
@@ -172,6 +174,8 @@ public class dfTextbox : dfInteractiveBase
     [SerializeField] string _text = "";
     public int MaxLength = 100;
     public event PropertyChangedEventHandler<string> TextChanged;
+    public event PropertyChangedEventHandler<string> TextSubmitted;
+    internal void Submit() { TextSubmitted?.Invoke(this, _text); }
     public string Text
     {
         get { return _text; }

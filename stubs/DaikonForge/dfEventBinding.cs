@@ -71,9 +71,8 @@ public static class dfInput
         if (box == null) return;
         box.Text = sp < 0 ? "" : arg.Substring(sp + 1);
         box.Focus();
-        Input.QueuePress("Return");
         Player.Frame();
-        Input.QueueRelease("Return");
+        box.Submit();
     }
 
     public static void Select(string arg)
@@ -100,22 +99,35 @@ public static class dfInput
 }
 
 // Stand-in for Daikon Forge's property binding (made in the GUI editor): copies a member of a source component to
-// a member of a target control every frame.
+// a member of a target every frame; a two-way binding also copies a change of the target back.
 public class dfPropertyBinding : MonoBehaviour
 {
     public Component SourceComponent;
     public string SourceMember;
     public Component TargetComponent;
     public string TargetMember = "Text";
+    public bool TwoWay;
+    object _last;
+
+    static object Get(Component c, string member)
+    {
+        const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        FieldInfo f = c.GetType().GetField(member, all);
+        return f != null ? f.GetValue(c) : c.GetType().GetProperty(member, all)?.GetValue(c);
+    }
+    static void Set(Component c, string member, object v)
+    {
+        const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        FieldInfo f = c.GetType().GetField(member, all);
+        if (f != null) f.SetValue(c, v);
+        else c.GetType().GetProperty(member, all)?.SetValue(c, v);
+    }
 
     void LateUpdate()
     {
         if (SourceComponent == null || TargetComponent == null) return;
-        const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-        Type st = SourceComponent.GetType(), tt = TargetComponent.GetType();
-        object v = st.GetField(SourceMember, all) != null ? st.GetField(SourceMember, all).GetValue(SourceComponent) : st.GetProperty(SourceMember, all)?.GetValue(SourceComponent);
-        FieldInfo tf = tt.GetField(TargetMember, all);
-        if (tf != null) tf.SetValue(TargetComponent, v);
-        else tt.GetProperty(TargetMember, all)?.SetValue(TargetComponent, v);
+        object s = Get(SourceComponent, SourceMember), t = Get(TargetComponent, TargetMember);
+        if (!Equals(s, _last)) { Set(TargetComponent, TargetMember, s); _last = s; }
+        else if (TwoWay && !Equals(t, _last)) { Set(SourceComponent, SourceMember, t); _last = t; }
     }
 }
