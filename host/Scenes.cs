@@ -151,6 +151,7 @@ namespace Teldelin.Host
 			Items.Place("item_key_office", 6, 1, -2);
 			Items.Place("item_booze_lyska", 6, 1, 2);
 			Items.Place("item_battery0", 6, 1, 0);
+			Items.Place("item_battery0", 6, 1, -4);
 			GameObject area = Obj("area_boilerroom", null, -6, 1, 0);
 			area.layer = LayerMask.NameToLayer("Ignore Raycast");
 			Box(area, 4, 3, 4, true);

@@ -55,6 +55,16 @@ namespace Teldelin.Tests
 		}
 
 		public static GameObject Obj(string name) { return GameObject.Find(name); }
+		public static T Get<T>(string name) { return GameObject.Find(name).GetComponent<T>(); }
+
+		// Looks at the object and presses the Interact key.
+		public static void Interact(string name) { Do("lookat " + name, "key Mouse0", "wait 0.3"); }
+
+		// Stands the player at a place, as walking there would.
+		public static void StandAt(float x, float z) { PlayerGO.transform.position = new Vector3(x, 0.9f, z); Do("wait 0.2"); }
+
+		public static PM2.Inventory.PM2InventoryHandler Inventory { get { return PlayerGO.GetComponent<PM2.Inventory.PM2InventoryHandler>(); } }
+		public static K.CMultiVarContainer Vars { get { return PM2.PM2SceneLogicMain.Get().GameplayVars(); } }
 		public static GameObject PlayerGO { get { return GameObject.FindGameObjectWithTag("Player"); } }
 	}
 }

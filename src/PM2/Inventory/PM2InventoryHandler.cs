@@ -107,6 +107,7 @@ namespace PM2.Inventory
 				// Each prefab yields a new instance, and duplicates are judged by instance, so a
 				// prefab listed twice gives two items.
 				GameObject goItem	= Instantiate(goItemPrefab) as GameObject; //in spawn character, we're going to want to avoid duplicate items
+				goItem.name = goItemPrefab.name;	// the name is the item ID a save keeps
 				AddItemNoDuplicates(goItem);
 			}
 		}
