@@ -54,6 +54,7 @@ namespace Teldelin.Tests
 			Assert.Contains("SaveGameListbox: *[default] Ada Morrow EngySmall", Game.Shown());
 			Game.Do("click btnLoad", "wait 4");
 			Assert.Contains("Restoring Player State and Location from save...", Game.Log);
+			Assert.Contains("autorun_onloadgame.ini: welcome back", Game.Log);
 			Assert.Equal("EngySmall", Application.loadedLevelName);
 			Assert.True((Game.PlayerGO.transform.position - savedAt).magnitude < 0.1f);
 			Assert.True(Game.Inventory.HasItemOfID("item_booze"));

@@ -492,7 +492,7 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 							K.Log.Error("PM2 Scripty: Convo Speaker doesn't have current Char State! CMD: " + cmd);
 					}
 				}
-				else // Global
+				else if (TestCmdsLength(inContext, cmds2, 3)) // Global
 				{
 					if (!inVerifyOnly)
 					{
