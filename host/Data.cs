@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using K;
 using K.Achievements;
+using PM2.Char;
 using PM2.Quest;
 using PM2.Vignette;
 using UnityEngine;
@@ -125,6 +126,18 @@ namespace Teldelin.Host
 			{
 				string[] p = spec.Split(':');
 				list.Add(Player.Prefab(p[0], go => go.Add<PM2VignetteObject>(v => { v._Title = p[0] + "_title"; v._Category = p[1]; })));
+			}
+		}
+	
+		// ---- characters: id, conversation, whether they report illicit acts; charvars start empty ----
+		public static void Characters(List<PM2CharacterAsset> chars)
+		{
+			foreach (string id in new[] { "barman", "guard", "borovik", "boyel", "msboyel", "pogromski", "teldelin", "sinclair" })
+			{
+				string convo = Prefabs.Conversations.ContainsKey(id) ? id : "passenger";
+				PM2CharacterAsset a = new PM2CharacterAsset { _CharID = id, _Conversation = Prefabs.Conversations[convo], _CanSpotIllicitActions = true };
+				a._DefaultCharVars.SetOrAdd("DrinksPoured", "0");
+				chars.Add(a);
 			}
 		}
 	}

@@ -19,7 +19,13 @@ namespace Teldelin.Host
 	public static class Prefabs
 	{
 		public static GameObject GameController, Scenario, ScenarioData, PlayerAvatar;
-		public static GameObject MainMenu, Eula, Hud, PauseMenu, SaveDialog, SaveLoad, Inventory, PlayerName, DevConsole;
+		public static GameObject MainMenu, Eula, Hud, PauseMenu, SaveDialog, SaveLoad, Inventory, PlayerName, DevConsole, Convo, GuardIcons;
+		public static Dictionary<string, K.Convo.KConversation> Conversations = new Dictionary<string, K.Convo.KConversation>();
+
+		static K.Convo.KConversation Conversation(string file)
+		{
+			return Conversations[file] = Player.Prefab("convo_" + file, go => go.Add<K.Convo.KConversation>(c => c._ConvoFile = file)).GetComponent<K.Convo.KConversation>();
+		}
 
 		// The demo build differs from the full one only in its controller's values.
 		public static bool DemoBuild;
@@ -27,6 +33,8 @@ namespace Teldelin.Host
 		public static void Make()
 		{
 			Items.Make();
+			foreach (string c in new[] { "barman", "guard", "passenger" })
+				Conversation(c);
 			ScenarioData = Player.Prefab("PM2ScenarioData", go =>
 			{
 				go.AddComponent<PM2GameData>();
@@ -44,7 +52,7 @@ namespace Teldelin.Host
 					s._ScenarioGameDataPrefab = ScenarioData;
 				});
 				go.Add<PM2Library_InventoryItems>(l => l._ItemPrefabs.AddRange(Items.ById.Values));
-				go.AddComponent<PM2Library_Characters>();
+				go.Add<PM2Library_Characters>(l => Data.Characters(l._Characters));
 				go.Add<PM2Library_GameplayVars>(l => Data.GameplayVars(l._GameplayVars));
 				go.Add<PM2Library_Quests>(l => Data.Quests(l._Quests));
 				go.Add<PM2Library_Vignettes>(l => { Data.Vignettes(l._Vignettes); Items.LinkVignettes(l._Vignettes); });
@@ -113,6 +121,22 @@ namespace Teldelin.Host
 				Bind(Control<dfCheckbox>(main, "chkHistoryNext"), "CheckChanged", logic, "OnHistoryNextClick");
 				BindText(Label(main, "lblOutput"), logic, "_ConsoleOutput");
 				ActionButton(main, "btnClose", "#gui@Close#", EAction.PopTop);
+			});
+			Convo = Screen<KarGuiScreenLogicConvo>("guiKarConvo", (go, logic) =>
+			{
+				logic._ShouldPauseGame = false;
+				Label(go, "guiconvo_thread");
+				GameObject panel = Panel(go, "guiconvo_responsepanel").gameObject;
+				for (int i = 0; i < 6; i++)
+					Button(panel, "guiconvo_response" + i, "", logic, "PickResponse");
+				Label(go, "lblSuspicionIncreased");
+			});
+			GuardIcons = Player.Prefab("GuardIcons", go =>
+			{
+				go.AddComponent<Canvas>();
+				foreach (string n in new[] { "SpottingIcon", "ChaseIcon", "InvestigatingIcon", "BribedIcon" })
+					Obj(n, go).AddComponent<UnityEngine.UI.Image>();
+				go.AddComponent<PM2CharIconManager>();
 			});
 			Eula = Screen<KarGuiScreenLogicGenericMenu>("guiKarEula", (go, logic) =>
 			{

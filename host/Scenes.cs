@@ -75,7 +75,7 @@ namespace Teldelin.Host
 				l._GuiDevConsolePrefab = Prefabs.DevConsole;
 				l._PlayerInteractDistance = 2.5f;
 			});
-			go.AddComponent<PM2ConvoSystem>();
+			go.Add<PM2ConvoSystem>(c => c._GuiConvoPrefab = Prefabs.Convo);
 			go.AddComponent<KarQuestSystem>();
 			go.AddComponent<PM2.Illicit.IllicitManager>();
 			go.AddComponent<KarTutorialManager>();
@@ -158,6 +158,28 @@ namespace Teldelin.Host
 			area.Add<PM2AreaTriggerGameVarSetter>(t => { t._GameVarName = "Level.EngyS.VisitedBoilerRoom"; t._ValueToSet = "true"; });
 		}
 
+		// A character: its capsule, profile, walker, senses and animator; the brain is added by the caller.
+		static GameObject Character(string name, string charID, float x, float z, float yaw = 0)
+		{
+			GameObject go = Obj(name, null, x, 0, z);
+			go.transform.rotation = Quaternion.Euler(new Vector3(0, yaw, 0));
+			go.Add<CapsuleCollider>(c => { c.center = new Vector3(0, 0.9f, 0); c.height = 1.8f; c.radius = 0.3f; });
+			Obj("character_mesh", go).AddComponent<Animator>();
+			go.Add<PM2.Char.PM2CharProfile>(p => p._CharID = charID);
+			go.AddComponent<PM2.Char.PM2CharWalker>();
+			go.AddComponent<PM2.Char.PM2CharPlayerSpotter>();
+			go.AddComponent<PM2.Char.PM2CharPlayerListener>();
+			return go;
+		}
+
+		static GameObject Node(string name, GameObject parent, float x, float z, float yaw = 0)
+		{
+			GameObject n = Obj(name, parent, x, 0, z);
+			n.transform.rotation = Quaternion.Euler(new Vector3(0, yaw, 0));
+			n.Add<PM2.AI.PM2AINode>(a => { a._WaitTimeMin = 1; a._WaitTimeMax = 2; });
+			return n;
+		}
+
 		static void DeckA()
 		{
 			Bootstrap();
@@ -175,6 +197,29 @@ namespace Teldelin.Host
 			reader.AddComponent<StoreInformation>();
 			reader.Add<KarInteractablePunchcardReaderLogic>(r => { r._ReqPunchcardID = "item_punchcard0"; r._GearboxToActivate = gearbox; });
 			Items.Place("item_punchcard0", 5, 1, -8);
+			// the bar: the barman keeps to his counter, Borovik strolls the lounge
+			Items.Place("item_booze_lyska", -2.5f, 1, 4.6f);
+			Character("char_barman", "barman", -4, 6, 180).Add<PM2.AI.PM2AIBrainNPC>(b => b._ShouldWander = false);
+			GameObject lounge = Obj("nodes_lounge");
+			Node("node_lounge0", lounge, -10, 4); Node("node_lounge1", lounge, -12, 8, 90); Node("node_lounge2", lounge, -9, 10, 180);
+			Character("char_borovik", "borovik", -10, 4).Add<PM2.AI.PM2AIBrainNPC>(b => b._WanderAINodeGroup = lounge);
+			// the crew quarters: no passengers allowed, a guard walking up and down
+			GameObject zone = Obj("zone_crewquarters", null, 10, 1, 12);
+			zone.layer = LayerMask.NameToLayer("Ignore Raycast");
+			Box(zone, 6, 3, 10, true);
+			zone.AddComponent<PM2.Illicit.PM2AreaTriggerTrespassZone>();
+			GameObject patrol = Obj("nodes_guard");
+			GameObject p0 = Node("node_patrol0", patrol, 10, 8, 0), p1 = Node("node_patrol1", patrol, 10, 16, 180);
+			p0.GetComponent<PM2.AI.PM2AINode>()._NextNode = p1;
+			p1.GetComponent<PM2.AI.PM2AINode>()._NextNode = p0;
+			Character("guard_crewquarters", "guard", 10, 8).Add<PM2.AI.PM2AIBrainGuard>(g =>
+			{
+				g._PatrolStartNode = p0;
+				g._ConvoWhenCaughtPlayer = Prefabs.Conversations["guard"];
+				g._IconsPrefabs = Prefabs.GuardIcons;
+				g._IgnorePlayerWithBadge = Items.ById["item_talkgizmo0"];
+			});
+			Waypoint("wp_guard_release", -2, 0.9f, -2);
 		}
 	}
 }

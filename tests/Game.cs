@@ -54,6 +54,9 @@ namespace Teldelin.Tests
 			return sOut.ToString().Substring(mark);
 		}
 
+		// The screen shows the text (the screen is in the failure message).
+		public static void Showing(string text) { string s = Shown(); Xunit.Assert.True(s.Contains(text), s); }
+
 		public static GameObject Obj(string name) { return GameObject.Find(name); }
 		public static T Get<T>(string name) { return GameObject.Find(name).GetComponent<T>(); }
 

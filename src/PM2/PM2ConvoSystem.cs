@@ -37,12 +37,12 @@ namespace PM2
 			CNodeThread first = inConvo.GetEntryThread(inEntryPoint);
 			if (first == null)
 			{
-				Log.Error("PM2ConvoSystem: conversation [" + inConvo.GetFileName() + "] has no entry point " + (inEntryPoint ?? KConversation.sDefaultEntry));
+				Log.Error("PM2ConvoSystem: conversation [" + inConvo.GetFileName() + "] has no entry point " + (string.IsNullOrEmpty(inEntryPoint) ? KConversation.sDefaultEntry : inEntryPoint));
 				return;
 			}
 			_Convo = inConvo;
 			_Speaker = inSpeaker;
-			Log.Msg("PM2ConvoSystem: " + (inSpeaker ? inSpeaker.name : "nobody") + " talks (" + inConvo.GetFileName() + ", " + (inEntryPoint ?? KConversation.sDefaultEntry) + ")");
+			Log.Msg("PM2ConvoSystem: " + (inSpeaker ? inSpeaker.name : "nobody") + " talks (" + inConvo.GetFileName() + ", " + (string.IsNullOrEmpty(inEntryPoint) ? KConversation.sDefaultEntry : inEntryPoint) + ")");
 			PM2AIBrainNPC brain = inSpeaker ? inSpeaker.GetComponent<PM2AIBrainNPC>() : null;
 			if (brain)
 				brain.HandleConversationBeginning(PM2SceneLogicMain.GetPlayerGO());
@@ -100,7 +100,7 @@ namespace PM2
 				CNodeResponse r = _Convo.GetResponse(id);
 				if (r == null)
 					Log.Error("PM2ConvoSystem: conversation [" + _Convo.GetFileName() + "] has no response " + id);
-				else if (string.IsNullOrEmpty(r._Condition) || RunScript(r._Condition))
+				else if (string.IsNullOrEmpty(r._Condition) || IsConditionTrue(r._Condition))
 					shown.Add(r);
 			}
 			_Responses = shown;
@@ -108,10 +108,18 @@ namespace PM2
 				EndConvo();
 		}
 
-		protected bool RunScript(string inScript)
+		protected void RunScript(string inScript)
 		{
 			KScriptEvaluator.CParamList vals;
-			return PM2GameController.GetScripty().Evaluate("convo", inScript, out vals, false);
+			PM2GameController.GetScripty().Evaluate("convo", inScript, out vals, false);
+		}
+
+		// A condition holds when the script's first returned value is "true" or "1".
+		protected bool IsConditionTrue(string inScript)
+		{
+			KScriptEvaluator.CParamList vals;
+			PM2GameController.GetScripty().Evaluate("convo", inScript, out vals, false);
+			return vals.Count > 0 && (vals[0].ToLower() == "true" || vals[0] == "1");
 		}
 	}
 }

@@ -1004,15 +1004,15 @@ namespace PM2
 		{
 			// Later story stages are checked first and the first match wins; a failed stage counts
 			// as well. Example: with 10_50 and 20_20 done but not 20_50, the cost is 9.
-			if( _QuestManager.IsQuestStageCompletedOrFailed( "MainPlot", "20_50_TheMeeting" ) )
+			if( GetQuestManager().IsQuestStageCompletedOrFailed( "MainPlot", "20_50_TheMeeting" ) )
 			{
 				return 12;
 			}
-			if( _QuestManager.IsQuestStageCompletedOrFailed( "MainPlot", "20_20_QuarterMaster" ) )
+			if( GetQuestManager().IsQuestStageCompletedOrFailed( "MainPlot", "20_20_QuarterMaster" ) )
 			{
 				return 9;
 			}
-			if( _QuestManager.IsQuestStageCompletedOrFailed( "MainPlot", "10_50_MeetBoyel" ) )
+			if( GetQuestManager().IsQuestStageCompletedOrFailed( "MainPlot", "10_50_MeetBoyel" ) )
 			{
 				return 6;
 			}
@@ -1251,7 +1251,7 @@ namespace PM2
 				CPlayerNotification notif = _PlayerNotifications[ i ];
 
 				// hack to keep conversations from cutting each otuher off: if we are convoing, remove this notification's time remaining so it won't 1. start auto fading out 2. goet removed from our list
-				if( _ConvoManager.IsConversing() )
+				if( GetConvoManager().IsConversing() )
 				{
 					// Resetting the start time is what keeps the notification in the list.
 					notif._TimeAdded = GetGameTime();

@@ -121,7 +121,8 @@ namespace UnityEngine
             GameObject target = World.Live().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
             GameObject cam = GameObject.FindGameObjectWithTag("MainCamera");
             if (target == null || cam == null) { Console.WriteLine("lookat: no " + (target == null ? "object " + name : "main camera")); return; }
-            Vector3 pos = target.transform.position;
+            Collider col = target.GetComponent<Collider>();
+            Vector3 pos = col != null ? col.bounds.center : target.transform.position;
             cam.transform.rotation = Quaternion.LookRotation(pos - cam.transform.position);
             // the view controller above the camera, if any, turns the view the same way
             for (Transform t = cam.transform; t != null; t = t.parent) t.gameObject.SendMessage("LookAt", pos, SendMessageOptions.DontRequireReceiver);

@@ -133,6 +133,9 @@ namespace PM2.AI
 		{
 			if ( PM2SceneLogicMain.GetIllicit().IsPlayerInTrespassingZone() == true )
 			{
+				PM2SceneLogicMain.GetIllicit().HandlePlayerSpottedTrespassing(
+					PM2SceneLogicMain.GetIllicit().PlayerTrespassingZone,
+					this.gameObject );
 			}
 		}
 

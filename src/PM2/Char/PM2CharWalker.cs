@@ -37,7 +37,7 @@ namespace PM2.Char
 
 		public bool HasReachedDestination()
 		{
-			return !_HasDestination || FlatDistance(transform.position, _Destination) <= _StoppingDistance;
+			return _HasDestination && FlatDistance(transform.position, _Destination) <= _StoppingDistance;
 		}
 
 		public bool IsWalking()

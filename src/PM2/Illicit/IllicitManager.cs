@@ -69,7 +69,8 @@ namespace PM2.Illicit
 		protected void Confront(GameObject inSpotter, int inSuspicion, string inEntryPoint, string inWhat)
 		{
 			PM2CharProfile profile = inSpotter ? inSpotter.GetComponent<PM2CharProfile>() : null;
-			if (profile == null || !profile.CanSpotIllicitActions() || profile._HasSpottedPlayerDoingIllicit)
+			PM2CharPlayerSpotter eyes = inSpotter ? inSpotter.GetComponent<PM2CharPlayerSpotter>() : null;
+			if (profile == null || !profile.CanSpotIllicitActions() || profile._HasSpottedPlayerDoingIllicit || (eyes && !eyes.CanSeePlayer()))
 				return;
 			profile._HasSpottedPlayerDoingIllicit = true;
 			Log.Msg("Illicit: " + inSpotter.name + " saw the player " + inWhat);
