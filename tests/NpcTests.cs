@@ -15,11 +15,22 @@ namespace Teldelin.Tests
 		static PM2AIBrainGuard Guard { get { return Game.Get<PM2AIBrainGuard>("guard_crewquarters"); } }
 		static PM2.Illicit.IllicitManager Illicit { get { return PM2SceneLogicMain.GetIllicit(); } }
 
-		// The player stands on the guard's way, some metres ahead of it, once it walks straight.
+		// The player stands on the guard's way, some metres ahead of it, once it has set off from a patrol node.
+		static bool SetOff()
+		{
+			Transform g = Guard.transform;
+			return Guard.GetCurrentState() is CGuardPatrol && Guard._myCharWalker.IsWalking() && Mathf.Abs(g.forward.z) > 0.999f && (g.forward.z > 0 ? g.position.z < 10 : g.position.z > 14);
+		}
+
+		static void WaitGuardSetOff()
+		{
+			for (int i = 0; i < 900 && !SetOff(); i++)
+				Player.Frame();
+		}
+
 		static void StandBeforeGuard(float metres)
 		{
-			for (int i = 0; i < 300 && !(Guard._myCharWalker.IsWalking() && Mathf.Abs(Guard.transform.forward.z) > 0.999f); i++)
-				Player.Frame();
+			WaitGuardSetOff();
 			Game.StandAt(Guard.transform.position.x, Guard.transform.position.z + metres * Mathf.Sign(Guard.transform.forward.z));
 		}
 
@@ -80,8 +91,8 @@ namespace Teldelin.Tests
 			Game.Do("wait 3");
 			Assert.NotEqual(start, Guard.transform.position);
 			Assert.IsType<CGuardPatrol>(Guard.GetCurrentState());
-			StandBeforeGuard(6);
-			Game.Do("wait 2.5");
+			StandBeforeGuard(3);
+			Game.Do("wait 2");
 			Assert.Equal(1, PM2GameController.GetScenarioData()._GuardChaseCount);
 		}
 
@@ -122,14 +133,14 @@ namespace Teldelin.Tests
 			StandBeforeGuard(6);
 			Game.Do("wait 2.5");
 			Assert.IsNotType<CGuardChase>(Guard.GetCurrentState());
+			Game.StandAt(25, -20);
 			Game.Inventory.DestroyItem(Game.Inventory.GetItemOfID("item_talkgizmo0"));
-			Game.StandAt(-2, -2);
 			Game.Do("wait 1");
 			// seen only briefly: no chase yet
 			StandBeforeGuard(6);
 			Game.Do("wait 0.3");
 			Assert.IsNotType<CGuardChase>(Guard.GetCurrentState());
-			Game.StandAt(-2, -2);
+			Game.StandAt(25, -20);
 			Game.Do("wait 1");
 			// very close: at once
 			Assert.Equal(0, PM2GameController.GetScenarioData()._GuardChaseCount);
@@ -145,8 +156,9 @@ namespace Teldelin.Tests
 			Game.StandAt(-4, 3.5f);
 			Game.Interact("item_booze_lyska");
 			Assert.Equal(20, Illicit.GetPlayerSuspicionLevel());
-			StandBeforeGuard(-2);
-			Game.Do("wait 0.3");
+			WaitGuardSetOff();
+			float ahead = Mathf.Sign(Guard.transform.forward.z);
+			Game.StandAt(10, Mathf.Clamp(Guard.transform.position.z - 1.5f * ahead, 7.5f, 16.5f));
 			Assert.True(Illicit.IsPlayerInTrespassingZone());
 			Game.StandAt(10, Guard.transform.position.z + 2.5f * Mathf.Sign(Guard.transform.forward.z));
 			Game.Do("wait 0.3");
