@@ -19,6 +19,7 @@ namespace Teldelin.Host
 	public static class Prefabs
 	{
 		public static GameObject GameController, Scenario, ScenarioData, PlayerAvatar;
+		public static GameObject Options, Credits, CreditsStatic, Achievements, BugReport, TopNav;
 		public static GameObject MainMenu, Eula, Hud, PauseMenu, SaveDialog, SaveLoad, Inventory, PlayerName, DevConsole, Convo, GuardIcons;
 		public static Dictionary<string, K.Convo.KConversation> Conversations = new Dictionary<string, K.Convo.KConversation>();
 
@@ -84,7 +85,7 @@ namespace Teldelin.Host
 			});
 			SaveLoad = Screen<KarGuiScreenLogicSaveLoad>("guiKarSaveLoad", (go, logic) =>
 			{
-				Control<dfListbox>(go, "SaveGameListbox");
+				Control<dfListbox>(go, "SaveGameListbox").gameObject.Add<KarGuiScrollWithController>(c => c._ChangeIndexInstead = true);
 				Button(go, "btnSave", "#gui@SaveNew#");
 				Button(go, "btnLoad", "#gui@MenuLoad#");
 				Button(go, "btnErase", "#gui@Erase#");
@@ -138,6 +139,66 @@ namespace Teldelin.Host
 					Obj(n, go).AddComponent<UnityEngine.UI.Image>();
 				go.AddComponent<PM2CharIconManager>();
 			});
+			Options = Screen<KarGuiScreenOptions>("guiKarOptions", (go, logic) =>
+			{
+				Label(go, "lblTitle", "#gui@MenuOptions#");
+				dfSlider music = Control<dfSlider>(go, "sldMusicVolume", sl => { sl.MinValue = 0; sl.MaxValue = 100; });
+				Label(music.gameObject, "Value");
+				music.gameObject.Add<KarGuiConfigControl>(c => { c._VarName = "AUDIO.MusicVolume"; c._VarDefaultValue = "1"; c._VarType = KarGuiConfigControl.EType.Float; c._VarMin = 0; c._VarMax = 1; c._DisplayAs = KarGuiConfigControl.EDisplayValueType.Percent; });
+				Control<dfCheckbox>(go, "chkQuestNotifications").gameObject.Add<KarGuiConfigControl>(c => { c._VarName = "GAME.ShowQuestUpdateNotifications"; c._VarDefaultValue = "true"; c._VarType = KarGuiConfigControl.EType.Bool; });
+				Control<dfTextbox>(go, "txtBugReportURL").gameObject.Add<KarGuiConfigControl>(c => { c._VarName = "DEBUG.BugReportURL"; c._VarType = KarGuiConfigControl.EType.String; });
+				Control<dfDropdown>(go, "_dropdownLanguage");
+				Button(go, "btnControls", "#gui@Controls#");
+				ActionButton(go, "btnBack", "#gui@Back#", EAction.PopTop);
+			});
+			Credits = Screen<KarGuiScreenLogicCredits>("guiKarCredits", (go, logic) =>
+			{
+				logic._ScrollSpeed = 60;
+				dfScrollPanel panel = Control<dfScrollPanel>(go, "CreditsScrollPanel", p => p.Size = new Vector2(600, 300));
+				Control<dfRichTextLabel>(panel.gameObject, "lblCredits", l => { l.AutoHeight = true; l.FontSize = 20; l.Width = 600; });
+				Button(go, "btnClose", "#gui@Close#");
+			});
+			CreditsStatic = Screen<KarGuiScreenLogicGenericMenu>("guiKarCreditsStatic", (go, logic) =>
+			{
+				go.AddComponent<KarCreditsLocalizer>();
+				Label(go, "Title");
+				Label(go, "Lead");
+				Label(go, "lblTeam", "##credits_thanks");
+				Label(go, "_lblVersion", "0.7");
+				Button(go, "btnCloseMe", "#gui@Close#", logic, "OnCloseMeClick");
+			});
+			Achievements = Screen<KarGuiScreenLogicAchievements>("guiKarAchievements", (go, logic) =>
+			{
+				GameObject list = Control<dfScrollPanel>(go, "pnlAchievements").gameObject;
+				GameObject row = Control<dfPanel>(list, "pnlAchievementTemplate", p => p.Height = 50).gameObject;
+				Label(row, "AchievementTitle");
+				Label(row, "AchievementDescription");
+				Control<dfTextureSprite>(row, "AchievementIcon");
+				Control<dfControl>(row, "AchievementProgress", c => c.Width = 200);
+				Button(go, "btnSave", "Save");
+				Button(go, "btnClear", "Clear");
+				Button(go, "btnLoad", "Load");
+				ActionButton(go, "btnBack", "#gui@Back#", EAction.PopTop);
+			});
+			BugReport = Screen<KarGuiScreenLogicBugReport>("guiKarBugReport", (go, logic) =>
+			{
+				GameObject main = Panel(go, "pnlMain").gameObject;
+				Obj("utxtSubject", main).AddComponent<dfMultiTextBox>();
+				Obj("utxtDescription", main).AddComponent<dfMultiTextBox>();
+				Button(main, "btnSend", "#gui@Send#");
+				GameObject status = Panel(go, "pnlSendStatus").gameObject;
+				Label(status, "lblSendStatus");
+				ActionButton(go, "btnSendCancel", "#gui@Cancel#", EAction.PopTop);
+			});
+			TopNav = Player.Prefab("pnlTopNav", go =>
+			{
+				go.AddComponent<dfPanel>();
+				ActionButton(go, "btnNavOptions", "#gui@MenuOptions#", EAction.PopAndPush, Options);
+				ActionButton(go, "btnNavAchievements", "#gui@MenuAchievements#", EAction.PopAndPush, Achievements);
+				ActionButton(go, "btnNavBugReport", "#gui@BugReport#", EAction.PopAndPush, BugReport);
+			});
+			foreach (var pair in new[] { (Options, "btnNavOptions"), (Achievements, "btnNavAchievements"), (BugReport, "btnNavBugReport") })
+				pair.Item1.Add<KarGuiTopNavAdder>(t => { t._MenuPrefab = TopNav; t._CurrentButtonName = pair.Item2; });
 			Eula = Screen<KarGuiScreenLogicGenericMenu>("guiKarEula", (go, logic) =>
 			{
 				Label(go, "lblEulaTitle", "#gui@EulaTitle#");
@@ -152,9 +213,10 @@ namespace Teldelin.Host
 				Label(go, "_lblVersion");
 				Button(go, "btnStart", "#gui@MenuStart#", logic, "OnStartClick");
 				Button(go, "btnLoad", "#gui@MenuLoad#");
-				ActionButton(go, "btnOptions", "#gui@MenuOptions#", EAction.LogMsg, null, "Options");
-				ActionButton(go, "btnCredits", "#gui@MenuCredits#", EAction.LogMsg, null, "Credits");
-				ActionButton(go, "btnAchievements", "#gui@MenuAchievements#", EAction.LogMsg, null, "Achievements");
+				ActionButton(go, "btnOptions", "#gui@MenuOptions#", EAction.PushScreen, Options);
+				ActionButton(go, "btnCredits", "#gui@MenuCredits#", EAction.PushScreen, Credits);
+				ActionButton(go, "btnAchievements", "#gui@MenuAchievements#", EAction.PushScreen, Achievements);
+				ActionButton(go, "btnAbout", "#gui@About#", EAction.PushScreen, CreditsStatic);
 				Button(go, "btnExit", "#gui@MenuExit#", logic, "OnExitClick");
 				Panel(go, "courtain_left");
 				Panel(go, "courtain_right").RelativePosition = new Vector3(640, 0, 0);
@@ -191,7 +253,9 @@ namespace Teldelin.Host
 				Button(main, "btnResume", "#gui@PauseResume#", logic, "ClickResume");
 				ActionButton(main, "btnSave", "#gui@PauseSave#", EAction.PushScreen, SaveDialog);
 				ActionButton(main, "btnLoad", "#gui@MenuLoad#", EAction.PushScreen, SaveLoad);
-				ActionButton(main, "btnAchievements", "#gui@MenuAchievements#", EAction.LogMsg, null, "Achievements");
+				ActionButton(main, "btnOptions", "#gui@MenuOptions#", EAction.PushScreen, Options);
+				ActionButton(main, "btnAchievements", "#gui@MenuAchievements#", EAction.PushScreen, Achievements);
+				ActionButton(main, "btnBugReport", "#gui@BugReport#", EAction.PushScreen, BugReport);
 				Button(main, "btnQuit", "#gui@PauseQuit#", logic, "ClickQuit");
 				GameObject confirm = Panel(go, "pnlQuitConfirm").gameObject;
 				Label(confirm, "lblQuitConfirm", "#gui@PauseQuitConfirm#");

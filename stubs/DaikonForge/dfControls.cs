@@ -104,9 +104,16 @@ public class dfLabel : dfControl
 
 public class dfRichTextLabel : dfControl
 {
-    public string Text = "";
+    [SerializeField] string _text = "";
     public int FontSize = 16;
-    internal override string ShownText { get { return Text; } }
+    // grows with its lines when set
+    public bool AutoHeight;
+    public string Text
+    {
+        get { return _text; }
+        set { _text = value ?? ""; if (AutoHeight) Height = (_text.Split('\n').Length) * FontSize; }
+    }
+    internal override string ShownText { get { return _text; } }
 }
 
 public class dfPanel : dfControl { public Color32 BackgroundColor; }

@@ -64,12 +64,19 @@ public static class dfInput
         c.RaiseClick();
     }
 
+    // Into a text box (then submitted), a slider (a number) or a multi-line box.
     public static void Type(string arg)
     {
         int sp = arg.IndexOf(' ');
-        dfTextbox box = Named<dfTextbox>(sp < 0 ? arg : arg.Substring(0, sp));
+        string name = sp < 0 ? arg : arg.Substring(0, sp), text = sp < 0 ? "" : arg.Substring(sp + 1);
+        dfMultiTextBox multi = UnityEngine.Object.FindObjectsOfType<dfMultiTextBox>().FirstOrDefault(m => m.name == name);
+        if (multi != null) { multi.text = text; return; }
+        dfSlider slider = Shown().OfType<dfSlider>().FirstOrDefault(x => x.name == name);
+        float number;
+        if (slider != null && float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number)) { slider.Value = number; return; }
+        dfTextbox box = Named<dfTextbox>(name);
         if (box == null) return;
-        box.Text = sp < 0 ? "" : arg.Substring(sp + 1);
+        box.Text = text;
         box.Focus();
         Player.Frame();
         box.Submit();

@@ -153,6 +153,9 @@ namespace UnityEngine
     public class WWW
     {
         static readonly HttpClient sClient = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+        static int sPending;
+        // Requests still on their way; the player keeps to real time while there are any.
+        internal static int Pending { get { return sPending; } }
         volatile bool _done;
         public string error { get; private set; }
         public string text { get; private set; } = "";
@@ -160,6 +163,7 @@ namespace UnityEngine
 
         public WWW(string url, WWWForm form)
         {
+            System.Threading.Interlocked.Increment(ref sPending);
             System.Threading.Tasks.Task.Run(async () =>
             {
                 try
@@ -170,6 +174,7 @@ namespace UnityEngine
                 }
                 catch (Exception e) { error = e.Message; }
                 _done = true;
+                System.Threading.Interlocked.Decrement(ref sPending);
             });
         }
     }

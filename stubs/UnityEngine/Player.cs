@@ -65,6 +65,7 @@ namespace UnityEngine
 
         public static void Frame()
         {
+            if (WWW.Pending > 0) System.Threading.Thread.Sleep((int)(Time.FrameStep * 1000));
             FrameCount++;
             Input.BeginFrame();
             Time.time += Time.deltaTime;

@@ -17,6 +17,14 @@ public class cInput : MonoBehaviour
 
     public static void Init() { }
 
+    // The key binding window: here it lists each action with its keys.
+    public static void ShowMenu(bool show)
+    {
+        if (!show) return;
+        Debug.Log("cInput key bindings:");
+        foreach (Binding b in sKeys) Debug.Log("  " + b.Action + ": " + b.Primary + " / " + b.Secondary);
+    }
+
     public static void SetKey(string action, string primary) { SetKey(action, primary, "None"); }
     public static void SetKey(string action, string primary, string secondary)
     {

@@ -13,7 +13,6 @@ namespace K.Gui
 		/// </summary>
 		public dfFontBase _DefaultFontDF;
 		public AudioClip _SfxClick;
-		public GameObject _KeyConfigScreenPrefab;
 
 		protected List<KGuiScreenLogic> _Screens = new List<KGuiScreenLogic>();
 		protected List<KGuiScreenLogic> _KeepOnPop = new List<KGuiScreenLogic>();
@@ -145,14 +144,10 @@ namespace K.Gui
 				top.UpdateGuiScreen();
 		}
 
+		// cInput's own key binding window.
 		public void ShowKeyConfigScreen()
 		{
-			if (_KeyConfigScreenPrefab == null)
-			{
-				Log.Warn("KGuiManager: no key configuration screen set");
-				return;
-			}
-			PushScreenPrefab(_KeyConfigScreenPrefab);
+			cInput.ShowMenu(true);
 		}
 
 		/// <summary>
