@@ -39,15 +39,18 @@ namespace Teldelin.Host
 				"Char.Teldelin.PCargoIsDepression", "false", "Char.Teldelin.PCargoIsHatePlayer", "false", "Char.Teldelin.PCargoIsStalker", "false");
 		}
 	
-		// ---- quests: "id" [stages: "id" [tasks: "id" or "id|show condition|complete condition"]] ----
+		// ---- quests. A task: "id", or "id|show condition|complete condition|flags|clue condition" where the
+		// flags hold A (completing it advances the stage) and N (it adds the next task); a task with a show
+		// condition starts inactive. Titles are tags of the "quests" category.
 
 		static CTask T(string spec)
 		{
 			string[] p = spec.Split('|');
 			CTask t = new CTask { _ID = p[0], _Title = p[0], _Description = p[0], _InitialState = EState.Active };
-			if (p.Length > 1) t._ShowCondition._Condition = p[1];
+			if (p.Length > 1 && p[1] != "") { t._ShowCondition._Condition = p[1]; t._InitialState = EState.Inactive; }
 			if (p.Length > 2) t._CompleteCondition._Condition = p[2];
-			if (p.Length > 3) { t._OnCompleteAdvanceStage = true; }
+			if (p.Length > 3) { t._OnCompleteAdvanceStage = p[3].Contains("A"); t._OnCompleteAddNextTask = p[3].Contains("N"); }
+			if (p.Length > 4) { t._LocationClue = p[0] + "_locationclue"; t._LocClueRevealCondition._Condition = p[4]; }
 			return t;
 		}
 
@@ -68,28 +71,30 @@ namespace Teldelin.Host
 		public static void Quests(List<CQuest> quests)
 		{
 			quests.Add(Q("TheOpening", EState.Active,
-				S("0", "TalkToRadio"), S("1", "PickUpTicket"), S("2", "GoToUpperDeck")));
+				S("0", "TalkToRadio"), S("1", "PickUpTicket||GV_IFTRUE Level.EngyS.PickedUpTicket|A"), S("2", "GoToUpperDeck")));
 			quests.Add(Q("MainPlot", EState.Inactive,
 				S("10_10_ReportToRadio", "ReportToRadio"), S("10_20_GoToCrewDeck", "GoToCrewDeck"),
 				S("10_30_ExploreCrewDeck", "ExploreCrewDeck"), S("10_40_GoToDeckB", "GoToDeckB"),
-				S("10_50_MeetBoyel", "MeetBoyel"), S("10_60_MetAllReport", "Report"),
+				S("10_50_MeetBoyel", "MeetBoyel||PLAYER_MET boyel|A"), S("10_60_MetAllReport", "Report"),
 				S("20_10_TheStowaway", "FindStowaway"), S("20_20_QuarterMaster", "TalkToQuarterMaster"),
 				S("20_30_RemeetSuspects", "MeetBorovik", "MeetBoyel", "MeetPogromski", "MeetTeldelin"),
 				S("20_40_ReportBack", "ReportBack"), S("20_50_TheMeeting", "MeetQuarterMaster", "Exit"),
-				S("30_10_FindParachutes", "FindParachutes"), S("30_20_ReturnUpstairs", "ReturnUpstairs"),
+				S("30_10_FindParachutes", "FindParachutes||PLAYER_HAS_ITEM item_parachutes|A"), S("30_20_ReturnUpstairs", "ReturnUpstairs"),
 				S("30_50_OneMustLive", "GiveParachute", "MoveUp"), S("30_60_LeapOfFaith", "TheJump")));
 			quests.Add(Q("FixTheShip", EState.Inactive,
-				S("00_Consult_Teldelin", "FindThePunchcard"), S("10_FixingTheShip", "InsertPunchcard", "Activate")));
+				S("00_Consult_Teldelin", "FindThePunchcard||PLAYER_HAS_ITEM item_punchcard0|A"),
+				S("10_FixingTheShip", "InsertPunchcard||GV_IFTRUE Story.ShipFixWasAttempted|N", "Activate|QUEST_IS_TASK_DONE FixTheShip 10_FixingTheShip InsertPunchcard|GV_IFTRUE Quest.BorovikFavor.ActivatedAirPump")));
 			foreach (string who in new[] { "Borovik", "Boyel", "Pogromski" })
-				quests.Add(Q("Investigate" + who, EState.Inactive, S("0", "TalkTo", "CheckRoom", "FindPCargo")));
-			quests.Add(Q("InvestigateTeldelin", EState.Inactive, S("0", "TalkTo", "CheckRoom", "CheckHidingHole")));
-			quests.Add(Q("FavorBorovik", EState.Inactive, S("0", "DoTheFavor")));
+				quests.Add(Q("Investigate" + who, EState.Inactive, S("0", "TalkTo||PLAYER_MET " + who.ToLower(), "CheckRoom",
+					"FindPCargo||PLAYER_VIEWED_VIG " + (who == "Boyel" ? "vig_boyel_passport0" : "vig_pcargo_" + who.ToLower() + "_thecargo") + "||PLAYER_MET " + who.ToLower())));
+			quests.Add(Q("InvestigateTeldelin", EState.Inactive, S("0", "TalkTo||PLAYER_MET teldelin", "CheckRoom", "CheckHidingHole")));
+			quests.Add(Q("FavorBorovik", EState.Inactive, S("0", "DoTheFavor||GV_IFTRUE Quest.BorovikFavor.ActivatedAirPump|A")));
 			quests.Add(Q("FreeThePrisoner", EState.Inactive, S("0", "FreeHim")));
 			quests.Add(Q("PrisonEscape", EState.Inactive, S("0", "Escape")));
-			quests.Add(Q("BoyelSmokes", EState.Inactive, S("0", "FindTheSmokes")));
-			quests.Add(Q("TheCamera", EState.Inactive, S("0", "FindTheCamera")));
+			quests.Add(Q("BoyelSmokes", EState.Inactive, S("0", "FindTheSmokes||GV_IFTRUE Char.Boyel.SmokedWithPlayer|A")));
+			quests.Add(Q("TheCamera", EState.Inactive, S("0", "FindTheCamera||PLAYER_HAS_ITEM item_camera0|A", "GiveItToTheBarman||GV_IFTRUE Char.Barman.WasGivenCamera|A")));
 		}
-	
+
 		// ---- achievements: id and goal; title and description tags "ACH_<id>" and "ACH_<id>_DESC" ----
 		public static void Achievements(CStrAchievementMap map)
 		{
@@ -114,7 +119,8 @@ namespace Teldelin.Host
 			}
 		}
 	
-		// ---- vignettes (documents, maps, clues): "id:category"; titles are tags of the vignettes category ----
+		// ---- vignettes (documents, maps, clues): "id:category"; a page with its title and text labels, named by
+		// their tags in the vignettes category; newspapers pause the game while read ----
 		public static void Vignettes(List<GameObject> list)
 		{
 			string[] ids = {
@@ -125,10 +131,23 @@ namespace Teldelin.Host
 			foreach (string spec in ids)
 			{
 				string[] p = spec.Split(':');
-				list.Add(Player.Prefab(p[0], go => go.Add<PM2VignetteObject>(v => { v._Title = p[0] + "_title"; v._Category = p[1]; })));
+				list.Add(Player.Prefab(p[0], go =>
+				{
+					go.AddComponent<dfPanel>();
+					Build.Label(go, p[0] + "_title");
+					Build.Label(go, p[0] + "_text");
+					go.Add<PM2VignetteObject>(v => { v._Title = p[0] + "_title"; v._Category = p[1]; v._ShouldPauseGame = p[1] == "newspaper"; });
+				}));
 			}
 		}
-	
+
+		// ---- tutorial tips shown at the start of the game ----
+		public static void IntroTips(List<KarTutorialManager.CTimedTutorialMessage> tips)
+		{
+			tips.Add(new KarTutorialManager.CTimedTutorialMessage { _MsgTag = "intro_move", _TimeToShow = 1, _Duration = 4 });
+			tips.Add(new KarTutorialManager.CTimedTutorialMessage { _MsgTag = "intro_interact", _TimeToShow = 6, _Duration = 4 });
+		}
+
 		// ---- characters: id, conversation, whether they report illicit acts; charvars start empty ----
 		public static void Characters(List<PM2CharacterAsset> chars)
 		{

@@ -19,6 +19,8 @@ namespace Teldelin.Host
 	public static class Prefabs
 	{
 		public static GameObject GameController, Scenario, ScenarioData, PlayerAvatar;
+		public static GameObject QuestLog, InvestigationLog, CluesLog, Maps, VignetteViewer;
+		public static List<GameObject> Vignettes = new List<GameObject>();
 		public static GameObject Options, Credits, CreditsStatic, Achievements, BugReport, TopNav;
 		public static GameObject MainMenu, Eula, Hud, PauseMenu, SaveDialog, SaveLoad, Inventory, PlayerName, DevConsole, Convo, GuardIcons;
 		public static Dictionary<string, K.Convo.KConversation> Conversations = new Dictionary<string, K.Convo.KConversation>();
@@ -34,6 +36,9 @@ namespace Teldelin.Host
 		public static void Make()
 		{
 			Items.Make();
+			Vignettes.Clear();
+			Data.Vignettes(Vignettes);
+			Items.LinkVignettes(Vignettes);
 			foreach (string c in new[] { "barman", "guard", "passenger" })
 				Conversation(c);
 			ScenarioData = Player.Prefab("PM2ScenarioData", go =>
@@ -56,7 +61,7 @@ namespace Teldelin.Host
 				go.Add<PM2Library_Characters>(l => Data.Characters(l._Characters));
 				go.Add<PM2Library_GameplayVars>(l => Data.GameplayVars(l._GameplayVars));
 				go.Add<PM2Library_Quests>(l => Data.Quests(l._Quests));
-				go.Add<PM2Library_Vignettes>(l => { Data.Vignettes(l._Vignettes); Items.LinkVignettes(l._Vignettes); });
+				go.Add<PM2Library_Vignettes>(l => l._Vignettes.AddRange(Vignettes));
 				go.AddComponent<PM2Library_MaterialSounds>();
 			});
 			PlayerAvatar = Player.Prefab("Player", go =>
@@ -138,6 +143,65 @@ namespace Teldelin.Host
 				foreach (string n in new[] { "SpottingIcon", "ChaseIcon", "InvestigatingIcon", "BribedIcon" })
 					Obj(n, go).AddComponent<UnityEngine.UI.Image>();
 				go.AddComponent<PM2CharIconManager>();
+			});
+			QuestLog = Screen<KarGuiScreenLogicQuestLog>("guiKarQuestLog", (go, logic) =>
+			{
+				Control<dfRichTextLabel>(go, "main_quest_info");
+				Control<dfRichTextLabel>(go, "quest_info");
+				Label(go, "lblGameTime");
+				Control<dfSprite>(go, "txtSuspicionGaugeArrow");
+				Button(go, "btnInventory", "#gui@Inventory#", logic, "OnInventoryClick");
+				ActionButton(go, "btnClose", "#gui@Close#", EAction.PopTop);
+			});
+			InvestigationLog = Screen<KarGuiScreenLogicInvestigationLog>("guiKarInvestigationLog", (go, logic) =>
+			{
+				foreach (string who in new[] { "Pogromski", "Teldelin", "Borovik", "Boyel" })
+				{
+					GameObject pnl = Panel(go, "pnl" + who).gameObject;
+					Label(pnl, "header");
+					Label(pnl, "quest_info");
+					Control<dfTextureSprite>(pnl, "portrait" + who);
+					GameObject vigs = Panel(pnl, "pnlVignettes").gameObject;
+					for (int i = 0; i < 3; i++)
+						Button(vigs, "item" + i, "", logic, "OnVignetteBtnClick");
+				}
+				logic._BorovikVignettes = Vignettes.FindAll(v => v.name.Contains("borovik"));
+				logic._BoyelVignettes = Vignettes.FindAll(v => v.name.Contains("boyel"));
+				logic._PogromskiVignettes = Vignettes.FindAll(v => v.name.Contains("pogromski"));
+				logic._TeldelinVignettes = Vignettes.FindAll(v => v.name.Contains("teldelin"));
+				logic._UnknownPortraitText = new Texture2D { name = "portrait_unknown" };
+				Button(go, "btnInventory", "#gui@Inventory#", logic, "OnInventoryClick");
+				ActionButton(go, "btnClose", "#gui@Close#", EAction.PopTop);
+			});
+			CluesLog = Screen<KarGuiScreenLogicCluesLog>("guiKarCluesLog", (go, logic) =>
+			{
+				foreach (string cat in new[] { "background", "newspaper", "clue" })
+				{
+					GameObject pnl = Panel(go, "pnl_" + cat).gameObject;
+					Control<dfButton>(pnl, "btnTemplate");
+					logic._PanelCategoryMapping.Add("pnl_" + cat, cat);
+				}
+				ActionButton(go, "btnClose", "#gui@Close#", EAction.PopTop);
+			});
+			Maps = Screen<KarGuiScreenLogicMaps>("guiKarMaps", (go, logic) =>
+			{
+				Panel(go, "pnlMap");
+				Label(Panel(go, "pnlUnknownMap").gameObject, "lblUnknownMap", "#gui@UnknownMap#");
+				foreach (string deck in new[] { "DeckA", "DeckB", "CrewDeck", "CargoDeck" })
+					Button(go, "btn" + deck, "#gui@Map" + deck + "#");
+				logic._MapDeckA = Vignettes.Find(v => v.name == "vig_map_decka");
+				logic._MapDeckB = Vignettes.Find(v => v.name == "vig_map_deckb");
+				logic._MapCrewDeck = Vignettes.Find(v => v.name == "vig_map_crew");
+				logic._MapCargoDeck = Vignettes.Find(v => v.name == "vig_map_cargo");
+				ActionButton(go, "btnClose", "#gui@Close#", EAction.PopTop);
+			});
+			VignetteViewer = Screen<KarGuiScreenLogicVignetteViewer>("guiKarVignetteViewer", (go, logic) =>
+			{
+				logic._ShouldPauseGame = false;
+				GameObject ind = Panel(go, "pnlCategoryIndicators").gameObject;
+				foreach (string cat in new[] { "map", "clue", "background", "newspaper" })
+					Panel(ind, cat);
+				Panel(go, "pnlFront");
 			});
 			Options = Screen<KarGuiScreenOptions>("guiKarOptions", (go, logic) =>
 			{

@@ -73,12 +73,17 @@ namespace Teldelin.Host
 				l._GuiPauseMenuPrefab = Prefabs.PauseMenu;
 				l._GuiInventoryPrefab = Prefabs.Inventory;
 				l._GuiDevConsolePrefab = Prefabs.DevConsole;
+				l._GuiQuestPrefab = Prefabs.QuestLog;
+				l._GuiInvestigationLogPrefab = Prefabs.InvestigationLog;
+				l._GuiCluesPrefab = Prefabs.CluesLog;
+				l._GuiMapsPrefab = Prefabs.Maps;
+				l._GuiVignetteViewerPrefab = Prefabs.VignetteViewer;
 				l._PlayerInteractDistance = 2.5f;
 			});
 			go.Add<PM2ConvoSystem>(c => c._GuiConvoPrefab = Prefabs.Convo);
 			go.AddComponent<KarQuestSystem>();
 			go.AddComponent<PM2.Illicit.IllicitManager>();
-			go.AddComponent<KarTutorialManager>();
+			go.Add<KarTutorialManager>(t => Data.IntroTips(t._IntroMsgs));
 			go.AddComponent<KarTremorManager>();
 			go.AddComponent<KarGeneralSceneScript>();
 			go.AddComponent<PM2ScreenFader>();
@@ -96,6 +101,22 @@ namespace Teldelin.Host
 		static void Floor(float sizeX, float sizeZ)
 		{
 			Box(Obj("Floor", null, 0, -0.5f, 0), sizeX, 1, sizeZ);
+		}
+
+		// The quest markers: quest, then scene, then "stage" or "stage.task" at its place.
+		static void QuestMarkers(params string[] markers)
+		{
+			GameObject root = Obj("QuestMarkers");
+			root.AddComponent<PM2.Quest.PM2QuestWaypointsManager>();
+			foreach (string m in markers)
+			{
+				string[] p = m.Split(':');
+				string[] path = p[0].Split('/');
+				Transform quest = root.transform.Find(path[0]) ?? Obj(path[0], root).transform;
+				Transform scene = quest.Find(path[1]) ?? Obj(path[1], quest.gameObject).transform;
+				string[] xz = p[1].Split(',');
+				Obj(path[2], scene.gameObject, float.Parse(xz[0]), 1, float.Parse(xz[1]));
+			}
 		}
 
 		// Around the spawn at 2 m, by bearing (0 = ahead), leaving the ways east, south and west free.
@@ -152,6 +173,12 @@ namespace Teldelin.Host
 			Items.Place("item_booze_lyska", 6, 1, 2);
 			Items.Place("item_battery0", 6, 1, 0);
 			Items.Place("item_battery0", 6, 1, -4);
+			Items.Place("item_newspaper0", -2, 1, -6);
+			GameObject tip = Obj("area_tutorial_crouch", null, 4, 1, 0);
+			tip.layer = LayerMask.NameToLayer("Ignore Raycast");
+			Box(tip, 4, 3, 4, true);
+			tip.Add<PM2.Tutorial.PM2AreaTriggerTutorialMessage>(t => { t._TutorialMsgTag = "tip_crouch"; t._ShowOnlyOnce = true; t._DisplayWhileInArea = false; t._DisplayDuration = 3; });
+			QuestMarkers("TheOpening/EngySmall/2.GoToUpperDeck:8,8", "MainPlot/DeckA/10_10_ReportToRadio.ReportToRadio:-5,5");
 			GameObject area = Obj("area_boilerroom", null, -6, 1, 0);
 			area.layer = LayerMask.NameToLayer("Ignore Raycast");
 			Box(area, 4, 3, 4, true);
@@ -220,6 +247,7 @@ namespace Teldelin.Host
 				g._IgnorePlayerWithBadge = Items.ById["item_talkgizmo0"];
 			});
 			Waypoint("wp_guard_release", -2, 0.9f, -2);
+			QuestMarkers("MainPlot/DeckA/10_10_ReportToRadio.ReportToRadio:-5,5", "FixTheShip/DeckA/00_Consult_Teldelin.FindThePunchcard:5,-8");
 		}
 	}
 }

@@ -276,7 +276,7 @@ namespace PM2.Quest
 
         public bool IsQuestInactive(string inQuestID)
         {
-            VerifyQuestStageTask("IsQuestActive", inQuestID);
+            VerifyQuestStageTask("IsQuestInactive", inQuestID);
 
             CQuest q = QuestLib().GetQuest(inQuestID);
             if (q != null)
@@ -471,7 +471,7 @@ namespace PM2.Quest
         /// </summary>
         public void SetQuestStageCompleted(string inQuestID, string inStageID)
         {
-            VerifyQuestStageTask("SetQuestTaskCompleted", inQuestID, inStageID);
+            VerifyQuestStageTask("SetQuestStageCompleted", inQuestID, inStageID);
 
             CQuest q = QuestLib().GetQuest(inQuestID);
             if (q != null)
@@ -628,7 +628,7 @@ namespace PM2.Quest
         /// </summary>
         public void SetQuestTaskLocClueUncovered(string inQuestID, string inStageID, string inTaskID, bool inVal)
         {
-            VerifyQuestStageTask("SetQuestTaskFailed", inQuestID, inStageID, inTaskID);
+            VerifyQuestStageTask("SetQuestTaskLocClueUncovered", inQuestID, inStageID, inTaskID);
 
             CQuest q = QuestLib().GetQuest(inQuestID);
             if (q != null)
