@@ -340,7 +340,7 @@ namespace Teldelin.Host
 				go.AddComponent<KarScriptEvaluator>();
 				go.AddComponent<PM2.Audio.PM2AudioController>();
 				go.Add<KarAchievementController>(a => Data.Achievements(a._Achievements));
-				go.AddComponent<KarWebstatsController>();
+				go.Add<KarWebstatsController>(w => w._MainPlotPoints.AddRange(new[] { "10_20_GoToCrewDeck", "10_40_GoToDeckB", "20_50_TheMeeting", "30_60_LeapOfFaith" }));
 				go.AddComponent<KUnityFPSCounter>();
 			});
 		}

@@ -178,6 +178,9 @@ namespace Teldelin.Host
 			tip.layer = LayerMask.NameToLayer("Ignore Raycast");
 			Box(tip, 4, 3, 4, true);
 			tip.Add<PM2.Tutorial.PM2AreaTriggerTutorialMessage>(t => { t._TutorialMsgTag = "tip_crouch"; t._ShowOnlyOnce = true; t._DisplayWhileInArea = false; t._DisplayDuration = 3; });
+			GameObject plaque = Obj("wallplaque_engineroom", null, -3, 2, 3);
+			Obj("text", plaque).Add<TextMesh>(t => t.text = "plaque_engineroom");
+			plaque.AddComponent<WallPlaqueController>();
 			QuestMarkers("TheOpening/EngySmall/2.GoToUpperDeck:8,8", "MainPlot/DeckA/10_10_ReportToRadio.ReportToRadio:-5,5");
 			GameObject area = Obj("area_boilerroom", null, -6, 1, 0);
 			area.layer = LayerMask.NameToLayer("Ignore Raycast");

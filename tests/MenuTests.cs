@@ -94,8 +94,8 @@ namespace Teldelin.Tests
 			Game.Do("click btnAchievements", "wait 0.3");
 			dfPanel[] rows = Object.FindObjectsOfType<dfPanel>().Where(p => p.name == "pnlAchievementTemplate(Clone)").ToArray();
 			Assert.Equal(PM2GameController.GetAchievements()._Achievements.Count, rows.Length);
-			dfPanel camera = rows.First(r => r.GetComponentInChildren<dfLabel>().Text.Contains("PickupCamera"));
-			dfPanel slippers = rows.First(r => r.GetComponentInChildren<dfLabel>().Text.Contains("PickupSlippers"));
+			dfPanel camera = rows.First(r => r.GetComponentInChildren<dfLabel>().Text == "Pickup Camera");
+			dfPanel slippers = rows.First(r => r.GetComponentInChildren<dfLabel>().Text == "Pickup Slippers");
 			Assert.Equal(127, slippers.BackgroundColor.r);
 			Assert.NotEqual(127, camera.BackgroundColor.r);
 		}

@@ -256,7 +256,7 @@ namespace Teldelin.Webstats
 						lCombinedState += "Completed";
 						break;
 					case EState.Failed:
-						lCombinedState += "Completed";
+						lCombinedState += "Failed";
 						break;
 					}
 					// The value is the state, ";" and the current stage ID, for example
