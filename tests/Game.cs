@@ -46,6 +46,15 @@ namespace Teldelin.Tests
 
 		public static string Log { get { return sOut.ToString(); } }
 
+		// The stats server on this machine, listening on the port; the setting points the game at it.
+		public static void StatsServerAt(int port, string setting, string path)
+		{
+			System.Threading.Thread server = new System.Threading.Thread(() => StatsServer.Main(new[] { port.ToString() })) { IsBackground = true };
+			server.Start();
+			System.Threading.Thread.Sleep(300);
+			Globals.sCfg.SetStr(setting, "http://127.0.0.1:" + port + path);
+		}
+
 		// What the screen shows now.
 		public static string Shown()
 		{

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Threading;
 using K;
 using PM2;
 using Teldelin.Gui;
@@ -104,10 +103,7 @@ namespace Teldelin.Tests
 		public void J77_BugReportPostsToTheServerAndShowsTheAnswer()
 		{
 			Game.NewGame();
-			Thread server = new Thread(() => StatsServer.Main(new[] { "18765" })) { IsBackground = true };
-			server.Start();
-			Thread.Sleep(300);
-			Globals.sCfg.SetStr("DEBUG.BugReportURL", "http://127.0.0.1:18765/bugreport");
+			Game.StatsServerAt(18765, "DEBUG.BugReportURL", "/bugreport");
 			Game.Do("key Escape", "wait 0.5", "click btnBugReport", "wait 0.3", "type utxtSubject Door stuck", "type utxtDescription It will not open.", "click btnSend", "wait 1");
 			Game.Showing("lblSendStatus: Feedback Sent Successfully!");
 			Assert.Contains("subject = Door stuck", Game.Log);

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Threading;
 using K;
 using PM2;
 using PM2.Achievements;
@@ -66,10 +65,7 @@ namespace Teldelin.Tests
 		public void J78_GameStateGoesToTheStatsServer()
 		{
 			Game.NewGame();
-			Thread server = new Thread(() => StatsServer.Main(new[] { "18767" })) { IsBackground = true };
-			server.Start();
-			Thread.Sleep(300);
-			Globals.sCfg.SetStr("WEBSTATS.URL", "http://127.0.0.1:18767/webstats");
+			Game.StatsServerAt(18767, "WEBSTATS.URL", "/webstats");
 			Game.Do("key BackQuote", "wait 0.3", "type txtCommand WS_SEND test 0 0 0 0 0", "wait 1");
 			Assert.Contains("Kar_Event = test", Game.Log);
 			Assert.Contains("WEBSTATS: Teldelin Request [TeldelinGameState] Sent Succesfully!", Game.Log);
