@@ -19,6 +19,7 @@ namespace Teldelin.Host
 	public static class Prefabs
 	{
 		public static GameObject GameController, Scenario, ScenarioData, PlayerAvatar;
+		public static Material MetalFloor = new Material { name = "metal_floor" };
 		public static GameObject QuestLog, InvestigationLog, CluesLog, Maps, VignetteViewer;
 		public static List<GameObject> Vignettes = new List<GameObject>();
 		public static GameObject Options, Credits, CreditsStatic, Achievements, BugReport, TopNav;
@@ -62,7 +63,13 @@ namespace Teldelin.Host
 				go.Add<PM2Library_GameplayVars>(l => Data.GameplayVars(l._GameplayVars));
 				go.Add<PM2Library_Quests>(l => Data.Quests(l._Quests));
 				go.Add<PM2Library_Vignettes>(l => l._Vignettes.AddRange(Vignettes));
-				go.AddComponent<PM2Library_MaterialSounds>();
+				go.Add<PM2Library_MaterialSounds>(l =>
+				{
+					l._Generic = new PM2Library_MaterialSounds.CEntry { _Name = "generic", _FootstepsSound = new AudioClip { name = "step_generic", length = 0.5f } };
+					PM2Library_MaterialSounds.CEntry metal = new PM2Library_MaterialSounds.CEntry { _Name = "metal", _FootstepsSound = new AudioClip { name = "step_metal", length = 0.5f }, _FallSound = new AudioClip { name = "fall_metal", length = 1 } };
+					metal._MaterialsToMatch.Add(MetalFloor);
+					l._Entries.Add(metal);
+				});
 			});
 			PlayerAvatar = Player.Prefab("Player", go =>
 			{
@@ -75,7 +82,7 @@ namespace Teldelin.Host
 				go.Add<PM2InventoryHandler>(h => h._StartingItemsPrefabs.Add(Items.ById["item_battery0"]));
 				go.AddComponent<PM2CharPlayerSpotterTracker>();
 				go.AddComponent<PM2.Player.PM2PlayerNoiseLevel>();
-				go.AddComponent<PM2.Player.PM2PlayerMovementSFX>();
+				go.Add<PM2.Player.PM2PlayerMovementSFX>(m => m._FootstepsSound = new AudioClip { name = "step_generic", length = 0.5f });
 				Obj("Camera", go, 0, 0.7f, 0).Tagged("MainCamera").AddComponent<Camera>();
 			});
 

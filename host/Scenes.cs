@@ -78,6 +78,7 @@ namespace Teldelin.Host
 				l._GuiCluesPrefab = Prefabs.CluesLog;
 				l._GuiMapsPrefab = Prefabs.Maps;
 				l._GuiVignetteViewerPrefab = Prefabs.VignetteViewer;
+				l._ObjectHilightShader = new Shader { name = "hilight" };
 				l._PlayerInteractDistance = 2.5f;
 			});
 			go.Add<PM2ConvoSystem>(c => c._GuiConvoPrefab = Prefabs.Convo);
@@ -98,9 +99,12 @@ namespace Teldelin.Host
 			return wp;
 		}
 
+		// A floor of metal plates, whose material picks the footstep sounds.
 		static void Floor(float sizeX, float sizeZ)
 		{
-			Box(Obj("Floor", null, 0, -0.5f, 0), sizeX, 1, sizeZ);
+			GameObject floor = Obj("Floor", null, 0, -0.5f, 0);
+			Box(floor, sizeX, 1, sizeZ);
+			floor.Add<MeshRenderer>(r => r.material = Prefabs.MetalFloor);
 		}
 
 		// The quest markers: quest, then scene, then "stage" or "stage.task" at its place.
@@ -126,11 +130,12 @@ namespace Teldelin.Host
 			return new Vector3(radius * (float)System.Math.Sin(r), y, radius * (float)System.Math.Cos(r));
 		}
 
+		// A solid thing with a blank material of its own.
 		static GameObject At(string name, Vector3 p, float sx = 0.5f, float sy = 0.5f, float sz = 0.5f)
 		{
 			GameObject go = Obj(name, null, p.x, p.y, p.z);
 			Box(go, sx, sy, sz);
-			go.AddComponent<MeshRenderer>();
+			go.Add<MeshRenderer>(r => r.material = new Material { name = name });
 			return go;
 		}
 
@@ -155,7 +160,9 @@ namespace Teldelin.Host
 			Items.Place("item_booze", Around(30).x, 1, Around(30).z);
 			At("loot_coins", Around(60), 0.3f, 0.2f, 0.3f).Add<KarInteractableLootLogic>(l => l._LootAmount = 5).gameObject.AddComponent<StoreInformation>();
 			Items.Place("item_battery0", Around(120).x, 1, Around(120).z);
-			Door("door_office", Around(150), true, "item_key_office");
+			GameObject officeMesh = Obj("door_office_mesh", Door("door_office", Around(150), true, "item_key_office").gameObject);
+			officeMesh.Add<MeshRenderer>(r => r.material = new Material { name = "door_office" });
+			officeMesh.AddComponent<PM2ObjectOutliner>();
 			Door("door_storage", Around(210), true);
 			PM2InteractableDoorLogic upper = Door("door_upperdeck", new Vector3(10, 1, 12), true, "", "none");
 			At("gearbox_engy", Around(240)).Add<KarInteractableGearboxLogic>(g =>
@@ -178,6 +185,12 @@ namespace Teldelin.Host
 			tip.layer = LayerMask.NameToLayer("Ignore Raycast");
 			Box(tip, 4, 3, 4, true);
 			tip.Add<PM2.Tutorial.PM2AreaTriggerTutorialMessage>(t => { t._TutorialMsgTag = "tip_crouch"; t._ShowOnlyOnce = true; t._DisplayWhileInArea = false; t._DisplayDuration = 3; });
+			GameObject hum = Obj("engine_hum", null, -8, 1, -8);
+			hum.Add<AudioSource>(a => { a.clip = new AudioClip { name = "amb_engine_hum", length = 30 }; a.loop = true; a.volume = 0.8f; });
+			hum.Add<PM2.Audio.PM2AudioSource>(a => a._AudioType = PM2.Audio.EAudioSourceType._Ambiance3D);
+			GameObject lamp = At("lamp_engine", new Vector3(-4, 3, -4));
+			lamp.AddComponent<KSetRenderQueue>();
+			lamp.Add<KShaker>(k => { k._AxisX._Amplitude = 0.05f; k._AxisY._Amplitude = 0.05f; k._AxisZ._Amplitude = 0; });
 			GameObject plaque = Obj("wallplaque_engineroom", null, -3, 2, 3);
 			Obj("text", plaque).Add<TextMesh>(t => t.text = "plaque_engineroom");
 			plaque.AddComponent<WallPlaqueController>();
@@ -208,6 +221,14 @@ namespace Teldelin.Host
 			n.transform.rotation = Quaternion.Euler(new Vector3(0, yaw, 0));
 			n.Add<PM2.AI.PM2AINode>(a => { a._WaitTimeMin = 1; a._WaitTimeMax = 2; });
 			return n;
+		}
+
+		static PM2.Vis.PM2VisSector Sector(string name, float x, float z, float sx, float sz)
+		{
+			GameObject go = Obj(name, null, x, 2, z);
+			go.layer = LayerMask.NameToLayer("Ignore Raycast");
+			Box(go, sx, 6, sz, true);
+			return go.AddComponent<PM2.Vis.PM2VisSector>();
 		}
 
 		static void DeckA()
@@ -250,6 +271,30 @@ namespace Teldelin.Host
 				g._IgnorePlayerWithBadge = Items.ById["item_talkgizmo0"];
 			});
 			Waypoint("wp_guard_release", -2, 0.9f, -2);
+			// music: the lounge band, and the chase tune while a guard runs after the player
+			Obj("music").Add<PM2.Audio.PM2SceneMusicController>(m =>
+			{
+				m._NormalPlaylist._Songs.AddRange(new[] { new AudioClip { name = "music_lounge0", length = 90 }, new AudioClip { name = "music_lounge1", length = 90 } });
+				m._ChasePlaylist._Songs.Add(new AudioClip { name = "music_chase", length = 60 });
+			});
+			// the sky outside the windows
+			GameObject sky = Obj("SkyCamera");
+			sky.Add<Camera>(c => c.fieldOfView = 60);
+			sky.Add<KSkyboxController>(k => k.enabled = false);
+			sky.Add<KarSkyboxController>(k =>
+			{
+				k._DaySkyMaterial = new Material { name = "sky_day" };
+				k._DusSkykMaterial = new Material { name = "sky_dusk" };
+				k._NightSkyMaterial = new Material { name = "sky_night" };
+				k._CloudMaterials = new[] { new Material { name = "clouds" } };
+			});
+			// two sectors for visibility culling: the bar side and the crew side
+			GameObject vis = Obj("VisManager");
+			vis.AddComponent<PM2.Vis.PM2VisManager>();
+			Sector("sector_bar", -14, 0, 24, 40);
+			Sector("sector_crew", 14, 0, 24, 40);
+			foreach (var r in new[] { ("bar_counter", -8f), ("bar_lamps", -20f), ("crew_bunks", 8f), ("crew_lockers", 20f) })
+				At(r.Item1, new Vector3(r.Item2, 2, -12)).isStatic = true;
 			QuestMarkers("MainPlot/DeckA/10_10_ReportToRadio.ReportToRadio:-5,5", "FixTheShip/DeckA/00_Consult_Teldelin.FindThePunchcard:5,-8");
 		}
 	}

@@ -4,6 +4,7 @@ using System.Reflection;
 using K;
 using Teldelin;
 using Teldelin.Host;
+using PM2.AI.State;
 using UnityEngine;
 
 namespace Teldelin.Tests
@@ -74,6 +75,27 @@ namespace Teldelin.Tests
 
 		// Stands the player at a place, as walking there would.
 		public static void StandAt(float x, float z) { PlayerGO.transform.position = new Vector3(x, 0.9f, z); Do("wait 0.2"); }
+
+		public static PM2.AI.PM2AIBrainGuard Guard { get { return Get<PM2.AI.PM2AIBrainGuard>("guard_crewquarters"); } }
+
+		// The player stands on the guard's way, some metres ahead of it, once it has set off from a patrol node.
+		static bool SetOff()
+		{
+			Transform g = Guard.transform;
+			return Guard.GetCurrentState() is CGuardPatrol && Guard._myCharWalker.IsWalking() && Mathf.Abs(g.forward.z) > 0.999f && (g.forward.z > 0 ? g.position.z < 10 : g.position.z > 14);
+		}
+
+		public static void WaitGuardSetOff()
+		{
+			for (int i = 0; i < 900 && !SetOff(); i++)
+				Player.Frame();
+		}
+
+		public static void StandBeforeGuard(float metres)
+		{
+			WaitGuardSetOff();
+			StandAt(Guard.transform.position.x, Guard.transform.position.z + metres * Mathf.Sign(Guard.transform.forward.z));
+		}
 
 		public static PM2.Inventory.PM2InventoryHandler Inventory { get { return PlayerGO.GetComponent<PM2.Inventory.PM2InventoryHandler>(); } }
 		public static K.CMultiVarContainer Vars { get { return PM2.PM2SceneLogicMain.Get().GameplayVars(); } }

@@ -12,27 +12,8 @@ namespace Teldelin.Tests
 	public class NpcTests
 	{
 		static void DeckA() { Game.Start("DeckA"); Game.Do("wait 4"); }
-		static PM2AIBrainGuard Guard { get { return Game.Get<PM2AIBrainGuard>("guard_crewquarters"); } }
+		static PM2AIBrainGuard Guard { get { return Game.Guard; } }
 		static PM2.Illicit.IllicitManager Illicit { get { return PM2SceneLogicMain.GetIllicit(); } }
-
-		// The player stands on the guard's way, some metres ahead of it, once it has set off from a patrol node.
-		static bool SetOff()
-		{
-			Transform g = Guard.transform;
-			return Guard.GetCurrentState() is CGuardPatrol && Guard._myCharWalker.IsWalking() && Mathf.Abs(g.forward.z) > 0.999f && (g.forward.z > 0 ? g.position.z < 10 : g.position.z > 14);
-		}
-
-		static void WaitGuardSetOff()
-		{
-			for (int i = 0; i < 900 && !SetOff(); i++)
-				Player.Frame();
-		}
-
-		static void StandBeforeGuard(float metres)
-		{
-			WaitGuardSetOff();
-			Game.StandAt(Guard.transform.position.x, Guard.transform.position.z + metres * Mathf.Sign(Guard.transform.forward.z));
-		}
 
 		[Fact]
 		public void J44_TalkingRunsTheResponsesScriptsUntilTheEnd()
@@ -91,7 +72,7 @@ namespace Teldelin.Tests
 			Game.Do("wait 3");
 			Assert.NotEqual(start, Guard.transform.position);
 			Assert.IsType<CGuardPatrol>(Guard.GetCurrentState());
-			StandBeforeGuard(3);
+			Game.StandBeforeGuard(3);
 			Game.Do("wait 2");
 			Assert.Equal(1, PM2GameController.GetScenarioData()._GuardChaseCount);
 		}
@@ -100,7 +81,7 @@ namespace Teldelin.Tests
 		public void J48_ACaughtPlayerIsSentAwayAndTheGuardsReset()
 		{
 			DeckA();
-			StandBeforeGuard(4);
+			Game.StandBeforeGuard(4);
 			Game.Do("wait 4");
 			Game.Showing("guiconvo_thread: Halt! Passengers have no business here.");
 			Game.Do("click guiconvo_response0", "wait 0.5");
@@ -115,7 +96,7 @@ namespace Teldelin.Tests
 		{
 			DeckA();
 			Game.Inventory.AddLoot(10);
-			StandBeforeGuard(4);
+			Game.StandBeforeGuard(4);
 			Game.Do("wait 4", "click guiconvo_response0", "wait 0.3", "click guiconvo_response0", "wait 0.3");
 			Assert.True(Guard._IsBribed);
 			Assert.Equal(7, Game.Inventory.GetLootAmount());
@@ -130,21 +111,21 @@ namespace Teldelin.Tests
 			DeckA();
 			// a badge holder is ignored
 			PM2SceneLogicMain.Get().SpawnItemToPlayer("item_talkgizmo0", false);
-			StandBeforeGuard(6);
+			Game.StandBeforeGuard(6);
 			Game.Do("wait 2.5");
 			Assert.IsNotType<CGuardChase>(Guard.GetCurrentState());
 			Game.StandAt(25, -20);
 			Game.Inventory.DestroyItem(Game.Inventory.GetItemOfID("item_talkgizmo0"));
 			Game.Do("wait 1");
 			// seen only briefly: no chase yet
-			StandBeforeGuard(6);
+			Game.StandBeforeGuard(6);
 			Game.Do("wait 0.3");
 			Assert.IsNotType<CGuardChase>(Guard.GetCurrentState());
 			Game.StandAt(25, -20);
 			Game.Do("wait 1");
 			// very close: at once
 			Assert.Equal(0, PM2GameController.GetScenarioData()._GuardChaseCount);
-			StandBeforeGuard(0.6f);
+			Game.StandBeforeGuard(0.6f);
 			Game.Do("wait 0.3");
 			Assert.Equal(1, PM2GameController.GetScenarioData()._GuardChaseCount);
 		}
@@ -156,7 +137,7 @@ namespace Teldelin.Tests
 			Game.StandAt(-4, 3.5f);
 			Game.Interact("item_booze_lyska");
 			Assert.Equal(20, Illicit.GetPlayerSuspicionLevel());
-			WaitGuardSetOff();
+			Game.WaitGuardSetOff();
 			float ahead = Mathf.Sign(Guard.transform.forward.z);
 			Game.StandAt(10, Mathf.Clamp(Guard.transform.position.z - 1.5f * ahead, 7.5f, 16.5f));
 			Assert.True(Illicit.IsPlayerInTrespassingZone());

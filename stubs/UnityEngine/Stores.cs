@@ -17,11 +17,12 @@ namespace UnityEngine
         public Shader shader;
         public int renderQueue;
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public bool HasProperty(string n) { return _colors.ContainsKey(n) || _floats.ContainsKey(n); }
+        // A material with a shader stands in for one whose shader declares the properties the game asks for.
+        public bool HasProperty(string n) { return shader != null || _colors.ContainsKey(n) || _floats.ContainsKey(n); }
         public Color GetColor(string n) { Color c; return _colors.TryGetValue(n, out c) ? c : Color.white; }
         public void SetColor(string n, Color c) { _colors[n] = c; }
         public void SetFloat(string n, float f) { _floats[n] = f; }
-        internal float GetFloat(string n) { float f; return _floats.TryGetValue(n, out f) ? f : 0; }
+        public float GetFloat(string n) { float f; return _floats.TryGetValue(n, out f) ? f : 0; }
     }
 
     public class Renderer : Component

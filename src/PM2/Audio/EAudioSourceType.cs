@@ -8,8 +8,6 @@ namespace PM2.Audio
 		_Music2D,
 		_Music3D,
 		_Ambiance2D,
-		_Ambiance3D,
-		ST_2D,
-		ST_3D
+		_Ambiance3D
 	}
 }

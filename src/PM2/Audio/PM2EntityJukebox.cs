@@ -39,12 +39,12 @@ namespace PM2.Audio
 
 		public bool IsAudioEnabled()
 		{
-			return PM2GameController.GetAudioMan().IsSourceTypeEnabled(_Is3D ? EAudioSourceType.ST_3D : EAudioSourceType.ST_2D, true);
+			return PM2GameController.GetAudioMan().IsSourceTypeEnabled(_Is3D ? EAudioSourceType._Music3D : EAudioSourceType._Music2D, true);
 		}
 
 		public float GetMaxVolume()
 		{
-			return PM2GameController.GetAudioMan().GetSourceTypeVolume(_Is3D ? EAudioSourceType.ST_3D : EAudioSourceType.ST_2D);
+			return PM2GameController.GetAudioMan().GetSourceTypeVolume(_Is3D ? EAudioSourceType._Music3D : EAudioSourceType._Music2D);
 		}
 
 		/// <summary>
@@ -99,7 +99,7 @@ namespace PM2.Audio
 				return;
 			}
 
-			if (!PM2GameController.GetAudioMan().IsSourceTypeEnabled(_Is3D ? EAudioSourceType.ST_3D : EAudioSourceType.ST_2D, true))
+			if (!PM2GameController.GetAudioMan().IsSourceTypeEnabled(_Is3D ? EAudioSourceType._Music3D : EAudioSourceType._Music2D, true))
 			{
 				if (_myAudioSource.enabled)
 				{

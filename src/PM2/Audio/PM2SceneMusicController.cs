@@ -50,12 +50,12 @@ namespace PM2.Audio
 
 		public bool IsMusicEnabled()
 		{
-			return PM2GameController.GetAudioMan().IsSourceTypeEnabled(_Is3D ? EAudioSourceType.ST_3D : EAudioSourceType.ST_2D, true);
+			return PM2GameController.GetAudioMan().IsSourceTypeEnabled(_Is3D ? EAudioSourceType._Music3D : EAudioSourceType._Music2D, true);
 		}
 
 		public float GetMaxVolume()
 		{
-			return PM2GameController.GetAudioMan().GetSourceTypeVolume(_Is3D ? EAudioSourceType.ST_3D : EAudioSourceType.ST_2D);
+			return PM2GameController.GetAudioMan().GetSourceTypeVolume(_Is3D ? EAudioSourceType._Music3D : EAudioSourceType._Music2D);
 		}
 
 		protected override void EntityStart()
