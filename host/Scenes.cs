@@ -212,6 +212,7 @@ namespace Teldelin.Host
 			go.AddComponent<PM2.Char.PM2CharWalker>();
 			go.AddComponent<PM2.Char.PM2CharPlayerSpotter>();
 			go.AddComponent<PM2.Char.PM2CharPlayerListener>();
+			go.AddComponent<PM2.Char.PM2CharMovementSFX>();
 			return go;
 		}
 

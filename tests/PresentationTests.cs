@@ -40,6 +40,7 @@ namespace Teldelin.Tests
 			Assert.Equal(0.2f, music.GetMaxVolume(), 3);
 			foreach (AudioSource src in Game.Obj("music").GetComponents<AudioSource>())
 				Assert.True(src.volume <= 0.2f + 1e-4f);
+			Assert.Equal("step_metal", Game.Obj("char_borovik").GetComponent<AudioSource>().clip.name);
 			Game.StandBeforeGuard(4);
 			Game.Do("wait 2.5");
 			Assert.Contains("plays music_chase", Game.Log);
