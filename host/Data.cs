@@ -24,13 +24,13 @@ namespace Teldelin.Host
 				"Player.Stats.FirstGizmo", "", "Player.Stats.FirstGizmo.HasBeenPickedUp", "false", "Player.Stats.HasBeenPickedUp", "false",
 				"Level.EngyS.FinishedIntro", "false", "Level.EngyS.PickedUpTicket", "false",
 				"Level.EngyS.PresentedTicketToTicketMaster", "false", "Level.EngyS.VisitedBoilerRoom", "false",
-				"Quest.Main.PlayerGaveParachuteTo", "", "Quest.Main.PlayerGaveSecondParachuteTo", "", "Quest.Main.PlayerParachuteLeft", "true",
+				"Quest.Main.PlayerGaveParachuteTo", "", "Quest.Main.PlayerGaveSecondParachuteTo", "", "Quest.Main.PlayerParachuteLeft", "2",
 				"Quest.Main.IsInFinale", "false", "Quest.BorovikFavor.ActivatedAirPump", "false",
 				"Quest.MediaMogul.ToldAboutExplosives", "false", "Quest.MediaMogul.ToldShipIsRising", "false", "Quest.MediaMogul.ToldStowaway", "false",
 				"Story.AlignedWithSinclair", "false", "Story.AlignedWithRadio", "false", "Story.TrustedRadio", "false",
 				"Story.SuspectChosen", "", "Story.SuspectIsPlayer", "false", "Story.SuspectWasDecided", "false",
-				"Story.TicketMaster.ToldToGoAway", "false", "Story.CharConvoStage", "0", "Story.PlayerBlamedOrganization", "false",
-				"Story.PlayerConfessed", "false", "Story.PlayerSuspectsRadioIsFaction", "false", "Story.ShipFixWasAttempted", "false",
+				"Story.TicketMaster.ToldToGoAway", "false", "Story.CharConvoStage", "0", "Story.PlayerBlamedOrganization", "none",
+				"Story.PlayerConfessed", "false", "Story.PlayerSuspectsRadioIsFaction", "postmortem", "Story.ShipFixWasAttempted", "false",
 				"Finale.PrisonerPresent", "false", "Finale.TeldelinMissing", "false",
 				"Char.Barman.WasGivenCamera", "false", "Char.Borovik.InfluencedToAbandonBeliefs", "false", "Char.Borovik.InfluencedToPursueBeliefs", "false",
 				"Char.Borovik.PCargoIsRevolutionary", "false", "Char.Borovik.PlayerIntroducedSelf", "false",
@@ -78,9 +78,9 @@ namespace Teldelin.Host
 				S("10_50_MeetBoyel", "MeetBoyel||PLAYER_MET boyel|A"), S("10_60_MetAllReport", "Report"),
 				S("20_10_TheStowaway", "FindStowaway"), S("20_20_QuarterMaster", "TalkToQuarterMaster"),
 				S("20_30_RemeetSuspects", "MeetBorovik", "MeetBoyel", "MeetPogromski", "MeetTeldelin"),
-				S("20_40_ReportBack", "ReportBack"), S("20_50_TheMeeting", "MeetQuarterMaster", "Exit"),
+				S("20_40_ReportBack", "ReportBack"), S("20_50_TheMeeting", "MeetQuarterMaster", "Exit|QUEST_IS_TASK_DONE MainPlot 20_50_TheMeeting MeetQuarterMaster||A"),
 				S("30_10_FindParachutes", "FindParachutes||PLAYER_HAS_ITEM item_parachutes|A"), S("30_20_ReturnUpstairs", "ReturnUpstairs"),
-				S("30_50_OneMustLive", "GiveParachute", "MoveUp"), S("30_60_LeapOfFaith", "TheJump")));
+				S("30_50_OneMustLive", "GiveParachute|||A", "MoveUp"), S("30_60_LeapOfFaith", "TheJump")));
 			quests.Add(Q("FixTheShip", EState.Inactive,
 				S("00_Consult_Teldelin", "FindThePunchcard||PLAYER_HAS_ITEM item_punchcard0|A"),
 				S("10_FixingTheShip", "InsertPunchcard||GV_IFTRUE Story.ShipFixWasAttempted|N", "Activate|QUEST_IS_TASK_DONE FixTheShip 10_FixingTheShip InsertPunchcard|GV_IFTRUE Quest.BorovikFavor.ActivatedAirPump")));
@@ -139,6 +139,21 @@ namespace Teldelin.Host
 					go.Add<PM2VignetteObject>(v => { v._Title = p[0] + "_title"; v._Category = p[1]; v._ShouldPauseGame = p[1] == "newspaper"; });
 				}));
 			}
+			// the end room's papers and the survivor's interview, whose texts the endgame writes
+			foreach (string id in new[] { "airship", "provisec", "preachers", "eidson", "airflight", "survivor" })
+				list.Add(Player.Prefab("vig_endroom_" + id, go =>
+				{
+					go.AddComponent<dfPanel>();
+					if (id == "survivor")
+					{
+						Build.Label(go, "_vig_endroom_survivor_cover_survivorname");
+						Build.Control<dfRichTextLabel>(go, "_vig_endroom_survivor_cover_body0");
+					}
+					else
+						foreach (string part in new[] { "date", "title", "body", "sidetitle1", "sidetitle2" })
+							Build.Label(go, "_endgame_newspaper_" + part);
+					go.Add<PM2VignetteObject>(v => { v._Title = "vig_endroom_title"; v._Category = "newspaper"; });
+				}));
 		}
 
 		// ---- tutorial tips shown at the start of the game ----
@@ -151,7 +166,7 @@ namespace Teldelin.Host
 		// ---- characters: id, conversation, whether they report illicit acts; charvars start empty ----
 		public static void Characters(List<PM2CharacterAsset> chars)
 		{
-			foreach (string id in new[] { "barman", "guard", "borovik", "boyel", "msboyel", "pogromski", "teldelin", "sinclair" })
+			foreach (string id in new[] { "barman", "guard", "borovik", "boyel", "msboyel", "pogromski", "teldelin", "sinclair", "quartermaster", "prisoner", "steward" })
 			{
 				string convo = Prefabs.Conversations.ContainsKey(id) ? id : "passenger";
 				PM2CharacterAsset a = new PM2CharacterAsset { _CharID = id, _Conversation = Prefabs.Conversations[convo], _CanSpotIllicitActions = true };

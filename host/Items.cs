@@ -55,6 +55,7 @@ namespace Teldelin.Host
 			Item<PM2InvItemKey>("item_key_office");
 			Item<PM2InvItemBase>("item_punchcard0");
 			Item<PM2InvItemVignette>("item_newspaper0");
+			Item<PM2InvItemVignette>("item_vig_endroom");
 		}
 
 		// After the vignettes exist: the newspaper shows its page when taken.

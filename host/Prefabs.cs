@@ -22,7 +22,7 @@ namespace Teldelin.Host
 		public static Material MetalFloor = new Material { name = "metal_floor" };
 		public static GameObject QuestLog, InvestigationLog, CluesLog, Maps, VignetteViewer;
 		public static List<GameObject> Vignettes = new List<GameObject>();
-		public static GameObject Options, Credits, CreditsStatic, Achievements, BugReport, TopNav;
+		public static GameObject EndgameMessages, Options, Credits, CreditsStatic, Achievements, BugReport, TopNav;
 		public static GameObject MainMenu, Eula, Hud, PauseMenu, SaveDialog, SaveLoad, Inventory, PlayerName, DevConsole, Convo, GuardIcons;
 		public static Dictionary<string, K.Convo.KConversation> Conversations = new Dictionary<string, K.Convo.KConversation>();
 
@@ -221,6 +221,14 @@ namespace Teldelin.Host
 				Control<dfDropdown>(go, "_dropdownLanguage");
 				Button(go, "btnControls", "#gui@Controls#");
 				ActionButton(go, "btnBack", "#gui@Back#", EAction.PopTop);
+			});
+			// the finale keeps running beneath it, to take it down once its messages are shown
+			EndgameMessages = Screen<KarGuiScreenLogicEndgameMessages>("guiKarEndgameMessages", (go, logic) =>
+			{
+				logic._ShouldPauseGame = false;
+				Control<dfSprite>(go, "Background", s => s.Opacity = 1);
+				Label(go, "lblText");
+				Label(go, "lblSkipMsg", "#gui@EndgameSkip#");
 			});
 			Credits = Screen<KarGuiScreenLogicCredits>("guiKarCredits", (go, logic) =>
 			{

@@ -13,7 +13,7 @@ using static Teldelin.Host.Build;
 
 namespace Teldelin.Host
 {
-	public static class Scenes
+	public static partial class Scenes
 	{
 		public const string First = "Boot";
 		public static string StartScene = First;
@@ -25,6 +25,7 @@ namespace Teldelin.Host
 			Player.RegisterScene("MainMenu", MainMenu);
 			Player.RegisterScene("EngySmall", EngySmall);
 			Player.RegisterScene("DeckA", DeckA);
+			RegisterStory();
 		}
 
 		public static void LoadFirst()
@@ -141,8 +142,11 @@ namespace Teldelin.Host
 
 		static PM2InteractableDoorLogic Door(string name, Vector3 p, bool locked, string key = "", string picklock = "")
 		{
-			GameObject go = At(name, p, 0.8f, 2f, 0.1f);
+			// hinged at its edge, so it swings out of the doorway
+			GameObject go = At(name, p, 1.2f, 2f, 0.1f);
+			go.GetComponent<BoxCollider>().center = new Vector3(0.6f, 0, 0);
 			go.transform.rotation = Quaternion.LookRotation(new Vector3(-p.x, 0, -p.z));
+			go.transform.position -= go.transform.rotation * new Vector3(0.6f, 0, 0);
 			go.AddComponent<StoreInformation>();
 			return go.Add<PM2InteractableDoorLogic>(d => { d._IsLocked = locked; d._KeyID = key; d._PicklockID = picklock; });
 		}
@@ -199,6 +203,7 @@ namespace Teldelin.Host
 			area.layer = LayerMask.NameToLayer("Ignore Raycast");
 			Box(area, 4, 3, 4, true);
 			area.Add<PM2AreaTriggerGameVarSetter>(t => { t._GameVarName = "Level.EngyS.VisitedBoilerRoom"; t._ValueToSet = "true"; });
+			EngySmallIntro();
 		}
 
 		// A character: its capsule, profile, walker, senses and animator; the brain is added by the caller.
@@ -296,6 +301,7 @@ namespace Teldelin.Host
 			Sector("sector_crew", 14, 0, 24, 40);
 			foreach (var r in new[] { ("bar_counter", -8f), ("bar_lamps", -20f), ("crew_bunks", 8f), ("crew_lockers", 20f) })
 				At(r.Item1, new Vector3(r.Item2, 2, -12)).isStatic = true;
+			DeckAStory();
 			QuestMarkers("MainPlot/DeckA/10_10_ReportToRadio.ReportToRadio:-5,5", "FixTheShip/DeckA/00_Consult_Teldelin.FindThePunchcard:5,-8");
 		}
 	}

@@ -9,17 +9,11 @@ namespace Teldelin.Tests
 	// Dev console, script commands, autorun, cheats, debug overlays, screenshots (J18-J23, J89).
 	public class ConsoleTests
 	{
-		static void Console(params string[] commands)
-		{
-			Game.Do("key BackQuote", "wait 0.5");
-			foreach (string c in commands) Game.Do("type txtCommand " + c);
-		}
-
 		[Fact]
 		public void J18_ConsoleRunsCommandsShowsTheirOutputAndRecallsHistory()
 		{
 			Game.NewGame();
-			Console("CFG_GET AUDIO.Volume", "LOG \"two words\"", "", "FOO", "DOOR_UNLOCK");
+			Game.Console("CFG_GET AUDIO.Volume", "LOG \"two words\"", "", "FOO", "DOOR_UNLOCK");
 			Assert.Contains("RETURNED: 1", Game.Log);
 			Assert.Contains("Scripty[devconsole] Log: \"two words\"", Game.Log);
 			Assert.Contains("Scripty [devconsole] undefined command: FOO", Game.Log);
@@ -99,7 +93,7 @@ namespace Teldelin.Tests
 		public void J20_ACheatMarksThePlaythroughAndStopsAchievements()
 		{
 			Game.NewGame();
-			Console("PLAYER_GIVE_LOOT 50");
+			Game.Console("PLAYER_GIVE_LOOT 50");
 			Assert.Contains("What! You cheater", Game.Log);
 			Assert.True(PM2GameController.GetScenarioData()._HasCheated);
 			Assert.Equal(50, Game.Inventory.GetLootAmount());
@@ -110,14 +104,14 @@ namespace Teldelin.Tests
 		public void J21_OverlaysToggle()
 		{
 			Game.NewGame();
-			Console("DB_FPS", "DB_HUD");
+			Game.Console("DB_FPS", "DB_HUD");
 			Game.Do("click btnClose", "wait 1.5");
 			Assert.False(Game.Obj("guiKarHUD(Clone)").GetComponent<dfGUIManager>().enabled);
-			Console("DB_HUD");
+			Game.Console("DB_HUD");
 			Game.Do("click btnClose", "wait 1.5");
 			string shownFps = Game.Shown();
 			Assert.Matches(@"lblFPS: \d+\\n\d+\\n1\\n1280/720", shownFps);
-			Console("DB_FPS");
+			Game.Console("DB_FPS");
 			Game.Do("click btnClose", "wait 0.5");
 			Assert.DoesNotContain("lblFPS", Game.Shown());
 		}
@@ -136,7 +130,7 @@ namespace Teldelin.Tests
 		public void J23_EndingPreviewIsLogged()
 		{
 			Game.NewGame();
-			Console("DB_ENDMSG");
+			Game.Console("DB_ENDMSG");
 			Assert.Contains("Generated Endgame Text:", Game.Log);
 		}
 
@@ -144,7 +138,7 @@ namespace Teldelin.Tests
 		public void J89_GameVariableCommands()
 		{
 			Game.NewGame();
-			Console("GV_SET Story.CharConvoStage 3", "GV_ADDNUM Story.CharConvoStage 2", "GV_GET Story.CharConvoStage", "GV_SET Player.IsMale true",
+			Game.Console("GV_SET Story.CharConvoStage 3", "GV_ADDNUM Story.CharConvoStage 2", "GV_GET Story.CharConvoStage", "GV_SET Player.IsMale true",
 				"GV_IFTRUE Player.IsMale", "GV_ADDNUM Player.IsMale x");
 			Assert.Equal(5, Game.Vars.GetInt("Story.CharConvoStage", 0));
 			Assert.Contains("RETURNED: 5", Game.Log);

@@ -17,7 +17,7 @@ namespace Teldelin.Tests
 		public static void Start(params string[] args)
 		{
 			sOut = new StringWriter();
-			Console.SetOut(sOut);
+			System.Console.SetOut(sOut);
 			// a new run of the program
 			typeof(KarSceneLogicMainMenu).GetField("_AgreedToEula", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			Globals.sCfg = CConfig.Load();
@@ -46,6 +46,20 @@ namespace Teldelin.Tests
 		}
 
 		public static string Log { get { return sOut.ToString(); } }
+
+		// The dev console opened and the commands typed into it.
+		public static void Console(params string[] commands)
+		{
+			Do("key BackQuote", "wait 0.5");
+			foreach (string c in commands) Do("type txtCommand " + c);
+		}
+
+		// Story state set from the console, which is then closed.
+		public static void Story(params string[] commands)
+		{
+			Console(commands);
+			Do("click btnClose", "wait 0.5");
+		}
 
 		// The stats server on this machine, listening on the port; the setting points the game at it.
 		public static void StatsServerAt(int port, string setting, string path)

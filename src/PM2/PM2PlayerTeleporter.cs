@@ -112,9 +112,8 @@ namespace PM2 {
             if(string.IsNullOrEmpty(nextLevel) 
                 || PM2GameController.Get().GetCurrentSceneName().ToLower() == nextLevel.ToLower()){ 
 
-                // The search uses the whole name, level prefix included, so a marker in this scene
-                // must carry that prefix.
-                GameObject wp = GameObject.Find( inName );
+                // A marker in this scene is found by its name without the level prefix.
+                GameObject wp = GameObject.Find( string.IsNullOrEmpty( nextSpawn ) ? inName : nextSpawn );
                 if( wp ) {
                     TeleportPlayerTo( wp.transform.position, wp.transform.rotation );
                     return true;

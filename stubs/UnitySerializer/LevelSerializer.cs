@@ -43,7 +43,7 @@ public static class RoomManager
 
     public static void LoadRoom(string name)
     {
-        if (Application.loadedLevelName != "") sRooms[Application.loadedLevelName] = StoredState.Capture(StoredState.SceneRoots(false), null).ToJson();
+        if (Application.loadedLevelName != "") sRooms[Application.loadedLevelName] = StoredState.Capture(StoredState.SceneRoots(false), Application.loadedLevelName).ToJson();
         Player.LoadLevelNow(name);
         string saved;
         if (sRooms.TryGetValue(name, out saved)) StoredState.Restore(JsonMapper.ToObject(saved), false);
