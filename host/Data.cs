@@ -166,7 +166,7 @@ namespace Teldelin.Host
 		// ---- characters: id, conversation, whether they report illicit acts; charvars start empty ----
 		public static void Characters(List<PM2CharacterAsset> chars)
 		{
-			foreach (string id in new[] { "barman", "guard", "borovik", "boyel", "msboyel", "pogromski", "teldelin", "sinclair", "quartermaster", "prisoner", "steward" })
+			foreach (string id in new[] { "barman", "guard", "borovik", "boyel", "msboyel", "pogromski", "teldelin", "sinclair", "quartermaster", "prisoner", "steward", "ticketmaster" })
 			{
 				string convo = Prefabs.Conversations.ContainsKey(id) ? id : "passenger";
 				PM2CharacterAsset a = new PM2CharacterAsset { _CharID = id, _Conversation = Prefabs.Conversations[convo], _CanSpotIllicitActions = true };

@@ -40,7 +40,7 @@ namespace Teldelin.Host
 			Vignettes.Clear();
 			Data.Vignettes(Vignettes);
 			Items.LinkVignettes(Vignettes);
-			foreach (string c in new[] { "barman", "guard", "passenger" })
+			foreach (string c in new[] { "barman", "guard", "passenger", "ticketmaster", "quartermaster" })
 				Conversation(c);
 			ScenarioData = Player.Prefab("PM2ScenarioData", go =>
 			{

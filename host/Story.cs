@@ -62,6 +62,7 @@ namespace Teldelin.Host
 		static void EngySmallIntro()
 		{
 			GameObject end = Trigger("areatrigger_introend", -12, 12, 0.5f);
+			Standing("char_ticketmaster", "ticketmaster", -12, 5);
 			Obj("EngySmall_SceneScripts").Add<KarEngySSceneScripts>(s =>
 			{
 				s._IntroEndAreaTrigger = end;
