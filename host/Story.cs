@@ -61,13 +61,13 @@ namespace Teldelin.Host
 		// The engine room's intro: from the ticket booth to the front stairs, whose trigger ends it.
 		static void EngySmallIntro()
 		{
-			GameObject end = Trigger("areatrigger_introend", -12, 12, 0.5f);
-			Standing("char_ticketmaster", "ticketmaster", -12, 5);
+			GameObject end = Trigger("areatrigger_introend", -13.5f, 9, 0.5f);
+			Standing("char_ticketmaster", "ticketmaster", -8, 3, 270);
 			Obj("EngySmall_SceneScripts").Add<KarEngySSceneScripts>(s =>
 			{
 				s._IntroEndAreaTrigger = end;
 				s._IntroFadeInLookAt = Obj("intro_lookat", null, 0, 1.5f, 20);
-				s._IntroExitDoor = Door("door_intro_exit", new Vector3(-12, 1, 8), true).gameObject;
+				s._IntroExitDoor = Door("door_intro_exit", new Vector3(-9, 1, 6), true).gameObject;
 				s._IntroOnlyGOs = new[] { At("intro_crowd", new Vector3(-8, 1, 14)) };
 				s._NonIntroGOs = new[] { At("engy_crew", new Vector3(-8, 1, 16)) };
 				s._IntroEndSfx = new[] { new AudioClip { name = "sfx_intro_end", length = 2 } };

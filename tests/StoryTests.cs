@@ -31,12 +31,12 @@ namespace Teldelin.Tests
 			Assert.Null(Game.Obj("engy_crew"));
 			Assert.False(IsOpen("door_intro_exit"));
 			Game.Story("GV_SET Level.EngyS.PickedUpTicket true");
-			Game.StandAt(-12, 3);
+			Game.StandAt(-8, 1);
 			Game.Interact("char_ticketmaster");
 			Game.Do("click guiconvo_response0", "wait 0.3", "click guiconvo_response0", "wait 0.5");
 			Assert.True(IsOpen("door_intro_exit"));
 			Assert.False(Game.Get<PM2InteractableDoorLogic>("door_intro_exit")._CanBeReclosed);
-			Game.StandAt(-12, 12);
+			Game.StandAt(-13.5f, 9);
 			Assert.True(Game.Vars.GetBool("Level.EngyS.FinishedIntro", false));
 			Assert.Null(Game.Obj("intro_crowd"));
 			Assert.NotNull(Game.Obj("engy_crew"));
