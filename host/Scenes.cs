@@ -93,6 +93,18 @@ namespace Teldelin.Host
 			return go;
 		}
 
+		// A trigger volume that raycasts pass through, with its area component.
+		static GameObject Trigger<T>(string name, float x, float z, System.Action<T> init = null, float sx = 4, float sz = 4, float y = 1, float sy = 3) where T : Component
+		{
+			GameObject go = Obj(name, null, x, y, z);
+			go.layer = LayerMask.NameToLayer("Ignore Raycast");
+			Box(go, sx, sy, sz, true);
+			go.Add(init);
+			return go;
+		}
+
+		static GameObject Trigger(string name, float x, float z, float y = 1) { return Trigger<PM2AreaPlayerTrigger>(name, x, z, y: y); }
+
 		static GameObject Waypoint(string name, float x, float y, float z, float yaw = 0)
 		{
 			GameObject wp = Obj(name, null, x, y, z);
@@ -159,8 +171,7 @@ namespace Teldelin.Host
 			Floor(40, 40);
 			Waypoint("wp_playerspawn", 0, 0.9f, 0);
 			Waypoint("wp_engy_upperdeck", 8, 0.9f, 8, 90);
-			GameObject door = At("door_to_decka", Around(0), 1.5f, 2, 0.2f);
-			door.Add<PM2InteractableLevelTransitionerLogic>(t => { t._TargetScene = "DeckA"; t._TargetWaypoint = "wp_from_engysmall"; });
+			Stairs("door_to_decka", 0, 2, "DeckA", "wp_from_engysmall");
 			Items.Place("item_booze", Around(30).x, 1, Around(30).z);
 			At("loot_coins", Around(60), 0.3f, 0.2f, 0.3f).Add<KarInteractableLootLogic>(l => l._LootAmount = 5).gameObject.AddComponent<StoreInformation>();
 			Items.Place("item_battery0", Around(120).x, 1, Around(120).z);
@@ -185,10 +196,7 @@ namespace Teldelin.Host
 			Items.Place("item_battery0", 6, 1, 0);
 			Items.Place("item_battery0", 6, 1, -4);
 			Items.Place("item_newspaper0", -2, 1, -6);
-			GameObject tip = Obj("area_tutorial_crouch", null, 4, 1, 0);
-			tip.layer = LayerMask.NameToLayer("Ignore Raycast");
-			Box(tip, 4, 3, 4, true);
-			tip.Add<PM2.Tutorial.PM2AreaTriggerTutorialMessage>(t => { t._TutorialMsgTag = "tip_crouch"; t._ShowOnlyOnce = true; t._DisplayWhileInArea = false; t._DisplayDuration = 3; });
+			Trigger<PM2.Tutorial.PM2AreaTriggerTutorialMessage>("area_tutorial_crouch", 4, 0, t => { t._TutorialMsgTag = "tip_crouch"; t._ShowOnlyOnce = true; t._DisplayWhileInArea = false; t._DisplayDuration = 3; });
 			GameObject hum = Obj("engine_hum", null, -8, 1, -8);
 			hum.Add<AudioSource>(a => { a.clip = new AudioClip { name = "amb_engine_hum", length = 30 }; a.loop = true; a.volume = 0.8f; });
 			hum.Add<PM2.Audio.PM2AudioSource>(a => a._AudioType = PM2.Audio.EAudioSourceType._Ambiance3D);
@@ -199,10 +207,7 @@ namespace Teldelin.Host
 			Obj("text", plaque).Add<TextMesh>(t => t.text = "plaque_engineroom");
 			plaque.AddComponent<WallPlaqueController>();
 			QuestMarkers("TheOpening/EngySmall/2.GoToUpperDeck:8,8", "MainPlot/DeckA/10_10_ReportToRadio.ReportToRadio:-5,5");
-			GameObject area = Obj("area_boilerroom", null, -6, 1, 0);
-			area.layer = LayerMask.NameToLayer("Ignore Raycast");
-			Box(area, 4, 3, 4, true);
-			area.Add<PM2AreaTriggerGameVarSetter>(t => { t._GameVarName = "Level.EngyS.VisitedBoilerRoom"; t._ValueToSet = "true"; });
+			Trigger<PM2AreaTriggerGameVarSetter>("area_boilerroom", -6, 0, t => { t._GameVarName = "Level.EngyS.VisitedBoilerRoom"; t._ValueToSet = "true"; });
 			EngySmallIntro();
 		}
 
@@ -231,10 +236,7 @@ namespace Teldelin.Host
 
 		static PM2.Vis.PM2VisSector Sector(string name, float x, float z, float sx, float sz)
 		{
-			GameObject go = Obj(name, null, x, 2, z);
-			go.layer = LayerMask.NameToLayer("Ignore Raycast");
-			Box(go, sx, 6, sz, true);
-			return go.AddComponent<PM2.Vis.PM2VisSector>();
+			return Trigger<PM2.Vis.PM2VisSector>(name, x, z, null, sx, sz, 2, 6).GetComponent<PM2.Vis.PM2VisSector>();
 		}
 
 		static void DeckA()
@@ -261,10 +263,7 @@ namespace Teldelin.Host
 			Node("node_lounge0", lounge, -10, 4); Node("node_lounge1", lounge, -12, 8, 90); Node("node_lounge2", lounge, -9, 10, 180);
 			Character("char_borovik", "borovik", -10, 4).Add<PM2.AI.PM2AIBrainNPC>(b => b._WanderAINodeGroup = lounge);
 			// the crew quarters: no passengers allowed, a guard walking up and down
-			GameObject zone = Obj("zone_crewquarters", null, 10, 1, 12);
-			zone.layer = LayerMask.NameToLayer("Ignore Raycast");
-			Box(zone, 6, 3, 10, true);
-			zone.AddComponent<PM2.Illicit.PM2AreaTriggerTrespassZone>();
+			Trigger<PM2.Illicit.PM2AreaTriggerTrespassZone>("zone_crewquarters", 10, 12, sx: 6, sz: 10);
 			GameObject patrol = Obj("nodes_guard");
 			GameObject p0 = Node("node_patrol0", patrol, 10, 8, 0), p1 = Node("node_patrol1", patrol, 10, 16, 180);
 			p0.GetComponent<PM2.AI.PM2AINode>()._NextNode = p1;

@@ -25,17 +25,6 @@ namespace Teldelin.Host
 			Player.RegisterScene("DemoEnd", DemoEnd);
 		}
 
-		static GameObject Trigger<T>(string name, float x, float z, float y = 1) where T : PM2AreaPlayerTrigger
-		{
-			GameObject go = Obj(name, null, x, y, z);
-			go.layer = LayerMask.NameToLayer("Ignore Raycast");
-			Box(go, 4, 3, 4, true);
-			go.AddComponent<T>();
-			return go;
-		}
-
-		static GameObject Trigger(string name, float x, float z, float y = 1) { return Trigger<PM2AreaPlayerTrigger>(name, x, z, y); }
-
 		// A level with its scene logic, a floor and the spawn point.
 		static void Level(float size = 40)
 		{

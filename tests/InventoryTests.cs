@@ -115,7 +115,8 @@ namespace Teldelin.Tests
 		public void J37_GizmoGiverGivesTheChosenGizmo()
 		{
 			Game.NewGame();
-			Game.Do("key BackQuote", "wait 0.5", "type txtCommand GV_SET Player.Stats.FirstGizmo item_venticator0", "click btnClose", "wait 0.7");
+			Game.Story("GV_SET Player.Stats.FirstGizmo item_venticator0");
+			Game.Do("wait 0.2");
 			Game.Interact("gizmo_giver");
 			Assert.True(Game.Inventory.HasItemOfID("item_venticator0"));
 			Assert.True(Game.Vars.GetBool("Player.Stats.FirstGizmo.HasBeenPickedUp"));

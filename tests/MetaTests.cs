@@ -23,7 +23,8 @@ namespace Teldelin.Tests
 		public void J75_PickingUpThePrybarUnlocksItsAchievementKeptAcrossRuns()
 		{
 			FreshGame();
-			Game.Do("key BackQuote", "wait 0.3", "type txtCommand ITEM_SPAWN_TO_PLAYER item_prybar0", "click btnClose", "wait 5.5");
+			Game.Story("ITEM_SPAWN_TO_PLAYER item_prybar0");
+			Game.Do("wait 5");
 			Assert.True(Game.Log.Contains("Achievement Unlocked: ACH_PickupPrybar"), string.Join("\n", System.Array.FindAll(Game.Log.Split((char)10), l => l.Contains("chiev") || l.Contains("rybar"))));
 			Game.Showing("lblAchievementName: Pickup Prybar");
 			Game.Do("key Escape", "wait 0.5", "click btnQuit", "click btnYes", "wait 0.5");
@@ -50,7 +51,8 @@ namespace Teldelin.Tests
 		public void NoTrackingAfterACheatInTheDemoOrWhenOff()
 		{
 			FreshGame();
-			Game.Do("key BackQuote", "wait 0.3", "type txtCommand DB_NOCLIP", "type txtCommand ITEM_SPAWN_TO_PLAYER item_prybar0", "click btnClose", "wait 6");
+			Game.Story("DB_NOCLIP", "ITEM_SPAWN_TO_PLAYER item_prybar0");
+			Game.Do("wait 5.5");
 			Assert.False(Achievements._Achievements["PickupPrybar"].Unlocked);
 			Game.Menu("--demo");
 			Game.Do("click btnStart", "wait 4");
@@ -66,7 +68,8 @@ namespace Teldelin.Tests
 		{
 			Game.NewGame();
 			Game.StatsServerAt(18767, "WEBSTATS.URL", "/webstats");
-			Game.Do("key BackQuote", "wait 0.3", "type txtCommand WS_SEND test 0 0 0 0 0", "wait 1");
+			Game.Console("WS_SEND test 0 0 0 0 0");
+			Game.Do("wait 1");
 			Assert.Contains("Kar_Event = test", Game.Log);
 			Assert.Contains("WEBSTATS: Teldelin Request [TeldelinGameState] Sent Succesfully!", Game.Log);
 			Game.Do("click btnClose", "wait 0.5");
@@ -75,7 +78,8 @@ namespace Teldelin.Tests
 			Game.Do("wait 1");
 			Assert.Contains("Kar_Event = plotpoint_10_20_gotocrewdeck", Game.Log);
 			Globals.sCfg.SetStr("WEBSTATS.URL", "http://127.0.0.1:18768/webstats");
-			Game.Do("key BackQuote", "wait 0.3", "type txtCommand WS_SEND down", "wait 1");
+			Game.Console("WS_SEND down");
+			Game.Do("wait 1");
 			Assert.Contains("WEBSTATS: Teldelin Request [TeldelinGameState] ERROR", Game.Log);
 		}
 

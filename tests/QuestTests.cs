@@ -15,8 +15,8 @@ namespace Teldelin.Tests
 		public void J51_QuestsStartAdvanceAndCompleteFromCommandsAndConditions()
 		{
 			Game.Start("DeckA");
-			Game.Do("wait 4", "key BackQuote", "wait 0.3", "type txtCommand QUEST_ADD FixTheShip", "type txtCommand QUEST_ADD Nope",
-				"type txtCommand QUEST_ADD FixTheShip", "click btnClose", "wait 0.5");
+			Game.Do("wait 4");
+			Game.Story("QUEST_ADD FixTheShip", "QUEST_ADD Nope", "QUEST_ADD FixTheShip");
 			Assert.True(Quests.IsQuestActive("FixTheShip"));
 			Assert.Contains("QuestAdd: Didn't find quest: Nope", Game.Log);
 			Assert.Contains("Adding Quest, but it's already added or completed: FixTheShip", Game.Log);

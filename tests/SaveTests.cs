@@ -36,8 +36,8 @@ namespace Teldelin.Tests
 			Game.Interact("door_office");
 			Game.Interact("item_booze");
 			Game.Interact("loot_coins");
-			Game.Do("key BackQuote", "wait 0.5", "type txtCommand GV_SET Story.SuspectChosen boyel", "type txtCommand QUEST_ADD FixTheShip",
-				"click btnClose", "wait 0.7", "hold D", "wait 0.3", "release D", "wait 0.3");
+			Game.Story("GV_SET Story.SuspectChosen boyel", "QUEST_ADD FixTheShip");
+			Game.Do("wait 0.2", "hold D", "wait 0.3", "release D", "wait 0.3");
 			Vector3 savedAt = Game.PlayerGO.transform.position;
 			SaveFromPauseMenu();
 			string shown = Game.Shown();
