@@ -59,7 +59,7 @@ namespace Teldelin.Tests
 			Assert.True((Game.PlayerGO.transform.position - savedAt).magnitude < 0.1f);
 			Assert.True(Game.Inventory.HasItemOfID("item_booze"));
 			Assert.True(Game.Inventory.HasItemOfID("item_key_office"));
-			Assert.True(Game.Inventory.HasItemOfID("item_battery0"));
+			Assert.Equal(1, Game.Inventory.GetItemCountOfID("item_battery0"));
 			Assert.Equal(5, Game.Inventory.GetLootAmount());
 			Assert.Equal("boyel", Game.Vars.GetStr("Story.SuspectChosen"));
 			Assert.True(PM2SceneLogicMain.Get().GetQuestManager().IsQuestActive("FixTheShip"));
@@ -71,16 +71,20 @@ namespace Teldelin.Tests
 		}
 
 		[Fact]
-		public void J10_J12_TravelAutosavesAndEraseRemovesTheSave()
+		public void J9_J10_J12_TravelAutosavesSaveAddsARowAndEraseRemovesTheSaves()
 		{
 			ClearSaves();
 			Game.NewGame();
 			Game.Do("lookat door_to_decka", "key Mouse0", "wait 6");
 			Assert.Contains("Autosaving...", Game.Log);
+			Game.Story("CFG_SET GAME.SaveAnywhere true");
 			Game.Do("key Escape", "wait 0.5", "click btnLoad", "wait 1");
 			Assert.Contains("SaveGameListbox: *[default] [AUTO] Ada Morrow DeckA", Game.Shown());
 			Assert.Equal(2, Directory.GetFiles(SaveDir).Length);
-			Game.Do("click btnErase", "wait 0.3");
+			Game.Do("click btnSave", "wait 0.3");
+			Assert.Contains("SaveGameListbox: *[default] Ada Morrow DeckA", Game.Shown());
+			Assert.Equal(4, Directory.GetFiles(SaveDir).Length);
+			Game.Do("click btnErase", "wait 0.3", "click btnErase", "wait 0.3");
 			Assert.Empty(Directory.GetFiles(SaveDir));
 			string shown = Game.Shown();
 			Assert.DoesNotContain("btnErase", shown);

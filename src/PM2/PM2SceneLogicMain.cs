@@ -280,6 +280,9 @@ namespace PM2
 						playerInv._LootAmount = pstate._Loot;
 						playerInv._LootAmountLifetime = pstate._LootLifetime;
 
+						// the new player's starting items give way to the saved ones
+						playerInv.DestroyAllItems();
+
 						// spawn all the items
 						foreach( string itemid in pstate._Items )
 						{

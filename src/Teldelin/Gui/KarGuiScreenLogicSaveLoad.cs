@@ -201,7 +201,9 @@ namespace Teldelin.Gui
 		//////////
 		public void SaveNew(dfControl control, dfMouseEventArgs mouseEvent)
 		{
-
+			PM2GameController.Get().SaveGame();
+			PM2GameController.Get()._SaveGame.ClearSaveList();
+			RefreshSaveList();
 		}
 	}
 
