@@ -107,6 +107,7 @@ namespace Teldelin.Tests
 			Game.Console("DB_FPS", "DB_HUD");
 			Game.Do("click btnClose", "wait 1.5");
 			Assert.False(Game.Obj("guiKarHUD(Clone)").GetComponent<dfGUIManager>().enabled);
+			Assert.DoesNotContain("lblFPS", Game.Shown());
 			Game.Console("DB_HUD");
 			Game.Do("click btnClose", "wait 1.5");
 			string shownFps = Game.Shown();

@@ -66,6 +66,33 @@ namespace Teldelin.Tests
 		}
 
 		[Fact]
+		public void J17_AReboundKeyActsAndStaysUnlessResetOnLoad()
+		{
+			Game.Menu();
+			Game.Do("click btnOptions", "wait 0.3", "click btnControls", "rebind Interact F", "rebind close");
+			Game.NewGame();
+			Game.Do("lookat item_booze", "key F", "wait 0.3");
+			Assert.True(Game.Inventory.HasItemOfID("item_booze"));
+			Game.Story("CFG_SET INPUT.ResetOnLoad true");
+			Game.Do("key Escape", "wait 0.5", "click btnQuit", "click btnYes", "wait 1", "click btnExit");
+			try
+			{
+				Game.NewGame();
+				Game.Do("lookat item_booze", "key F", "wait 0.3");
+				Assert.False(Game.Inventory.HasItemOfID("item_booze"));
+				Game.Do("key Mouse0", "wait 0.3");
+				Assert.True(Game.Inventory.HasItemOfID("item_booze"));
+			}
+			finally
+			{
+				Globals.sCfg.SetBool("INPUT.ResetOnLoad", false);
+				Globals.sCfg.Save();
+				cInput.ResetInputs();
+				PlayerPrefs.Save();
+			}
+		}
+
+		[Fact]
 		public void J73_CreditsFillFromTheirTagsScrollAndEscapeReturns()
 		{
 			Game.Menu();

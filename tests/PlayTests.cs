@@ -37,8 +37,8 @@ namespace Teldelin.Tests
 		{
 			Game.NewGame();
 			Vector3 start = Game.PlayerGO.transform.position;
-			Game.Do("hold D", "wait 0.5", "release D");
-			Assert.True(Game.PlayerGO.transform.position.x > start.x + 1);
+			Game.Do("hold A", "wait 1", "release A");
+			Assert.InRange(start.x - Game.PlayerGO.transform.position.x, 5.5f, 6.5f);
 			float groundY = Game.PlayerGO.transform.position.y, top = groundY;
 			Game.Do("hold Space");
 			for (int i = 0; i < 10; i++) { Player.Frame(); top = Mathf.Max(top, Game.PlayerGO.transform.position.y); }

@@ -41,6 +41,9 @@ namespace Teldelin.Tests
 			Game.Do("wait 6");
 			Assert.Contains("lblEulaText", Game.Shown());
 			Assert.False(Game.Obj("KarSceneLogicMainMenu").GetComponent<KarSceneLogicMainMenu>()._MusicObject.activeSelf);
+			Game.Do("click btnStart", "wait 1");
+			Assert.Contains("btnStart can't be reached: a screen above covers it", Game.Log);
+			Assert.Equal("MainMenu", Application.loadedLevelName);
 			Game.Do("click btnCloseMe", "wait 0.5");
 			Assert.True(Game.Obj("MenuMusic").activeSelf);
 			Assert.Contains("MenuMusic plays music_menu", Game.Log);

@@ -11,9 +11,6 @@ namespace K
 		public delegate void ScreenshotTakenDelegate(string inName);
 		public event ScreenshotTakenDelegate OnScreenshotTaken;
 
-		// A blank 1x1 image: there is no renderer to capture.
-		static readonly byte[] sBlankPng = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
-
 		void Update()
 		{
 			if (!cInput.GetButtonUp("TakeScreenshot"))
@@ -21,7 +18,7 @@ namespace K
 			string dir = Unity.GetExecutablePath() + "screenshots/";
 			IO.CreateDirectory(dir);
 			string path = dir + "screenshot_" + DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + ".png";
-			System.IO.File.WriteAllBytes(path, sBlankPng);
+			Application.CaptureScreenshot(path);
 			Log.Msg("Screenshot taken: " + path);
 			if (OnScreenshotTaken != null)
 				OnScreenshotTaken(path);

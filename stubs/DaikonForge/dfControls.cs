@@ -64,7 +64,8 @@ public class dfControl : MonoBehaviour
         return go.GetComponent<dfControl>();
     }
 
-    // Visible on screen: this and every control above it are visible, and its object is active.
+    // Visible on screen: this and every control above it are visible, its object is active, and no GUI manager
+    // above it is disabled.
     internal bool IsShown
     {
         get
@@ -74,9 +75,31 @@ public class dfControl : MonoBehaviour
             {
                 dfControl c = t.GetComponent<dfControl>();
                 if (c != null && (!c.IsVisible || c.Opacity <= 0)) return false;
+                dfGUIManager manager = t.GetComponent<dfGUIManager>();
+                if (manager != null && !manager.enabled) return false;
             }
             return true;
         }
+    }
+
+    // Its place on screen: its own offset and those of the controls above it, and its size.
+    Vector3 ScreenPosition
+    {
+        get
+        {
+            Vector3 p = Vector3.zero;
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                dfControl c = t.GetComponent<dfControl>();
+                if (c != null) p += c.RelativePosition;
+            }
+            return p;
+        }
+    }
+    internal bool Overlaps(dfControl other)
+    {
+        Vector3 a = ScreenPosition, b = other.ScreenPosition;
+        return a.x < b.x + other.Width && b.x < a.x + Width && a.y < b.y + other.Height && b.y < a.y + Height;
     }
 
     internal virtual void RaiseClick() { Click?.Invoke(this, new dfMouseEventArgs { Source = this }); }

@@ -43,16 +43,28 @@ public static class dfInput
         Player.Commands["show"] = arg => Show();
     }
 
-    // Visible controls, the screen made last first.
-    static IEnumerable<dfControl> Shown()
+    // Visible controls by screen, the screen made last first.
+    static IEnumerable<IGrouping<Transform, dfControl>> Screens()
     {
-        return UnityEngine.Object.FindObjectsOfType<dfControl>().Where(c => c.IsShown)
-            .GroupBy(c => c.transform.root).Reverse().SelectMany(g => g);
+        return UnityEngine.Object.FindObjectsOfType<dfControl>().Where(c => c.IsShown).GroupBy(c => c.transform.root).Reverse();
+    }
+    static IEnumerable<dfControl> Shown() { return Screens().SelectMany(g => g); }
+
+    // What a mouse can reach: the top screen's controls, and a lower screen's where nothing of the screens above
+    // covers them.
+    static IEnumerable<dfControl> Reachable()
+    {
+        List<dfControl> above = new List<dfControl>();
+        foreach (IGrouping<Transform, dfControl> screen in Screens())
+        {
+            foreach (dfControl c in screen.Where(c => !above.Any(a => a.Overlaps(c)))) yield return c;
+            above.AddRange(screen);
+        }
     }
     static T Named<T>(string name) where T : dfControl
     {
-        T c = Shown().OfType<T>().FirstOrDefault(x => x.name == name);
-        if (c == null) Console.WriteLine("no visible " + typeof(T).Name + " named " + name);
+        T c = Reachable().OfType<T>().FirstOrDefault(x => x.name == name);
+        if (c == null) Console.WriteLine(Shown().OfType<T>().Any(x => x.name == name) ? name + " can't be reached: a screen above covers it" : "no visible " + typeof(T).Name + " named " + name);
         return c;
     }
 
@@ -71,7 +83,7 @@ public static class dfInput
         string name = sp < 0 ? arg : arg.Substring(0, sp), text = sp < 0 ? "" : arg.Substring(sp + 1);
         dfMultiTextBox multi = UnityEngine.Object.FindObjectsOfType<dfMultiTextBox>().FirstOrDefault(m => m.name == name);
         if (multi != null) { multi.text = text; return; }
-        dfSlider slider = Shown().OfType<dfSlider>().FirstOrDefault(x => x.name == name);
+        dfSlider slider = Reachable().OfType<dfSlider>().FirstOrDefault(x => x.name == name);
         float number;
         if (slider != null && float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number)) { slider.Value = number; return; }
         dfTextbox box = Named<dfTextbox>(name);

@@ -1,6 +1,6 @@
-// Stand-in for the Unity engine's services: Application (scenes by name), Time, Input (fed by the typed
-// commands), Screen, Debug (standard output and the log callback), PlayerPrefs (a file beside the game),
-// Resources (text files), WWW (a real HTTP POST), and the editor attributes.
+// Stand-in for the Unity engine's services: Application (scenes by name, a blank screenshot), Time, Input (fed
+// by the typed commands), Screen, Debug (standard output and the log callback), PlayerPrefs (a file beside the
+// game), Resources (text files), WWW (a real HTTP POST), and the editor attributes.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,13 +27,20 @@ namespace UnityEngine
         public static void Quit() { Player.QuitRequested = true; Debug.Log("Application.Quit"); }
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
         public static void RegisterLogCallback(LogCallback cb) { sLogCallback = cb; }
+        // There is no renderer to capture: the screenshot is a blank 1x1 image.
+        public static void CaptureScreenshot(string path)
+        {
+            File.WriteAllBytes(path, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg=="));
+        }
     }
 
     public static class Time
     {
         internal const float FrameStep = 1f / 30f;
         public static float timeScale { get; set; } = 1f;
-        public static float deltaTime { get { return FrameStep * timeScale; } }
+        // inside FixedUpdate, the fixed step, as Unity gives it
+        internal static bool sInFixedStep;
+        public static float deltaTime { get { return sInFixedStep ? fixedDeltaTime : FrameStep * timeScale; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float time { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }

@@ -76,7 +76,9 @@ namespace UnityEngine
             while (Time.fixedDeltaTime > 0 && sFixedAccum >= Time.fixedDeltaTime)
             {
                 sFixedAccum -= Time.fixedDeltaTime;
+                Time.sInFixedStep = true;
                 foreach (MonoBehaviour mb in World.Behaviours()) if (Runs(mb) && mb._started) World.Send(mb, "FixedUpdate", null);
+                Time.sInFixedStep = false;
             }
             foreach (MonoBehaviour mb in World.Behaviours()) if (Runs(mb) && mb._started) World.Send(mb, "Update", null);
             World.StepCoroutines();

@@ -1,5 +1,6 @@
 // Stand-in for the cInput asset: a registry of named actions bound to key names and of axes made of two
 // actions, queried by action name against the engine stand-in's keyboard (fed by the typed commands);
+// its key binding window, driven by the typed command "rebind", with the new keys kept in PlayerPrefs;
 // cGUI's settings are plain values.
 using System.Collections.Generic;
 using System.Linq;
@@ -15,11 +16,16 @@ public class cInput : MonoBehaviour
 
     public static int length { get { return sKeys.Count; } }
 
-    public static void Init() { }
+    const string SavedPrefix = "cInput.";
+    static bool sMenuShown;
 
-    // The key binding window: here it lists each action with its keys.
+    public static void Init() { Player.Commands["rebind"] = Rebind; }
+
+    // The key binding window: it lists each action with its keys. While it is open, "rebind ACTION KEY" gives
+    // the action its new key and "rebind close" closes it.
     public static void ShowMenu(bool show)
     {
+        sMenuShown = show;
         if (!show) return;
         Debug.Log("cInput key bindings:");
         foreach (Binding b in sKeys) Debug.Log("  " + b.Action + ": " + b.Primary + " / " + b.Secondary);
@@ -31,6 +37,20 @@ public class cInput : MonoBehaviour
         Binding b = Find(action);
         if (b == null) { sKeys.Add(b = new Binding { Action = action }); sDefaults.Add(new Binding { Action = action, Primary = primary, Secondary = secondary }); }
         b.Primary = primary; b.Secondary = secondary;
+        string saved = PlayerPrefs.GetString(SavedPrefix + action);
+        if (saved.Length > 0) { string[] keys = saved.Split('|'); b.Primary = keys[0]; b.Secondary = keys[1]; }
+    }
+
+    static void Rebind(string arg)
+    {
+        if (!sMenuShown) { Debug.Log("rebind: the key binding window is not open"); return; }
+        if (arg == "close") { ShowMenu(false); return; }
+        int sp = arg.IndexOf(' ');
+        Binding b = sp < 0 ? null : Find(arg.Substring(0, sp));
+        if (b == null) { Debug.Log("rebind ACTION KEY"); return; }
+        b.Primary = arg.Substring(sp + 1);
+        PlayerPrefs.SetString(SavedPrefix + b.Action, b.Primary + "|" + b.Secondary);
+        Debug.Log("  " + b.Action + ": " + b.Primary + " / " + b.Secondary);
     }
 
     public static int SetAxis(string name, string negative, string positive, float sensitivity, float gravity, float deadzone)
@@ -42,7 +62,7 @@ public class cInput : MonoBehaviour
 
     public static void ResetInputs()
     {
-        foreach (Binding d in sDefaults) { Binding b = Find(d.Action); b.Primary = d.Primary; b.Secondary = d.Secondary; }
+        foreach (Binding d in sDefaults) { Binding b = Find(d.Action); b.Primary = d.Primary; b.Secondary = d.Secondary; PlayerPrefs.DeleteKey(SavedPrefix + d.Action); }
     }
 
     static Binding Find(string action) { return sKeys.FirstOrDefault(k => k.Action == action); }
