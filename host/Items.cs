@@ -56,12 +56,19 @@ namespace Teldelin.Host
 			Item<PM2InvItemBase>("item_punchcard0");
 			Item<PM2InvItemVignette>("item_newspaper0");
 			Item<PM2InvItemVignette>("item_vig_endroom");
+			foreach (string deck in MapDecks)
+				Item<PM2InvItemVignette>("item_map_" + deck);
 		}
 
-		// After the vignettes exist: the newspaper shows its page when taken.
+		// The decks whose maps the maps screen lists, each map lying in its deck's level.
+		public static readonly string[] MapDecks = { "decka", "deckb", "crew", "cargo" };
+
+		// After the vignettes exist: the newspaper and the maps show their pages when taken.
 		public static void LinkVignettes(List<GameObject> vignettes)
 		{
 			ById["item_newspaper0"].GetComponent<PM2InvItemVignette>()._Vignette = vignettes.Find(v => v.name == "vig_news_herald0");
+			foreach (string deck in MapDecks)
+				ById["item_map_" + deck].GetComponent<PM2InvItemVignette>()._Vignette = vignettes.Find(v => v.name == "vig_map_" + deck);
 		}
 
 		// An item lying in a level, named by its id as the game looks items up by name.

@@ -87,7 +87,7 @@ namespace Teldelin.Host
 			go.AddComponent<PM2.Illicit.IllicitManager>();
 			go.Add<KarTutorialManager>(t => Data.IntroTips(t._IntroMsgs));
 			go.AddComponent<KarTremorManager>();
-			go.AddComponent<KarGeneralSceneScript>();
+			go.Add<KarGeneralSceneScript>(g => g._IntroSkipDefaultGizmo = Items.ById["item_lockateer0"]);
 			go.AddComponent<PM2ScreenFader>();
 			go.AddComponent<ScreenshotTaker>();
 			return go;
@@ -206,7 +206,7 @@ namespace Teldelin.Host
 			GameObject plaque = Obj("wallplaque_engineroom", null, -3, 2, 3);
 			Obj("text", plaque).Add<TextMesh>(t => t.text = "plaque_engineroom");
 			plaque.AddComponent<WallPlaqueController>();
-			QuestMarkers("TheOpening/EngySmall/2.GoToUpperDeck:8,8", "MainPlot/DeckA/10_10_ReportToRadio.ReportToRadio:-5,5");
+			QuestMarkers("TheOpening/EngySmall/0.TalkToRadio:-16,-4", "TheOpening/EngySmall/2.GoToUpperDeck:8,8", "MainPlot/DeckA/10_10_ReportToRadio.ReportToRadio:-5,5");
 			Trigger<PM2AreaTriggerGameVarSetter>("area_boilerroom", -6, 0, t => { t._GameVarName = "Level.EngyS.VisitedBoilerRoom"; t._ValueToSet = "true"; });
 			EngySmallIntro();
 		}
@@ -256,9 +256,12 @@ namespace Teldelin.Host
 			reader.AddComponent<StoreInformation>();
 			reader.Add<KarInteractablePunchcardReaderLogic>(r => { r._ReqPunchcardID = "item_punchcard0"; r._GearboxToActivate = gearbox; });
 			Items.Place("item_punchcard0", 5, 1, -8);
+			Items.Place("item_map_decka", -2, 1, -3);
 			// the bar: the barman keeps to his counter, Borovik strolls the lounge
 			Items.Place("item_booze_lyska", -2.5f, 1, 4.6f);
 			Character("char_barman", "barman", -4, 6, 180).Add<PM2.AI.PM2AIBrainNPC>(b => b._ShouldWander = false);
+			// the bar's storeroom, its lock in the barman's sight
+			Door("door_bar_storeroom", new Vector3(-6, 1, 1), true);
 			GameObject lounge = Obj("nodes_lounge");
 			Node("node_lounge0", lounge, -10, 4); Node("node_lounge1", lounge, -12, 8, 90); Node("node_lounge2", lounge, -9, 10, 180);
 			Character("char_borovik", "borovik", -10, 4).Add<PM2.AI.PM2AIBrainNPC>(b => b._WanderAINodeGroup = lounge);
@@ -285,7 +288,7 @@ namespace Teldelin.Host
 			// the sky outside the windows
 			GameObject sky = Obj("SkyCamera");
 			sky.Add<Camera>(c => c.fieldOfView = 60);
-			sky.Add<KSkyboxController>(k => k.enabled = false);
+			sky.Add<KSkyboxController>(k => { k.enabled = false; k._myCamera = sky.GetComponent<Camera>(); });
 			sky.Add<KarSkyboxController>(k =>
 			{
 				k._DaySkyMaterial = new Material { name = "sky_day" };

@@ -115,6 +115,7 @@ namespace Teldelin.Host
 			Level();
 			Waypoint("wp_from_decka", 0, 0.9f, -5);
 			Stairs("door_to_decka", 0, -8, "DeckA", "wp_playerspawn");
+			Items.Place("item_map_deckb", -3, 1, 2);
 			Obj("DeckB_SceneScripts").Add<KarDeckBSceneScripts>(s => s._TicketMasterMeeting2 = At("ticketmaster_meeting2", new Vector3(3, 1, 6)));
 		}
 
@@ -132,6 +133,7 @@ namespace Teldelin.Host
 			Stairs("stairs_to_decka", 0, -8, "DeckA", "wp_playerspawn");
 			Stairs("stairs_to_cargodeck", 12, -8, "CargoDeck", "wp_playerspawn");
 			Items.Place("item_parachutes", -6, 1, 6);
+			Items.Place("item_map_crew", 3, 1, 2);
 			GameObject parts = Obj("shipfix_parts", null, 8, 2, 0);
 			Obj("shipfix_pipe", parts); Obj("shipfix_valve", parts, 0, 1, 0);
 			Obj("CrewDeck_SceneScripts").Add<KarCrewDeckSceneScripts>(s =>
@@ -153,6 +155,7 @@ namespace Teldelin.Host
 		{
 			Level();
 			Stairs("stairs_to_crewdeck", 0, -8, "CrewDeck", "wp_playerspawn");
+			Items.Place("item_map_cargo", -3, 1, 2);
 			Obj("CargoDeck_SceneScripts").Add<KarCragoSceneScripts>(s => s._PrisonerNPC = Standing("char_prisoner", "prisoner", 4, 6));
 		}
 

@@ -88,35 +88,44 @@ namespace Teldelin.Tests
 		}
 
 		[Fact]
-		public void J35_GyroSpinsWithoutAQuestMarker()
+		public void J35_GyroPointsAtTheTasksMarkerAndSpinsWithoutOne()
 		{
 			Game.NewGame();
 			PM2SceneLogicMain.Get().SpawnItemToPlayer("item_questgyro", false);
 			Game.Do("key X", "wait 0.3");
 			Transform dial = Game.Inventory.GetEquippedItem().transform.Find("dial");
-			Quaternion before = dial.localRotation;
+			float before = dial.localRotation.eulerAngles.y;
 			Game.Do("wait 0.1");
-			Assert.NotEqual(before.eulerAngles.y, dial.localRotation.eulerAngles.y);
+			Assert.Equal(before, dial.localRotation.eulerAngles.y, 2);
+			Assert.DoesNotContain("Failed to find quest marker", Game.Log);
+			Game.Story("QUEST_TASK_COMPLETE TheOpening 0 TalkToRadio");
+			before = dial.localRotation.eulerAngles.y;
+			Game.Do("wait 0.1");
+			Assert.NotEqual(before, dial.localRotation.eulerAngles.y);
 		}
 
 		[Fact]
-		public void J36_LootAddsMoneyOnce()
+		public void J27_J36_LootAddsMoneyOnceAndNotifiesItWithTheMoneySprite()
 		{
 			Game.NewGame();
 			KarInteractableLootLogic loot = Game.Get<KarInteractableLootLogic>("loot_coins");
 			Game.Interact("loot_coins");
 			Assert.Equal(5, Game.Inventory.GetLootAmount());
+			Game.Showing("Found 5  [sprite \"icon_currency\"].");
 			Assert.False(loot.gameObject.activeSelf);
 			Assert.False(loot.HandleInteractedWith(Game.PlayerGO, null));
 			Assert.Equal(5, Game.Inventory.GetLootAmount());
 		}
 
 		[Fact]
-		public void J37_GizmoGiverGivesTheChosenGizmo()
+		public void J37_GizmoGiverGivesTheGizmoChosenAtTheTicketBooth()
 		{
 			Game.NewGame();
-			Game.Story("GV_SET Player.Stats.FirstGizmo item_venticator0");
-			Game.Do("wait 0.2");
+			Game.Story("GV_SET Level.EngyS.PickedUpTicket true");
+			Game.StandAt(-8, 1);
+			Game.Interact("char_ticketmaster");
+			Game.Do("click guiconvo_response0", "wait 0.3", "click guiconvo_response1", "wait 0.3", "click guiconvo_response0", "wait 0.5");
+			Game.StandAt(0, 0);
 			Game.Interact("gizmo_giver");
 			Assert.True(Game.Inventory.HasItemOfID("item_venticator0"));
 			Assert.True(Game.Vars.GetBool("Player.Stats.FirstGizmo.HasBeenPickedUp"));

@@ -49,11 +49,13 @@ namespace Teldelin.Tests
 		}
 
 		[Fact]
-		public void J46_J50_ASpotterOfPicklockingWalksUpAndConfronts()
+		public void J46_J50_TheBarmanSeesTheBarLockPickedWalksUpAndConfronts()
 		{
 			DeckA();
-			Game.StandAt(-4, 0);
-			Illicit.HandlePlayerSpottedPicklocking(Game.Obj("door_machineroom"), Game.Obj("char_barman"));
+			Game.StandAt(-4.5f, 0.5f);
+			Game.Do("key Alpha1", "wait 0.3", "lookat door_bar_storeroom", "hold Mouse0");
+			Assert.Contains("Illicit: char_barman saw the player picking the lock of door_bar_storeroom", Game.Log);
+			Game.Do("release Mouse0");
 			Assert.Equal(15, Illicit.GetPlayerSuspicionLevel());
 			Assert.IsType<CNPCApproachPlayer>(Game.Get<PM2AIBrainNPC>("char_barman").GetCurrentState());
 			Game.Do("wait 4");

@@ -28,6 +28,7 @@ namespace Teldelin.Tests
 			Game.Do("wait 4");
 			Assert.Contains("(From Bootstrap)", Game.Log);
 			Assert.NotNull(Game.PlayerGO);
+			Assert.True(Game.Inventory.HasItemOfID("item_lockateer0"));
 			Assert.True(PM2SceneLogicMain.Get().GetQuestManager().IsQuestCompletedOrFailed("TheOpening"));
 			Assert.True(PM2SceneLogicMain.Get().GetQuestManager().IsQuestActive("MainPlot"));
 		}

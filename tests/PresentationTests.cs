@@ -92,7 +92,7 @@ namespace Teldelin.Tests
 		}
 
 		[Fact]
-		public void J86_TheSkyFollowsTheMainQuest()
+		public void J86_TheSkyFollowsTheMainQuestAndTheView()
 		{
 			Game.Start("DeckA");
 			Game.Do("wait 4");
@@ -103,6 +103,8 @@ namespace Teldelin.Tests
 			PM2SceneLogicMain.Get().GetQuestManager().SetQuestStage("MainPlot", "30_10_FindParachutes", true);
 			Game.Do("wait 0.2");
 			Assert.Equal("sky_night", RenderSettings.skybox.name);
+			Game.Do("lookat char_barman", "wait 0.1");
+			Assert.Equal(GameObject.FindGameObjectWithTag("MainCamera").transform.rotation.eulerAngles, Game.Obj("SkyCamera").transform.rotation.eulerAngles);
 		}
 
 		[Fact]

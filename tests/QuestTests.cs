@@ -95,14 +95,15 @@ namespace Teldelin.Tests
 		}
 
 		[Fact]
-		public void J55_MapShowsOnlyOnceItsVignetteWasViewed()
+		public void J55_MapShowsOnlyOnceItsMapWasTakenInTheLevel()
 		{
 			Game.Start("DeckA");
 			Game.Do("wait 4", "key M", "wait 0.5");
 			Game.Showing("lblUnknownMap");
 			Game.Do("click btnClose", "wait 0.6");
-			PM2SceneLogicMain.Get().SetPlayerViewedVignette("vig_map_decka", true);
-			Game.Do("key M", "wait 0.5");
+			Game.StandAt(-2, -1.5f);
+			Game.Interact("item_map_decka");
+			Game.Do("key Escape", "wait 0.5", "key M", "wait 0.5");
 			Game.Showing("vig_map_decka_title: Map of deck A");
 			Assert.DoesNotContain("lblUnknownMap", Game.Shown());
 		}

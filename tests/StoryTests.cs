@@ -33,7 +33,7 @@ namespace Teldelin.Tests
 			Game.Story("GV_SET Level.EngyS.PickedUpTicket true");
 			Game.StandAt(-8, 1);
 			Game.Interact("char_ticketmaster");
-			Game.Do("click guiconvo_response0", "wait 0.3", "click guiconvo_response0", "wait 0.5");
+			Game.Do("click guiconvo_response0", "wait 0.3", "click guiconvo_response0", "wait 0.3", "click guiconvo_response0", "wait 0.5");
 			Assert.True(IsOpen("door_intro_exit"));
 			Assert.False(Game.Get<PM2InteractableDoorLogic>("door_intro_exit")._CanBeReclosed);
 			Game.StandAt(-13.5f, 9);

@@ -329,8 +329,8 @@ namespace Teldelin
 			if(!Globals.sCfg.GetBool("GUI.ShouldSwapMoneySymbol",true))
 				return inStr;
 
-			// Need doubt space at the end
-			return inStr.Replace("zl"," [sprite \"" + (inBlack?"icon_currency_black":"icon_currency") + "\"");
+			// A space before the icon, and the sprite tag closed as every other one is
+			return inStr.Replace("zl"," [sprite \"" + (inBlack?"icon_currency_black":"icon_currency") + "\"]");
 		}
 		/// Teldelin Achievements
 		protected static KarAchievementController sKarAchievementController;

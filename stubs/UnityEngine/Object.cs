@@ -47,8 +47,9 @@ namespace UnityEngine
             {
                 if (!go.activeInHierarchy) continue;
                 if (t.IsInstanceOfType(go)) found.Add(go);
+                // as Unity, a disabled component of an active object is found too
                 foreach (Component c in go._components)
-                    if (t.IsInstanceOfType(c) && !(c is Behaviour b && !b.enabled)) found.Add(c);
+                    if (t.IsInstanceOfType(c)) found.Add(c);
             }
             Array arr = Array.CreateInstance(t, found.Count);
             for (int i = 0; i < found.Count; i++) arr.SetValue(found[i], i);
