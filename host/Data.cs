@@ -61,38 +61,42 @@ namespace Teldelin.Host
 			return s;
 		}
 
-		static CQuest Q(string id, EState initial, params CStage[] stages)
+		// The title is the quest's English one, as its "<id>_title" tag reads.
+		static CQuest Q(string id, string title, EState initial, params CStage[] stages)
 		{
-			CQuest q = new CQuest { _ID = id, _Title = id, _Description = id, _InitialState = initial };
+			CQuest q = new CQuest { _ID = id, _Title = title, _Description = id, _InitialState = initial };
 			q._Stages.AddRange(stages);
 			return q;
 		}
 
 		public static void Quests(List<CQuest> quests)
 		{
-			quests.Add(Q("TheOpening", EState.Active,
+			quests.Add(Q("TheOpening", "The opening", EState.Active,
 				S("0", "TalkToRadio"), S("1", "PickUpTicket||GV_IFTRUE Level.EngyS.PickedUpTicket|A"), S("2", "GoToUpperDeck")));
-			quests.Add(Q("MainPlot", EState.Inactive,
+			quests.Add(Q("MainPlot", "Sabotage aboard", EState.Inactive,
 				S("10_10_ReportToRadio", "ReportToRadio"), S("10_20_GoToCrewDeck", "GoToCrewDeck"),
 				S("10_30_ExploreCrewDeck", "ExploreCrewDeck"), S("10_40_GoToDeckB", "GoToDeckB"),
-				S("10_50_MeetBoyel", "MeetBoyel||PLAYER_MET boyel|A"), S("10_60_MetAllReport", "Report"),
+				S("10_50_MeetBoyel", "MeetBoyel||PLAYER_MET msboyel|A"), S("10_60_MetAllReport", "Report"),
 				S("20_10_TheStowaway", "FindStowaway"), S("20_20_QuarterMaster", "TalkToQuarterMaster"),
 				S("20_30_RemeetSuspects", "MeetBorovik", "MeetBoyel", "MeetPogromski", "MeetTeldelin"),
 				S("20_40_ReportBack", "ReportBack"), S("20_50_TheMeeting", "MeetQuarterMaster", "Exit|QUEST_IS_TASK_DONE MainPlot 20_50_TheMeeting MeetQuarterMaster||A"),
 				S("30_10_FindParachutes", "FindParachutes||PLAYER_HAS_ITEM item_parachutes|A"), S("30_20_ReturnUpstairs", "ReturnUpstairs"),
 				S("30_50_OneMustLive", "GiveParachute|||A", "MoveUp"), S("30_60_LeapOfFaith", "TheJump")));
-			quests.Add(Q("FixTheShip", EState.Inactive,
+			quests.Add(Q("FixTheShip", "Fix the ship", EState.Inactive,
 				S("00_Consult_Teldelin", "FindThePunchcard||PLAYER_HAS_ITEM item_punchcard0|A"),
-				S("10_FixingTheShip", "InsertPunchcard||GV_IFTRUE Story.ShipFixWasAttempted|N", "Activate|QUEST_IS_TASK_DONE FixTheShip 10_FixingTheShip InsertPunchcard|GV_IFTRUE Quest.BorovikFavor.ActivatedAirPump")));
+				S("10_FixingTheShip", "InsertPunchcard||GV_IFTRUE Story.ShipFixWasAttempted|N", "Activate|QUEST_IS_TASK_DONE FixTheShip 10_FixingTheShip InsertPunchcard|GV_IFTRUE Quest.BorovikFavor.ActivatedAirPump|A")));
 			foreach (string who in new[] { "Borovik", "Boyel", "Pogromski" })
-				quests.Add(Q("Investigate" + who, EState.Inactive, S("0", "TalkTo||PLAYER_MET " + who.ToLower(), "CheckRoom",
-					"FindPCargo||PLAYER_VIEWED_VIG " + (who == "Boyel" ? "vig_boyel_passport0" : "vig_pcargo_" + who.ToLower() + "_thecargo") + "||PLAYER_MET " + who.ToLower())));
-			quests.Add(Q("InvestigateTeldelin", EState.Inactive, S("0", "TalkTo||PLAYER_MET teldelin", "CheckRoom", "CheckHidingHole")));
-			quests.Add(Q("FavorBorovik", EState.Inactive, S("0", "DoTheFavor||GV_IFTRUE Quest.BorovikFavor.ActivatedAirPump|A")));
-			quests.Add(Q("FreeThePrisoner", EState.Inactive, S("0", "FreeHim")));
-			quests.Add(Q("PrisonEscape", EState.Inactive, S("0", "Escape")));
-			quests.Add(Q("BoyelSmokes", EState.Inactive, S("0", "FindTheSmokes||GV_IFTRUE Char.Boyel.SmokedWithPlayer|A")));
-			quests.Add(Q("TheCamera", EState.Inactive, S("0", "FindTheCamera||PLAYER_HAS_ITEM item_camera0|A", "GiveItToTheBarman||GV_IFTRUE Char.Barman.WasGivenCamera|A")));
+			{
+				string charID = who == "Boyel" ? "msboyel" : who.ToLower();
+				quests.Add(Q("Investigate" + who, who, EState.Inactive, S("0", "TalkTo||PLAYER_MET " + charID, "CheckRoom",
+					"FindPCargo||PLAYER_VIEWED_VIG " + (who == "Boyel" ? "vig_boyel_passport0" : "vig_pcargo_" + who.ToLower() + "_thecargo") + "||PLAYER_MET " + charID)));
+			}
+			quests.Add(Q("InvestigateTeldelin", "Teldelin", EState.Inactive, S("0", "TalkTo||PLAYER_MET teldelin", "CheckRoom", "CheckHidingHole")));
+			quests.Add(Q("FavorBorovik", "A favour for Borovik", EState.Inactive, S("0", "DoTheFavor||GV_IFTRUE Quest.BorovikFavor.ActivatedAirPump|A")));
+			quests.Add(Q("FreeThePrisoner", "Free the prisoner", EState.Inactive, S("0", "FreeHim")));
+			quests.Add(Q("PrisonEscape", "Escape", EState.Inactive, S("0", "Escape")));
+			quests.Add(Q("BoyelSmokes", "Boyel's smokes", EState.Inactive, S("0", "FindTheSmokes||GV_IFTRUE Char.Boyel.SmokedWithPlayer|A")));
+			quests.Add(Q("TheCamera", "The barman's camera", EState.Inactive, S("0", "FindTheCamera||PLAYER_HAS_ITEM item_camera0|A", "GiveItToTheBarman||GV_IFTRUE Char.Barman.WasGivenCamera|A")));
 		}
 
 		// ---- achievements: id and goal; title and description tags "ACH_<id>" and "ACH_<id>_DESC" ----
@@ -163,7 +167,7 @@ namespace Teldelin.Host
 			tips.Add(new KarTutorialManager.CTimedTutorialMessage { _MsgTag = "intro_interact", _TimeToShow = 6, _Duration = 4 });
 		}
 
-		// ---- characters: id, conversation, whether they report illicit acts; charvars start empty ----
+		// ---- characters: id, conversation, whether they report illicit acts; the charvars they start with ----
 		public static void Characters(List<PM2CharacterAsset> chars)
 		{
 			foreach (string id in new[] { "barman", "guard", "borovik", "boyel", "msboyel", "pogromski", "teldelin", "sinclair", "quartermaster", "prisoner", "steward", "ticketmaster" })
@@ -171,6 +175,7 @@ namespace Teldelin.Host
 				string convo = Prefabs.Conversations.ContainsKey(id) ? id : "passenger";
 				PM2CharacterAsset a = new PM2CharacterAsset { _CharID = id, _Conversation = Prefabs.Conversations[convo], _CanSpotIllicitActions = true };
 				a._DefaultCharVars.SetOrAdd("DrinksPoured", "0");
+				a._DefaultCharVars.SetOrAdd("CanTakeParachute", "true");
 				chars.Add(a);
 			}
 		}

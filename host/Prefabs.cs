@@ -40,7 +40,7 @@ namespace Teldelin.Host
 			Vignettes.Clear();
 			Data.Vignettes(Vignettes);
 			Items.LinkVignettes(Vignettes);
-			foreach (string c in new[] { "barman", "guard", "passenger", "ticketmaster", "quartermaster" })
+			foreach (string c in new[] { "barman", "guard", "passenger", "ticketmaster", "quartermaster", "sinclair", "borovik", "msboyel", "pogromski", "teldelin" })
 				Conversation(c);
 			ScenarioData = Player.Prefab("PM2ScenarioData", go =>
 			{

@@ -163,6 +163,28 @@ namespace Teldelin.Host
 			return go.Add<PM2InteractableDoorLogic>(d => { d._IsLocked = locked; d._KeyID = key; d._PicklockID = picklock; });
 		}
 
+		// A room behind a door, away from the deck's middle: the door's wall, two side walls and a back wall, so
+		// the door is the only way in.
+		static void Room(PM2InteractableDoorLogic door, float halfWidth, float depth)
+		{
+			Quaternion rot = door.transform.rotation;
+			Vector3 mid = door.transform.position + rot * new Vector3(0.6f, 0, 0);
+			Vector3 right = rot * Vector3.right, back = rot * new Vector3(0, 0, -1);
+			float side = (halfWidth + 0.6f) / 2;
+			Wall(door.name + "_wall_left", mid - right * side, rot, halfWidth - 0.6f, 0.2f);
+			Wall(door.name + "_wall_right", mid + right * side, rot, halfWidth - 0.6f, 0.2f);
+			Wall(door.name + "_wall_leftside", mid - right * halfWidth + back * (depth / 2), rot, 0.2f, depth);
+			Wall(door.name + "_wall_rightside", mid + right * halfWidth + back * (depth / 2), rot, 0.2f, depth);
+			Wall(door.name + "_wall_back", mid + back * depth, rot, halfWidth * 2 + 0.2f, 0.2f);
+		}
+
+		static void Wall(string name, Vector3 at, Quaternion rot, float sx, float sz)
+		{
+			GameObject go = Obj(name, null, at.x, 1.5f, at.z);
+			go.transform.rotation = rot;
+			Box(go, sx, 3, sz);
+		}
+
 		// The engine room, where the game starts.
 		static void EngySmall()
 		{
@@ -248,6 +270,7 @@ namespace Teldelin.Host
 			Waypoint("wp_from_engysmall", 5, 0.9f, -5, 180);
 			Waypoint("wp_diningroom_postmeeting", -5, 0.9f, 5);
 			PM2InteractableDoorLogic hatch = Door("door_machineroom", new Vector3(12, 1, 12), true, "", "none");
+			Room(hatch, 2, 3);
 			GameObject gearbox = At("gearbox_decka", Around(90, 2, 1) + new Vector3(5, 0, -5));
 			gearbox.AddComponent<StoreInformation>();
 			gearbox.Add<KarInteractableGearboxLogic>(g => { g._ItemThatActivates = Items.ById["item_gearheart0"]; g._DoorsToOpen = new[] { hatch.gameObject }; });
@@ -261,7 +284,7 @@ namespace Teldelin.Host
 			Items.Place("item_booze_lyska", -2.5f, 1, 4.6f);
 			Character("char_barman", "barman", -4, 6, 180).Add<PM2.AI.PM2AIBrainNPC>(b => b._ShouldWander = false);
 			// the bar's storeroom, its lock in the barman's sight
-			Door("door_bar_storeroom", new Vector3(-6, 1, 1), true);
+			Room(Door("door_bar_storeroom", new Vector3(-6, 1, 1), true), 1.5f, 2);
 			GameObject lounge = Obj("nodes_lounge");
 			Node("node_lounge0", lounge, -10, 4); Node("node_lounge1", lounge, -12, 8, 90); Node("node_lounge2", lounge, -9, 10, 180);
 			Character("char_borovik", "borovik", -10, 4).Add<PM2.AI.PM2AIBrainNPC>(b => b._WanderAINodeGroup = lounge);

@@ -56,7 +56,9 @@ namespace Teldelin.Host
 			{
 				s._IntroEndAreaTrigger = end;
 				s._IntroFadeInLookAt = Obj("intro_lookat", null, 0, 1.5f, 20);
-				s._IntroExitDoor = Door("door_intro_exit", new Vector3(-9, 1, 6), true).gameObject;
+				PM2InteractableDoorLogic exit = Door("door_intro_exit", new Vector3(-9, 1, 6), true);
+				Room(exit, 4, 9.5f);
+				s._IntroExitDoor = exit.gameObject;
 				s._IntroOnlyGOs = new[] { At("intro_crowd", new Vector3(-8, 1, 14)) };
 				s._NonIntroGOs = new[] { At("engy_crew", new Vector3(-8, 1, 16)) };
 				s._IntroEndSfx = new[] { new AudioClip { name = "sfx_intro_end", length = 2 } };
@@ -71,13 +73,17 @@ namespace Teldelin.Host
 		static void DeckAStory()
 		{
 			Trigger("areatrigger_thebalcony", 0, -26);
-			GameObject deckB = Door("door_deckb", new Vector3(0, 1, 22), true).gameObject;
+			PM2InteractableDoorLogic deckBDoor = Door("door_deckb", new Vector3(0, 1, 22), true);
+			Room(deckBDoor, 3, 8.5f);
+			GameObject deckB = deckBDoor.gameObject;
 			Trigger<PM2AreaTriggerDemoEnd>("areatrigger_deckb", 0, 26);
 			Stairs("door_to_deckb", 0, 29, "DeckB", "wp_from_decka");
 			Stairs("stairs_to_crewdeck", -25, 0, "CrewDeck", "wp_playerspawn");
 			Obj("DeckA_SceneScripts").Add<KarDeckASceneScripts>(s =>
 			{
-				s._KitchenDoors = Door("door_kitchen", new Vector3(-20, 1, -5), true).gameObject;
+				PM2InteractableDoorLogic kitchen = Door("door_kitchen", new Vector3(-20, 1, -5), true);
+				Room(kitchen, 2.5f, 4);
+				s._KitchenDoors = kitchen.gameObject;
 				s._DeckBDoors = deckB;
 				s._CharQuarterMaster = Standing("char_quartermaster", "quartermaster", -6, -8).Inactive();
 				s._CharSinclair = Standing("char_sinclair", "sinclair", -20, 16, 180);
@@ -116,6 +122,7 @@ namespace Teldelin.Host
 			Waypoint("wp_from_decka", 0, 0.9f, -5);
 			Stairs("door_to_decka", 0, -8, "DeckA", "wp_playerspawn");
 			Items.Place("item_map_deckb", -3, 1, 2);
+			Standing("char_msboyel", "msboyel", -4, 4, 90);
 			Obj("DeckB_SceneScripts").Add<KarDeckBSceneScripts>(s => s._TicketMasterMeeting2 = At("ticketmaster_meeting2", new Vector3(3, 1, 6)));
 		}
 
@@ -186,28 +193,32 @@ namespace Teldelin.Host
 			Waypoint("wp_playerspawn_prison", 0, 0.9f, -4);
 			Waypoint("wp_selfsacrifice", 20, 0.9f, 20);
 			GameObject endroom = Waypoint("wp_endroom", -20, 0.9f, -20);
-			Standing("char_borovik", "borovik", -4, 6);
-			Standing("char_msboyel", "msboyel", 4, 6);
+			// the people the parachutes may go to, each in a straight line through the balcony's door to the
+			// jump-off points behind it
+			Standing("char_borovik", "borovik", -2, 6);
+			Standing("char_msboyel", "msboyel", 2, 6);
 			GameObject fin = Obj("DeckA_fin_SceneScripts");
 			fin.Add<AudioSource>(a => { a.clip = new AudioClip { name = "music_endgame", length = 120 }; a.playOnAwake = false; });
 			fin.Add<KarDeckAFinSceneScripts>(s =>
 			{
-				s._BalconyDoors = Door("door_balcony", new Vector3(5, 1, 14), true).gameObject;
+				PM2InteractableDoorLogic balcony = Door("door_balcony", new Vector3(0, 1, 14), true);
+				Room(balcony, 12, 8);
+				s._BalconyDoors = balcony.gameObject;
 				s._BalconyAreaTrigger = Trigger("areatrigger_thebalcony", 0, 18);
 				s._MovedUpAreaTrigger = Trigger("areatrigger_movedup", 0, 8);
 				s._ReturnToSplashAreaTrigger = Trigger("areatrigger_returntosplash", -20, -28);
-				s._BalconyJumpoffWaypoint1 = Obj("wp_jumpoff1", null, -2, 0, 18);
-				s._BalconyJumpoffWaypoint2 = Obj("wp_jumpoff2", null, 2, 0, 18);
+				s._BalconyJumpoffWaypoint1 = Obj("wp_jumpoff1", null, -0.2f, 0, 14.8f);
+				s._BalconyJumpoffWaypoint2 = Obj("wp_jumpoff2", null, 0.2f, 0, 14.8f);
 				s._TicketMasterMeetingFinal = At("ticketmaster_final", new Vector3(6, 1, 4));
 				s._EndgameAreaToHide = At("endgame_area", new Vector3(0, 3, 16));
 				s._ZeppelinOutsideToShow = At("zeppelin_outside", new Vector3(0, 5, 30));
 				s._ShowHideSwitchAreaTrigger = Trigger("areatrigger_showzeppelin", 8, 11);
-				s._TeldelinNPC = Standing("char_teldelin", "teldelin", 6, 8);
+				s._TeldelinNPC = Standing("char_teldelin", "teldelin", 2, 3);
 				s._PrisonerNPC = Standing("char_prisoner", "prisoner", -6, 8);
-				s._PogromskiNPC = Standing("char_pogromski", "pogromski", -6, 10, 180);
+				s._PogromskiNPC = Standing("char_pogromski", "pogromski", -2, 3);
 				s._SuicideWadlow = At("wadlow_suicide", new Vector3(10, 1, -6));
 				s._SuicideBarman = At("barman_suicide", new Vector3(11, 1, -6));
-				s._LivingBarman = At("barman_living", new Vector3(12, 1, -6));
+				s._LivingBarman = Standing("char_barman", "barman", 3, -2);
 				s._LivingWadlow = At("wadlow_living", new Vector3(13, 1, -6));
 				s._SacrificeCreditsGUIPrefab = Prefabs.Credits;
 				KarDeckAFinSceneScripts.CEndgame e = s._Endgame;

@@ -56,12 +56,24 @@ namespace Teldelin.Tests
 		}
 
 		[Fact]
+		public void J51_TalkingToASuspectCompletesItsTalkToTask()
+		{
+			Game.Start("DeckA_Meeting");
+			Game.Do("wait 2");
+			Assert.False(PM2SceneLogicMain.Get().GetQuestManager().IsQuestTaskCompletedOrFailed("InvestigateBoyel", "0", "TalkTo"));
+			Game.StandAt(2, 3.5f);
+			Game.Interact("char_msboyel");
+			Game.Do("click guiconvo_response0", "wait 0.5");
+			Assert.True(PM2SceneLogicMain.Get().GetQuestManager().IsQuestTaskCompletedOrFailed("InvestigateBoyel", "0", "TalkTo"));
+		}
+
+		[Fact]
 		public void J52_QuestLogShowsTheMainQuestFinishedOnesAndTime()
 		{
 			Game.Start("DeckA");
 			Game.Do("wait 4", "key J", "wait 0.3");
 			Game.Showing("main_quest_info: <span style=\"font-size:16px\"><img src=\"label_dark_left\" />  <b>Sabotage aboard: Report to radio</b>");
-			Game.Showing("* TheOpening");
+			Game.Showing("* The opening");
 			Game.Showing("lblGameTime: Time aboard: 00:0");
 		}
 

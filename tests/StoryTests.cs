@@ -30,6 +30,10 @@ namespace Teldelin.Tests
 			Assert.NotNull(Game.Obj("intro_crowd"));
 			Assert.Null(Game.Obj("engy_crew"));
 			Assert.False(IsOpen("door_intro_exit"));
+			// walls leave the exit door the only way to the stairs
+			Game.StandAt(-10, 13);
+			Game.Do("lookat areatrigger_introend", "hold W", "wait 2", "release W");
+			Assert.False(Game.Vars.GetBool("Level.EngyS.FinishedIntro", true));
 			Game.Story("GV_SET Level.EngyS.PickedUpTicket true");
 			Game.StandAt(-8, 1);
 			Game.Interact("char_ticketmaster");
@@ -66,6 +70,11 @@ namespace Teldelin.Tests
 			Assert.NotNull(Game.Obj("ticketmaster_meeting1"));
 			Game.StandAt(-20, 10);
 			Assert.IsType<CNPCApproachPlayer>(Game.Get<PM2AIBrainNPC>("char_sinclair").GetCurrentState());
+			Game.Do("wait 4");
+			Game.Showing("guiconvo_thread: A word, passenger. Sinclair.");
+			Game.Do("click guiconvo_response0", "wait 2");
+			Assert.True(PM2SceneLogicMain.Get().HasPlayerMetChar("sinclair"));
+			Assert.False(PM2SceneLogicMain.Get().GetConvoManager().IsConversing());
 			Assert.Null(Game.Obj("char_quartermaster"));
 			Game.Story("DB_QUEST_JUMP MainPlot 20_40_ReportBack");
 			Assert.NotNull(Game.Obj("char_quartermaster"));
@@ -160,6 +169,7 @@ namespace Teldelin.Tests
 			Game.StandAt(6, -2.5f);
 			Game.Do("key Alpha3", "wait 0.3", "lookat gearbox_shipfix", "hold Mouse0", "wait 3.5", "release Mouse0", "wait 0.5");
 			Assert.True(Game.Vars.GetBool("Story.ShipFixWasAttempted", false));
+			Assert.True(Quests.IsQuestCompletedOrFailed("FixTheShip"));
 			Assert.Null(Game.Obj("shipfix_broken"));
 			Game.Do("wait 3.5");
 			Assert.NotNull(Game.Obj("shipfix_broken"));
@@ -192,14 +202,19 @@ namespace Teldelin.Tests
 			Assert.True(Quests.IsQuestOnStage("MainPlot", "30_50_OneMustLive"));
 			Assert.Null(Game.Obj("char_prisoner"));
 			Assert.NotNull(Game.Obj("barman_suicide"));
-			Assert.Null(Game.Obj("barman_living"));
+			Assert.Null(Game.Obj("char_barman"));
 			Game.StandAt(0, 8);
 			Assert.True(Quests.IsQuestTaskCompletedOrFailed("MainPlot", "30_50_OneMustLive", "MoveUp"));
 			Assert.False(IsOpen("door_balcony"));
-			Game.Story("GV_SET Quest.Main.PlayerGaveParachuteTo pogromski");
+			// the balcony's walls leave only its door, shut until a parachute is given
+			Game.Do("lookat areatrigger_thebalcony", "hold W", "wait 2", "release W");
+			Assert.DoesNotContain("Game Over! You Win!", Game.Log);
+			GiveParachute("char_msboyel", 2, 6);
+			Assert.Equal("msboyel", Game.Vars.GetStr("Quest.Main.PlayerGaveParachuteTo"));
 			Assert.True(Quests.IsQuestOnStage("MainPlot", "30_60_LeapOfFaith"));
+			Game.Do("wait 1.5");
 			Assert.True(IsOpen("door_balcony"));
-			Game.StandAt(0, 18);
+			Game.Do("lookat wp_jumpoff1", "hold W", "wait 2.5", "release W");
 			Assert.Contains("Game Over! You Win!", Game.Log);
 			Assert.True(Time.timeScale < 1);
 			Game.Do("wait 12");
@@ -216,7 +231,20 @@ namespace Teldelin.Tests
 			Assert.Null(Game.Obj("endroom_dunabe"));
 			Assert.Null(Game.Inventory.GetItemOfID("item_parachutes"));
 			GameObject survivor = Teldelin.Host.Prefabs.Vignettes.Find(v => v.name == "vig_endroom_survivor");
-			Assert.Equal(K.Lang.GetStr("ending", "EkenerPogromski"), survivor.transform.Find("_vig_endroom_survivor_cover_survivorname").GetComponent<dfLabel>().Text);
+			Assert.Equal(K.Lang.GetStr("ending", "AleksandraBoyel"), survivor.transform.Find("_vig_endroom_survivor_cover_survivorname").GetComponent<dfLabel>().Text);
+			Assert.Contains(K.Lang.GetStr("ending", "Interview_boyel_InfluencedNone"), survivor.transform.Find("_vig_endroom_survivor_cover_body0").GetComponent<dfRichTextLabel>().Text);
+			Game.StandAt(-20.5f, -27);
+			Game.Do("wait 1");
+			Assert.Equal("MainMenu", Application.loadedLevelName);
+			Assert.DoesNotContain("Exception", Game.Log);
+		}
+
+		// Talks to one of the finale's people, standing before them, and hands a parachute over: the reply the finale offers.
+		static void GiveParachute(string who, float x, float z)
+		{
+			Game.StandAt(x, z - 1.5f);
+			Game.Interact(who);
+			Game.Do("click guiconvo_response0", "wait 0.3", "click guiconvo_response0", "wait 0.3");
 		}
 
 		[Fact]
@@ -224,8 +252,12 @@ namespace Teldelin.Tests
 		{
 			Game.Start("DeckA_fin");
 			Game.Do("wait 2");
-			Game.Story("DB_QUEST_JUMP MainPlot 30_60_LeapOfFaith", "GV_SET Quest.Main.PlayerGaveParachuteTo borovik",
-				"GV_SET Quest.Main.PlayerGaveSecondParachuteTo msboyel", "GV_SET Quest.Main.PlayerParachuteLeft 0");
+			GiveParachute("char_borovik", -2, 6);
+			Assert.True(Quests.IsQuestOnStage("MainPlot", "30_60_LeapOfFaith"));
+			Game.Do("wait 1.5");
+			GiveParachute("char_msboyel", 2, 6);
+			Assert.Equal("borovik", Game.Vars.GetStr("Quest.Main.PlayerGaveParachuteTo"));
+			Assert.Equal("msboyel", Game.Vars.GetStr("Quest.Main.PlayerGaveSecondParachuteTo"));
 			Assert.Contains("Player has given away all parachutes!", Game.Log);
 			Assert.Null(Game.Inventory.GetItemOfID("item_parachutes"));
 			Assert.True(Game.Get<PM2CharWalker>("char_borovik").IsWalking() && Game.Get<PM2CharWalker>("char_msboyel").IsWalking());

@@ -114,12 +114,18 @@ namespace PM2
 			PM2GameController.GetScripty().Evaluate("convo", inScript, out vals, false);
 		}
 
-		// A condition holds when the script's first returned value is "true" or "1".
+		// A condition holds when the script's first returned value is "true" or "1"; terms joined by "&", as in
+		// quest conditions, must all hold.
 		protected bool IsConditionTrue(string inScript)
 		{
-			KScriptEvaluator.CParamList vals;
-			PM2GameController.GetScripty().Evaluate("convo", inScript, out vals, false);
-			return vals.Count > 0 && (vals[0].ToLower() == "true" || vals[0] == "1");
+			foreach (string term in inScript.Split('&'))
+			{
+				KScriptEvaluator.CParamList vals;
+				PM2GameController.GetScripty().Evaluate("convo", term.Trim(), out vals, false);
+				if (!(vals.Count > 0 && (vals[0].ToLower() == "true" || vals[0] == "1")))
+					return false;
+			}
+			return true;
 		}
 	}
 }

@@ -142,7 +142,7 @@ public class KarDeckAFinSceneScripts : PM2EntityBehavior
 		{
 			PM2AreaPlayerTrigger msAreaPlayerTrig = _ReturnToSplashAreaTrigger.GetComponent<PM2AreaPlayerTrigger>();
 			if(msAreaPlayerTrig && msAreaPlayerTrig.HasPlayer())
-			{ PM2GameController.Get().ReturnToMainMenu(); }
+			{ PM2GameController.Get().ReturnToMainMenu(); return; }
 		}
 		
 		// Endgame - the final freefall
