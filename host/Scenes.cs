@@ -164,8 +164,8 @@ namespace Teldelin.Host
 		}
 
 		// A room behind a door, away from the deck's middle: the door's wall, two side walls and a back wall, so
-		// the door is the only way in.
-		static void Room(PM2InteractableDoorLogic door, float halfWidth, float depth)
+		// the door is the only way in. Gives back the door.
+		static PM2InteractableDoorLogic Room(PM2InteractableDoorLogic door, float halfWidth, float depth)
 		{
 			Quaternion rot = door.transform.rotation;
 			Vector3 mid = door.transform.position + rot * new Vector3(0.6f, 0, 0);
@@ -176,6 +176,7 @@ namespace Teldelin.Host
 			Wall(door.name + "_wall_leftside", mid - right * halfWidth + back * (depth / 2), rot, 0.2f, depth);
 			Wall(door.name + "_wall_rightside", mid + right * halfWidth + back * (depth / 2), rot, 0.2f, depth);
 			Wall(door.name + "_wall_back", mid + back * depth, rot, halfWidth * 2 + 0.2f, 0.2f);
+			return door;
 		}
 
 		static void Wall(string name, Vector3 at, Quaternion rot, float sx, float sz)
@@ -269,8 +270,7 @@ namespace Teldelin.Host
 			Waypoint("wp_playerspawn", 0, 0.9f, 0);
 			Waypoint("wp_from_engysmall", 5, 0.9f, -5, 180);
 			Waypoint("wp_diningroom_postmeeting", -5, 0.9f, 5);
-			PM2InteractableDoorLogic hatch = Door("door_machineroom", new Vector3(12, 1, 12), true, "", "none");
-			Room(hatch, 2, 3);
+			PM2InteractableDoorLogic hatch = Room(Door("door_machineroom", new Vector3(12, 1, 12), true, "", "none"), 2, 3);
 			GameObject gearbox = At("gearbox_decka", Around(90, 2, 1) + new Vector3(5, 0, -5));
 			gearbox.AddComponent<StoreInformation>();
 			gearbox.Add<KarInteractableGearboxLogic>(g => { g._ItemThatActivates = Items.ById["item_gearheart0"]; g._DoorsToOpen = new[] { hatch.gameObject }; });

@@ -56,9 +56,7 @@ namespace Teldelin.Host
 			{
 				s._IntroEndAreaTrigger = end;
 				s._IntroFadeInLookAt = Obj("intro_lookat", null, 0, 1.5f, 20);
-				PM2InteractableDoorLogic exit = Door("door_intro_exit", new Vector3(-9, 1, 6), true);
-				Room(exit, 4, 9.5f);
-				s._IntroExitDoor = exit.gameObject;
+				s._IntroExitDoor = Room(Door("door_intro_exit", new Vector3(-9, 1, 6), true), 4, 9.5f).gameObject;
 				s._IntroOnlyGOs = new[] { At("intro_crowd", new Vector3(-8, 1, 14)) };
 				s._NonIntroGOs = new[] { At("engy_crew", new Vector3(-8, 1, 16)) };
 				s._IntroEndSfx = new[] { new AudioClip { name = "sfx_intro_end", length = 2 } };
@@ -73,17 +71,13 @@ namespace Teldelin.Host
 		static void DeckAStory()
 		{
 			Trigger("areatrigger_thebalcony", 0, -26);
-			PM2InteractableDoorLogic deckBDoor = Door("door_deckb", new Vector3(0, 1, 22), true);
-			Room(deckBDoor, 3, 8.5f);
-			GameObject deckB = deckBDoor.gameObject;
+			GameObject deckB = Room(Door("door_deckb", new Vector3(0, 1, 22), true), 3, 8.5f).gameObject;
 			Trigger<PM2AreaTriggerDemoEnd>("areatrigger_deckb", 0, 26);
 			Stairs("door_to_deckb", 0, 29, "DeckB", "wp_from_decka");
 			Stairs("stairs_to_crewdeck", -25, 0, "CrewDeck", "wp_playerspawn");
 			Obj("DeckA_SceneScripts").Add<KarDeckASceneScripts>(s =>
 			{
-				PM2InteractableDoorLogic kitchen = Door("door_kitchen", new Vector3(-20, 1, -5), true);
-				Room(kitchen, 2.5f, 4);
-				s._KitchenDoors = kitchen.gameObject;
+				s._KitchenDoors = Room(Door("door_kitchen", new Vector3(-20, 1, -5), true), 2.5f, 4).gameObject;
 				s._DeckBDoors = deckB;
 				s._CharQuarterMaster = Standing("char_quartermaster", "quartermaster", -6, -8).Inactive();
 				s._CharSinclair = Standing("char_sinclair", "sinclair", -20, 16, 180);
@@ -201,9 +195,7 @@ namespace Teldelin.Host
 			fin.Add<AudioSource>(a => { a.clip = new AudioClip { name = "music_endgame", length = 120 }; a.playOnAwake = false; });
 			fin.Add<KarDeckAFinSceneScripts>(s =>
 			{
-				PM2InteractableDoorLogic balcony = Door("door_balcony", new Vector3(0, 1, 14), true);
-				Room(balcony, 12, 8);
-				s._BalconyDoors = balcony.gameObject;
+				s._BalconyDoors = Room(Door("door_balcony", new Vector3(0, 1, 14), true), 12, 8).gameObject;
 				s._BalconyAreaTrigger = Trigger("areatrigger_thebalcony", 0, 18);
 				s._MovedUpAreaTrigger = Trigger("areatrigger_movedup", 0, 8);
 				s._ReturnToSplashAreaTrigger = Trigger("areatrigger_returntosplash", -20, -28);
