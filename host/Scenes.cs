@@ -47,7 +47,7 @@ namespace Teldelin.Host
 			GameObject list = Obj("ScreensList", splash);
 			Obj("SplashStudio", list).AddComponent<Image>();
 			Obj("SplashEngine", list).AddComponent<Image>();
-			splash.Add<KSplashScreensFader>(f => { f._NextSceneName = "MainMenu"; f._FadeTime = 0.5f; f._HoldTime = 0.5f; });
+			splash.Add<KSplashScreensFader>(f => { f._NextSceneName = "MainMenu"; f._FadeTime = 0.5f; f._HoldTime = 0.5f; f._IntermissionTime = 0.5f; });
 		}
 
 		static void MainMenu()

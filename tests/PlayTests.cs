@@ -36,8 +36,14 @@ namespace Teldelin.Tests
 		[Fact]
 		public void J24_KeysMoveJumpAndCrouchThePlayer()
 		{
-			Game.NewGame();
+			// with sliding on, a low ceiling over the way is not a slope to slide down
+			Game.Menu();
+			Globals.sCfg.SetBool("INPUT.EnableSliding", true);
+			Game.Do("click btnStart", "wait 4");
 			Vector3 start = Game.PlayerGO.transform.position;
+			GameObject ceiling = new GameObject("ceiling");
+			ceiling.transform.position = start + new Vector3(-3, 1.2f, 0);
+			ceiling.AddComponent<BoxCollider>().size = new Vector3(8, 0.2f, 2);
 			Game.Do("hold A", "wait 1", "release A");
 			Assert.InRange(start.x - Game.PlayerGO.transform.position.x, 5.5f, 6.5f);
 			float groundY = Game.PlayerGO.transform.position.y, top = groundY;

@@ -239,7 +239,7 @@ public class KPlayerFPSController : MonoBehaviour
 			bool sliding = false;
 			
 			//check whether we are sliding
-			if (Physics.Raycast(myTransform.position, Vector3.up, out hit, rayDistance))
+			if (Physics.Raycast(myTransform.position, -Vector3.up, out hit, rayDistance))
 			{
 				if (Vector3.Angle(hit.normal, Vector3.up) > slideLimit)
 					sliding = true;
@@ -248,7 +248,7 @@ public class KPlayerFPSController : MonoBehaviour
 
 			else
 			{
-				// Without a hit above, a ray is cast from one unit above the last contact point
+				// Without a hit below, a ray is cast from one unit above the last contact point
 				// stored by OnControllerColliderHit.
 				Physics.Raycast(contactPoint + Vector3.up, -Vector3.up, out hit);
 				if (Vector3.Angle(hit.normal, Vector3.up) > slideLimit)
@@ -279,8 +279,8 @@ public class KPlayerFPSController : MonoBehaviour
 			
 			if (_IsCrouching)				speed *= crouchSpeedMul;
 			
-			// hit here comes from whichever raycast ran above.
-			if ( (sliding && slideWhenOverSlopeLimit) || (slideOnTaggedObjects && hit.collider.tag == "Slide") )
+			// hit here comes from whichever raycast ran above, and has no collider when that one missed.
+			if ( (sliding && slideWhenOverSlopeLimit) || (slideOnTaggedObjects && hit.collider != null && hit.collider.tag == "Slide") )
 			{
 				Vector3 hitNormal = hit.normal;
 				// Flipping y and orthonormalising against the normal gives a direction along the

@@ -121,7 +121,7 @@ namespace K
 
             if (_State == 3)
             {
-                _CurrentHold += Time.deltaTime * 1.0f/_HoldTime;
+                _CurrentHold += Time.deltaTime * 1.0f/_IntermissionTime;
                 if (_CurrentHold >= 1.0f)
                 {
                     _State = 0;

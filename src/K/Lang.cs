@@ -190,6 +190,7 @@ public class CLocalizationManager
 			return; //already this language, no change
 			
 		//only allow language that are available 
+		GetAvailableLanguages();	//fills the cache on first use
 		for(int i=0; i<_AvailableLanguages.Count; ++i)	{if (_AvailableLanguages[i].ToLower() == inLanguage)	{
 			//change the config
 			Globals.sCfg.SetStr("LOCALIZATION.Language", inLanguage);
@@ -318,6 +319,7 @@ public class CLocalizationManager
 			//read the data in the file
 			StreamReader sr = new StreamReader(inFileName);
 			string data = sr.ReadToEnd();
+			sr.Close();
 
 			if (String.IsNullOrEmpty(data) == false)
 			{
@@ -394,7 +396,7 @@ public class CLocalizationManager
 					//end a token
 					if (key != "")
 					{
-						str.TrimEnd(trimChars);
+						str = str.TrimEnd(trimChars);
 						if (String.IsNullOrEmpty(str))
 							Log.WarnOnce("KLocalization: ERROR: Empty tag [" + key.ToString() + "] in Category " + inCategory);
 						
@@ -432,6 +434,7 @@ public class CLocalizationManager
 				
 				++line;
 			}
+			return true;
 		}
 		catch(Exception e)
         {
