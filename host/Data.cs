@@ -27,7 +27,7 @@ namespace Teldelin.Host
 				"Quest.Main.PlayerGaveParachuteTo", "", "Quest.Main.PlayerGaveSecondParachuteTo", "", "Quest.Main.PlayerParachuteLeft", "2",
 				"Quest.Main.IsInFinale", "false", "Quest.BorovikFavor.ActivatedAirPump", "false",
 				"Quest.MediaMogul.ToldAboutExplosives", "false", "Quest.MediaMogul.ToldShipIsRising", "false", "Quest.MediaMogul.ToldStowaway", "false",
-				"Story.AlignedWithSinclair", "false", "Story.AlignedWithRadio", "false", "Story.TrustedRadio", "false",
+				"Story.AlignedWithSinclair", "false", "Story.AlignedWithRadio", "false",
 				"Story.SuspectChosen", "", "Story.SuspectIsPlayer", "false", "Story.SuspectWasDecided", "false",
 				"Story.TicketMaster.ToldToGoAway", "false", "Story.CharConvoStage", "0", "Story.PlayerBlamedOrganization", "none",
 				"Story.PlayerConfessed", "false", "Story.PlayerSuspectsRadioIsFaction", "postmortem", "Story.ShipFixWasAttempted", "false",

@@ -27,11 +27,18 @@ namespace Teldelin.Tests
 			Game.Do("wait 5");
 			Assert.True(Game.Log.Contains("Achievement Unlocked: ACH_PickupPrybar"), string.Join("\n", System.Array.FindAll(Game.Log.Split((char)10), l => l.Contains("chiev") || l.Contains("rybar"))));
 			Game.Showing("lblAchievementName: Pickup Prybar");
+			Assert.DoesNotContain("ACH_PlotDisalignWithRadio", Game.Log);
 			Game.Do("key Escape", "wait 0.5", "click btnQuit", "click btnYes", "wait 0.5");
 			Assert.True(File.Exists(Unity.GetExecutablePath() + "PlayerPrefs.txt"), string.Join("\n", System.Array.FindAll(Game.Log.Split((char)10), l => l.Contains("ersistent") || l.Contains("xception") || l.Contains("quitting"))));
 			Assert.Contains("PickupPrybar_unlocked=1;", File.ReadAllText(Unity.GetExecutablePath() + "PlayerPrefs.txt"));
 			Game.Menu();
 			Assert.True(Achievements._Achievements["PickupPrybar"].Unlocked);
+			// and when the program ends in play
+			Game.Do("click btnStart", "wait 4");
+			Game.Story("ITEM_SPAWN_TO_PLAYER item_camera0");
+			Game.Do("wait 5");
+			Player.Run(new StringReader(""));
+			Assert.Contains("PickupCamera_unlocked=1;", File.ReadAllText(Unity.GetExecutablePath() + "PlayerPrefs.txt"));
 		}
 
 		[Fact]
@@ -40,7 +47,7 @@ namespace Teldelin.Tests
 			FreshGame();
 			PM2SceneLogicMain.Get().SpawnItemToPlayer("item_camera0", false);
 			PM2SceneLogicMain.Get().SpawnItemToPlayer("item_slippers", false);
-			Game.Do("wait 5.5");
+			Game.Do("wait 1");
 			Assert.Contains("Achievement Unlocked: ACH_PickupCamera", Game.Log);
 			Assert.DoesNotContain("Achievement Unlocked: ACH_PickupSlippers", Game.Log);
 			Game.Do("wait 4.5");

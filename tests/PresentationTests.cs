@@ -56,6 +56,12 @@ namespace Teldelin.Tests
 			Assert.True(steps.volume > 0);
 			Game.Do("release D", "wait 1");
 			Assert.Equal(0, steps.volume, 2);
+			// turned off and on again, they play
+			Game.Story("CFG_SET AUDIO.PlayerMovementSfxEnabled false");
+			Game.Do("wait 0.2");
+			Game.Story("CFG_SET AUDIO.PlayerMovementSfxEnabled true");
+			Game.Do("hold D", "wait 0.4", "release D");
+			Assert.True(steps.isPlaying && steps.volume > 0);
 		}
 
 		[Fact]

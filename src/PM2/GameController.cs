@@ -760,7 +760,6 @@ namespace PM2
 			// here.
 			if (string.IsNullOrEmpty(si._Data) == false) {
 				LevelSerializer.LoadSavedLevel(si._Data);
-				_IsDeserializing = false;
 				Log.Msg("SaveGame: Loading Done, waiting on UnitySerializer...");
 			}
 		}

@@ -227,7 +227,7 @@ namespace Teldelin
 
             UpdateGameVarBool("PlotAlignWithSinclair", "Story.AlignedWithSinclair", true);
             UpdateGameVarBool("PlotAlignWithRadio", "Story.AlignedWithRadio", true);
-            // Unlocks when TrustedRadio is false, which includes the variable never being set.
+            // Unlocks when TrustedRadio is set to false, not while the choice is still to be made.
             UpdateGameVarBool("PlotDisalignWithRadio", "Story.TrustedRadio", false);
 
             // -------- Gameplay ------------
@@ -428,8 +428,8 @@ namespace Teldelin
             var ach = GetUpdatableAchievement(inID);
             if (ach != null)
             {
-                // An unset var reads as false, so inVal false also matches a missing variable.
-                if(_GameVars.GetBool(inGV, false) == inVal)
+                // An unset var reads as the opposite of inVal, so it never matches.
+                if(_GameVars.GetBool(inGV, !inVal) == inVal)
                     UpdateSingleProgress(ach, 1);
             }
         }

@@ -209,6 +209,8 @@ namespace UnityEngine
             {
                 if (_enabled == value) return;
                 _enabled = value;
+                // an audio source stops when disabled, and plays again only if it plays on awake
+                if (this is AudioSource source) { if (!value) source.Stop(); else if (source.playOnAwake) source.Play(); }
                 if (_awoken && gameObject.activeInHierarchy) World.Send(this as MonoBehaviour, value ? "OnEnable" : "OnDisable", null);
             }
         }

@@ -138,6 +138,7 @@ namespace UnityEngine
             while (!QuitRequested && (line = input.ReadLine()) != null)
                 if (!Execute(line)) { QuitRequested = true; break; }
             Frame();
+            Reset(); // quitting destroys every object, as the Unity player does
             PlayerPrefs.Save();
         }
     }

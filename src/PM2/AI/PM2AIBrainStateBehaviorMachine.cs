@@ -70,10 +70,9 @@ namespace PM2.AI
 				// frame.
 				Destroy(_CurrentState);
 			}
-			gameObject.AddComponent(typeof(T));
-			// Returns the first T on the object. The result is null if T does not derive from
-			// AIStateBase.
-			_CurrentState = GetComponent(typeof(T)) as AIStateBase;
+			// Returns the new T, not an old one of the same type still on the object. The result is
+			// null if T does not derive from AIStateBase.
+			_CurrentState = gameObject.AddComponent(typeof(T)) as AIStateBase;
 			return _CurrentState;
 		}
 	}

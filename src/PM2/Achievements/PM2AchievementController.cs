@@ -268,7 +268,7 @@ namespace PM2.Achievements
 		/// <summary>
 		/// Saving here depends on _SaveAchievementsOnDestroy.
 		/// </summary>
-		virtual public void Destroy()
+		virtual public void OnDestroy()
 		{
 			if (_SaveAchievementsOnDestroy)
 				SavePersistentAchievementState();

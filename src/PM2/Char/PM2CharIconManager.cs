@@ -47,7 +47,7 @@ namespace PM2.Char
 			}
 
             // Each icon is looked up by child name under the canvas. A missing child sets the pair
-            // to null. A fill of 0 hides the icon until the state drives it.
+            // to null, and the update passes it over. A fill of 0 hides the icon until the state drives it.
             _SpottingIcon = new CPair<GameObject,UnityEngine.UI.Image>( Unity.FindGameObjectChildRecursive( _myCanvas.gameObject, "SpottingIcon" ), null );
 			if ( _SpottingIcon.First )
 			{
@@ -108,9 +108,9 @@ namespace PM2.Char
             {
                 // With icons disabled, only the three state icons are cleared; the bribed icon
                 // keeps its last fill.
-                _SpottingIcon.Second.fillAmount = 0.0f;
-                _InvestigateIcon.Second.fillAmount = 0.0f;
-                _ChaseIcon.Second.fillAmount = 0.0f;
+                _SpottingIcon?.Second.fillAmount = 0.0f;
+                _InvestigateIcon?.Second.fillAmount = 0.0f;
+                _ChaseIcon?.Second.fillAmount = 0.0f;
 
                 return;
             }
@@ -120,45 +120,45 @@ namespace PM2.Char
 
 			// Set before the state branches. The chase and investigate branches then force it back
 			// to 0, so it only stays visible in patrol and other states.
-			_BribedIcon.Second.fillAmount = ( _myBrain._IsBribed || myState.ShouldAvoidPlayerBecauseOfBadge() ) ? 1.0f : 0.0f;
+			_BribedIcon?.Second.fillAmount = ( _myBrain._IsBribed || myState.ShouldAvoidPlayerBecauseOfBadge() ) ? 1.0f : 0.0f;
 
 			// Spotting icon
 			if ( myState is CGuardPatrol )
 			{
                 // Clear everything, then show only the spotting build-up toward a chase.
-                _SpottingIcon.Second.fillAmount = 0.0f;
-                _InvestigateIcon.Second.fillAmount = 0.0f;
-                _ChaseIcon.Second.fillAmount = 0.0f;
+                _SpottingIcon?.Second.fillAmount = 0.0f;
+                _InvestigateIcon?.Second.fillAmount = 0.0f;
+                _ChaseIcon?.Second.fillAmount = 0.0f;
 
 				CGuardPatrol patrol = myState as CGuardPatrol;
-				_SpottingIcon.Second.fillAmount = patrol.GetChaseStartCounter();
+				_SpottingIcon?.Second.fillAmount = patrol.GetChaseStartCounter();
 			}
 			else if ( myState is CGuardChase )
 			{
 				CGuardChase chase = myState as CGuardChase;
-				_SpottingIcon.Second.fillAmount = 0.0f;
+				_SpottingIcon?.Second.fillAmount = 0.0f;
 
-                _InvestigateIcon.Second.fillAmount = 0.0f;
+                _InvestigateIcon?.Second.fillAmount = 0.0f;
 				// Drains as the stop-chasing counter rises: a counter of 0.25 gives a fill of
 				// 0.75.
-				_ChaseIcon.Second.fillAmount = 1.0f - chase.GetStopChasingCounter();
-                _BribedIcon.Second.fillAmount = 0.0f;
+				_ChaseIcon?.Second.fillAmount = 1.0f - chase.GetStopChasingCounter();
+                _BribedIcon?.Second.fillAmount = 0.0f;
 			}
 			else if ( myState is CGuardInvestigate )
 			{
 				CGuardInvestigate investigate = myState as CGuardInvestigate;
-				_SpottingIcon.Second.fillAmount = investigate.GetChaseStartCounter();
+				_SpottingIcon?.Second.fillAmount = investigate.GetChaseStartCounter();
 				// Drains as the investigation time runs out.
-				_InvestigateIcon.Second.fillAmount = 1.0f - investigate.GetInvestigationCooldownCounter();
-				_ChaseIcon.Second.fillAmount = 0.0f;
-                _BribedIcon.Second.fillAmount = 0.0f;
+				_InvestigateIcon?.Second.fillAmount = 1.0f - investigate.GetInvestigationCooldownCounter();
+				_ChaseIcon?.Second.fillAmount = 0.0f;
+                _BribedIcon?.Second.fillAmount = 0.0f;
 			}
 			else
 			{
 				// Any other state hides the three state icons; the bribed fill stays as set above.
-				_SpottingIcon.Second.fillAmount = 0.0f;
-				_InvestigateIcon.Second.fillAmount = 0.0f;
-				_ChaseIcon.Second.fillAmount = 0.0f;
+				_SpottingIcon?.Second.fillAmount = 0.0f;
+				_InvestigateIcon?.Second.fillAmount = 0.0f;
+				_ChaseIcon?.Second.fillAmount = 0.0f;
 			}
 
 

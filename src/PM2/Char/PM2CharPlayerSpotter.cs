@@ -53,7 +53,7 @@ namespace PM2.Char
 		/// If currently seeing the player, remove this object from the tracker before clearing,
 		/// otherwise the tracker keeps it as a spotter.
 		/// </summary>
-		public void ResetPlayerSpotting() { if ( _CanSeePlayer ) { GameObject playerGO = PM2SceneLogicMain.GetPlayerGO(); if ( playerGO ) { PM2CharPlayerSpotterTracker spotterTracker = playerGO.GetComponent<PM2CharPlayerSpotterTracker>(); if ( spotterTracker ) spotterTracker.HandleSpotting( gameObject, false ); } } _PlayerSpottedTime = -1.0f; _CanSeePlayer = false; _SpottingStartTime = 0.0f; _HasSpottedPlayerLastCheck = false; _EyeDistanceToPlayer = 999999.0f; }
+		public void ResetPlayerSpotting() { if ( _CanSeePlayer ) { GameObject playerGO = PM2SceneLogicMain.GetPlayerGO(); if ( playerGO ) { PM2CharPlayerSpotterTracker spotterTracker = playerGO.GetComponent<PM2CharPlayerSpotterTracker>(); if ( spotterTracker ) spotterTracker.HandleSpotting( gameObject, false ); } } _PlayerSpottedTime = -1.0f; _CanSeePlayer = false; _SpottingStartTime = -1.0f; _HasSpottedPlayerLastCheck = false; _EyeDistanceToPlayer = 999999.0f; }
 		public Vector3 GetLastSpottedPosition() { return _PlayerSpottedPosition; }
 		public float GetLastSpottedTime() { return _PlayerSpottedTime; }
         public Vector3 GetLastSpottedVelocity() { return _PlayerSpottedVelocity; }

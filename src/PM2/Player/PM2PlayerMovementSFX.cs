@@ -63,7 +63,7 @@ namespace PM2.Player
 			if(!PM2SceneLogicMain.Exists())
 				return;
 
-			// When these sfx are off, the source is disabled rather than stopped, and landing and
+			// When these sfx are off, the source is disabled, which stops it, and landing and
 			// material tracking pause with it.
 			if(!PM2GameController.GetAudioMan().IsSourceTypeEnabled(EAudioSourceType._Sfx2D, true) ||
 			   !Globals.sCfg.GetBool("AUDIO.PlayerMovementSfxEnabled", true))
@@ -71,7 +71,12 @@ namespace PM2.Player
 				_myFootstepsAudioSource.enabled = false;
 				return;
 			}
-			_myFootstepsAudioSource.enabled = true;
+			// A disabled source has stopped, so turning it on again restarts the loop.
+			if(!_myFootstepsAudioSource.enabled)
+			{
+				_myFootstepsAudioSource.enabled = true;
+				_myFootstepsAudioSource.Play();
+			}
 			
 			// The volume cap comes from the 3D sfx volume.
 			float maxSfxVol	= PM2GameController.GetAudioMan().GetSourceTypeVolume(EAudioSourceType._Sfx3D);
