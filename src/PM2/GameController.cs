@@ -665,6 +665,7 @@ namespace PM2
 			
 			// In this mode OnSaveGameFinished fires from HandleUnitySerializerGameSaved, not here.
 			if (IsSavingToPlayerPerfs()) {
+				_Saves = null;
 				LevelSerializer.SaveGame(inName);
 				PlayerPrefs.Save();
 			}

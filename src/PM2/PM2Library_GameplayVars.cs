@@ -17,6 +17,8 @@ namespace PM2
 		public override void ConfigureScenarioData(PM2GameData inData)
 		{
 			base.ConfigureScenarioData(inData);
+			if (_GameData == null)
+				return;
 			if (_GameData._GameplayVarState == null)
 				_GameData._GameplayVarState = new PM2GameplayVarsState();
 			if (_GameData._GameplayVarState._Vars == null)

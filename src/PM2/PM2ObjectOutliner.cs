@@ -30,7 +30,7 @@ namespace PM2
             _StartPlayerDistance = K.Globals.sCfg.GetFloat("GAME.InteractableGlowDistanceMax", 2);
 
             _Item = GetComponent<PM2InvItemBase>();
-            if (_Item == null)
+            if (_Item == null && gameObject.transform.parent != null)
             {
                 // Fallback for an outliner placed on a child of the item.
                 _Item = gameObject.transform.parent.gameObject.GetComponent<PM2InvItemBase>();
@@ -108,17 +108,17 @@ namespace PM2
 
             Vector3 dirToMe;
             Collider col = collider;
-            if(col == null)
+            if(col == null && transform.parent != null)
                 col = transform.parent.collider;
                 
             // Aims at the center of a primitive collider; any other collider type falls back to
             // the transform position.
             if(col is BoxCollider)
-                dirToMe = transform.TransformPoint((col as BoxCollider).center) - lookRay.origin;
+                dirToMe = col.transform.TransformPoint((col as BoxCollider).center) - lookRay.origin;
             else if(col is CapsuleCollider)
-                dirToMe = transform.TransformPoint((col as CapsuleCollider).center) - lookRay.origin;
+                dirToMe = col.transform.TransformPoint((col as CapsuleCollider).center) - lookRay.origin;
             else if(col is SphereCollider)
-                dirToMe = transform.TransformPoint((col as SphereCollider).center) - lookRay.origin;
+                dirToMe = col.transform.TransformPoint((col as SphereCollider).center) - lookRay.origin;
             else
                 dirToMe = transform.position - lookRay.origin;
             

@@ -34,10 +34,12 @@ namespace PM2 {
                 if(fader != null){
                     PM2SceneLogicMain.Get( ).GetComponent<PM2ScreenFader>( ).FadeToBlack( _FadeOutTime );
                     // The jump waits for the fade-out plus the pause. With game time 10, fade-out
-                    // 1 and pause 0.1, it happens at 11.1. If no fader is found, nothing is
-                    // scheduled.
+                    // 1 and pause 0.1, it happens at 11.1.
                     _TeleportTime = PM2SceneLogicMain.Get().GetGameTime() + _FadeOutTime + 
                         _FadePauseTime;
+                } else {
+                    // With no fader to fade, the jump comes after the pause alone.
+                    _TeleportTime = PM2SceneLogicMain.Get().GetGameTime() + _FadePauseTime;
                 }
             } else {
                 // With no fade-out, the jump comes after the pause alone.

@@ -355,7 +355,7 @@ namespace PM2
 				PM2GameController.Get()._LastLevelLoadType == PM2GameController.ELevelLoadType.LevelTransition &&
 			   	Application.loadedLevelName != PM2GameController.Get()._DemoEndStageName )	// but don't do this on the last level because it tanks your save!
 			{
-				_AutoSaveAtGameTime = GetGameTime() + 2;	// 2s, just to let the game settle, no biggie even if we pause in this time, most likely
+				_AutoSaveAtGameTime = PM2GameController.GetScenarioData()._GameTime + 2;	// 2s (GetGameTime() is still 0 here), just to let the game settle, no biggie even if we pause in this time, most likely
 			}
 
 			// initialization done, ready to play, start this thang

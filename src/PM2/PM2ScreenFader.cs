@@ -86,19 +86,16 @@ namespace PM2 {
 
             // Adjust fade alpha
             float a = _GuiTexture.color.a;
+            // A fade toward the alpha the cover already has ends on this step too.
             if( _FadeSpeed > 0 ) {
-                if( _GuiTexture.color.a < 1 ) {
-                    a += _FadeSpeed * Time.deltaTime;
-                    if( a >= 1 ) {
-                        _FadeSpeed = 0;
-                    }
+                a += _FadeSpeed * Time.deltaTime;
+                if( a >= 1 ) {
+                    _FadeSpeed = 0;
                 }
             } else if( _FadeSpeed < 0 ) {
-                if( _GuiTexture.color.a > 0 ) {
-                    a += _FadeSpeed * Time.deltaTime;
-                    if( a <= 0 ) {
-                        _FadeSpeed = 0;
-                    }
+                a += _FadeSpeed * Time.deltaTime;
+                if( a <= 0 ) {
+                    _FadeSpeed = 0;
                 }
             }
             // The last step may overshoot, so alpha is clamped to 0..1.

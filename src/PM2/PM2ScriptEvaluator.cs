@@ -388,10 +388,12 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 					Inventory.PM2InventoryHandler invHandler = player.GetComponent<Inventory.PM2InventoryHandler>();
 					if (invHandler)
 					{
-						// int.Parse throws on a non-numeric token; unlike GV_ADDNUM, nothing is
-						// logged.
-						int val = int.Parse(cmds2[1]);
-						invHandler._LootAmount += val;
+						// A non-numeric amount logs an error and adds nothing, as GV_ADDNUM does.
+						int val;
+						if (!int.TryParse(cmds2[1], out val))
+							K.Log.Error("Scripty[" + inContext + "]: Command needs a numeric value: " + inScript);
+						else
+							invHandler._LootAmount += val;
 					}
 					else
 						K.Log.Error("Scripty[" + inContext + "]: " + cmd + " Player doesn't have an Inventory Handler!");
@@ -716,6 +718,8 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 		{
 			if (!inVerifyOnly)
 			{
+				PM2SceneLogicMain.Get(true).HandlePlayerCheated();
+
 				// Native
 				foreach (PM2CharacterState cs in PM2GameController.GetScenarioData()._CharacterStates)
 				{

@@ -66,6 +66,7 @@ namespace UnityEngine
         public float x, y, z, w;
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
         internal static readonly Quaternion Identity = new Quaternion(0, 0, 0, 1);
+        public static Quaternion identity { get { return Identity; } }
         // A zero quaternion (what `new Quaternion()` gives) acts as no rotation.
         internal Quaternion Safe { get { return (x == 0 && y == 0 && z == 0 && w == 0) ? Identity : this; } }
 
@@ -188,6 +189,7 @@ namespace UnityEngine
         public static float Min(float a, float b) { return a < b ? a : b; }
         public static int Min(int a, int b) { return a < b ? a : b; }
         public static float Max(float a, float b) { return a > b ? a : b; }
+        public static int Max(int a, int b) { return a > b ? a : b; }
         public static float Clamp(float v, float min, float max) { return v < min ? min : (v > max ? max : v); }
         public static int Clamp(int v, int min, int max) { return v < min ? min : (v > max ? max : v); }
         public static float Clamp01(float v) { return Clamp(v, 0, 1); }

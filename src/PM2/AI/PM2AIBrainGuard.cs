@@ -92,7 +92,7 @@ namespace PM2.AI
 				iconGO.transform.SetParent(transform, false);
 				// Icons sit 1.8 units above the guard's origin.
 				iconGO.transform.localPosition = new Vector3(0f, 1.8f, 0f);
-				iconGO.transform.localRotation = new Quaternion(0f, 0f, 0f, 0f);
+				iconGO.transform.localRotation = Quaternion.identity;
 			}
 			SetDefaultAIState();
 		}

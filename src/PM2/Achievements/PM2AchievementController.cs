@@ -475,7 +475,7 @@ namespace PM2.Achievements
 				bool result = false;
 				SteamUserStats.GetAchievement(id, out result);
 				resultStr += "\n> " + id + " = " + result;
-				_Achievements[id].Unlocked = false;
+				_Achievements.KeyValuePairs[i].Value.Unlocked = false;
 				
 				SteamUserStats.ClearAchievement(id);
 			}
@@ -523,16 +523,16 @@ namespace PM2.Achievements
 				// When a clear is requested, Steam unlocks are not copied locally, because
 				// everything is cleared below.
 				if (!clear)
-					_Achievements[id].Unlocked = result;
+					_Achievements.KeyValuePairs[i].Value.Unlocked = result;
 				
 				int tmp;
-				if (!string.IsNullOrEmpty(_Achievements[id]._SteamStat))
+				if (!string.IsNullOrEmpty(_Achievements.KeyValuePairs[i].Value._SteamStat))
 				{
-					SteamUserStats.GetStat(_Achievements[id]._SteamStat, out tmp);
+					SteamUserStats.GetStat(_Achievements.KeyValuePairs[i].Value._SteamStat, out tmp);
 					
 					// Progress is restored without unlocking, so loading stats never queues
 					// announcements.
-					_Achievements[id].SetProgressNoUnlock(tmp);
+					_Achievements.KeyValuePairs[i].Value.SetProgressNoUnlock(tmp);
 				}
 			}
 

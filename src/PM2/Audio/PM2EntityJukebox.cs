@@ -259,8 +259,11 @@ namespace PM2.Audio
 		/// </summary>
 		public void NextSong()
 		{
-			// We stop because it'll move to the next song when it wants to play
+			// We stop because it'll move to the next song when it wants to play; while paused, the
+			// next song is set now so that Resume plays it.
 			_myAudioSource.Stop();
+			if (_IsPaused)
+				_myAudioSource.clip = GetNextSong();
 		}
 	}
 }

@@ -25,13 +25,8 @@ namespace PM2.Char
 
         protected override void EntityStart()
         {
-            // With no ID, the profile lookup and the conversation checks below are both skipped.
-            if ( string.IsNullOrEmpty( _CharID ) )
-            {
-                return;
-            }
-
-            PM2GameController gc = PM2GameController.Get();
+            // With no ID, the profile lookup is skipped; the conversation checks below still run.
+            PM2GameController gc = string.IsNullOrEmpty( _CharID ) ? null : PM2GameController.Get();
             if ( gc )
             {
                 PM2Library_Characters chars = PM2GameController.GetScenario().LibChars();

@@ -12,6 +12,8 @@ namespace PM2.Char
 		public override void ConfigureScenarioData(PM2GameData inData)
 		{
 			base.ConfigureScenarioData(inData);
+			if (_GameData == null)
+				return;
 			foreach (PM2CharacterAsset asset in _Characters)
 			{
 				PM2CharacterState state = GetCharacterStateOfID(asset._CharID);

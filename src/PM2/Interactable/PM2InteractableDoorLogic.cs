@@ -206,7 +206,7 @@ namespace PM2.Interactable
                 // The swing side is recomputed on every open so the door swings away from the
                 // interactor. A positive dot means the interactor stands behind the door's forward
                 // face, which flips the sign.
-                if (_DoorType == EDoorType.SwingBothways)
+                if (_DoorType == EDoorType.SwingBothways && inInteractor)
                 {
                     Vector3 direction = this.gameObject.transform.position - inInteractor.transform.position;
                     float door_interactor_angle = Vector3.Dot(direction.normalized, this.gameObject.transform.forward);

@@ -27,6 +27,7 @@ namespace PM2.Interactable
             if (inInteractor.tag == "Player")
             {
                 PM2SceneLogicMain.Get().FadeOutTeleportPlayerTo(_TargetScene + "." + _TargetWaypoint, 1/* inFadeOutTime*/, 0 /*inCloseVisorTime*/);
+                _HasBeenTriggered = true;
                 return true;
             }
 

@@ -101,7 +101,7 @@ namespace PM2.Inventory
                     _myUsingAudioSource.loop = true;
                 }
 
-                _myUsingAudioSource.volume *= PM2GameController.GetAudioMan().GetSourceTypeVolume(EAudioSourceType._Sfx3D);
+                _myUsingAudioSource.volume = PM2GameController.GetAudioMan().GetSourceTypeVolume(EAudioSourceType._Sfx3D);
                 _myUsingAudioSource.Play();
             }
 

@@ -247,7 +247,7 @@ namespace PM2.Inventory
 				_EquippedItem.transform.localPosition = _EquippedItem._EquippedPosition;
 			}
 
-			_EquippedItem.transform.localRotation = new Quaternion(0, 0, 0, 0);
+			_EquippedItem.transform.localRotation = Quaternion.identity;
 
 			//set the layer now
 			if(_EquippedItemLayerID != -1)

@@ -50,7 +50,8 @@ namespace PM2.Quest
 				
 				// The game data now holds the same list object, so later state changes show up
 				// there.
-				_GameData._Quests	= _Quests;
+				if(_GameData != null)
+					_GameData._Quests	= _Quests;
 				_InittedQuestStates	= true;
 			}
 		}

@@ -144,7 +144,7 @@ namespace PM2.Quest
                 }
                 else
                 {
-                    notification = K.Lang.GetStr("notification", "quest_updated", new string[] { kvp.Value._Quest._Title });
+                    notification = K.Lang.GetStr("notification", "quest_updated", new string[] { kvp.Value._Quest.GetTitleLocalized() });
                 }
 
                 // Plain updates, and state changes that fall to the default case, use the updated

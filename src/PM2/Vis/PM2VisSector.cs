@@ -42,7 +42,7 @@ namespace PM2.Vis
     }
     protected override void HandlePlayerExited()
     {
-      base.HandlePlayerEntered();
+      base.HandlePlayerExited();
       _PlayerLocationChanged = true;
     }
 

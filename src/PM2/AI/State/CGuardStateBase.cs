@@ -108,7 +108,7 @@ namespace PM2.AI.State
 		/// </summary>
 		public float GetChaseStartCounter()
 		{
-			if( ShouldChasePlayer() && _myBrainGuard._myPlayerSpotter.CanSeePlayer() )
+			if( ShouldChasePlayer() && _myBrainGuard._myPlayerSpotter && _myBrainGuard._myPlayerSpotter.CanSeePlayer() )
 			{
 				return _myBrainGuard._myPlayerSpotter.GetPlayerSpottingDuration() / _myBrainGuard.GetPlayerSpotDurationToStartChase();
 			}

@@ -45,7 +45,7 @@ namespace PM2.AI.State
 			// Falls back to the Animator on a child named "character_mesh" when the root has none.
 			if ((_myAnimator = _myBrain.GetComponent<Animator>()) == null)
 			{
-				GameObject characterMesh = _myBrain.transform.FindChild("character_mesh").gameObject;
+				Transform characterMesh = _myBrain.transform.FindChild("character_mesh");
 				if (characterMesh)
 				{
 					_myAnimator = characterMesh.GetComponent<Animator>();
@@ -70,11 +70,6 @@ namespace PM2.AI.State
 				{
 					allCandidateNodes.Add( aiNode );
 				}
-			}
-
-			if( _TargetNode != null )
-			{
-				_TargetNode.RemovePursuingObject( _myBrainNPC.gameObject );
 			}
 
 			if( allCandidateNodes.Count > 0 )
@@ -105,9 +100,9 @@ namespace PM2.AI.State
 			base.OnUpdate();
 
             // Force scales with suspicion above the avoid threshold: threshold 1 and level 3 give
-            // 3, so the force is 0.5 + 1.5 = 2.0. With avoiding turned off the force stays 0.5,
-            // but avoidance is still switched on.
-            int altAvoidPlayerSuspicionLevel = _myBrainNPC._ShouldAvoidPlayerIfSuspicious ? (PM2SceneLogicMain.GetIllicit().GetPlayerSuspicionLevel() - _myBrainNPC._AvoidPlayerSuspicionLevel + 1) : 0;
+            // 3, so the force is 0.5 + 1.5 = 2.0. Below the threshold, or with avoiding turned off,
+            // the force stays 0.5, but avoidance is still switched on.
+            int altAvoidPlayerSuspicionLevel = _myBrainNPC._ShouldAvoidPlayerIfSuspicious ? Mathf.Max(0, PM2SceneLogicMain.GetIllicit().GetPlayerSuspicionLevel() - _myBrainNPC._AvoidPlayerSuspicionLevel + 1) : 0;
             _myCharWalker._ShouldAvoidPlayer = true;
             _myCharWalker._PlayerAvoidForce = 0.5f + (0.5f * altAvoidPlayerSuspicionLevel);
 
