@@ -21,7 +21,7 @@ namespace Teldelin.Host
 		{
 			Put(vars,
 				"Player.FirstName", "Ada", "Player.LastName", "Morrow", "Player.FullName", "Ada Morrow", "Player.IsMale", "false",
-				"Player.Stats.FirstGizmo", "", "Player.Stats.FirstGizmo.HasBeenPickedUp", "false", "Player.Stats.HasBeenPickedUp", "false",
+				"Player.Stats.FirstGizmo", "", "Player.Stats.FirstGizmo.HasBeenPickedUp", "false",
 				"Level.EngyS.FinishedIntro", "false", "Level.EngyS.PickedUpTicket", "false",
 				"Level.EngyS.PresentedTicketToTicketMaster", "false", "Level.EngyS.VisitedBoilerRoom", "false",
 				"Quest.Main.PlayerGaveParachuteTo", "", "Quest.Main.PlayerGaveSecondParachuteTo", "", "Quest.Main.PlayerParachuteLeft", "2",

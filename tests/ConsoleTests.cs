@@ -67,6 +67,8 @@ namespace Teldelin.Tests
 			Assert.Equal("Ada Lynn", Game.Vars.GetStr("Player.FirstName"));
 			PM2GameController.GetScripty().Evaluate("devconsole", "GV_GET Player.FirstName", out vals, true);
 			Assert.Empty(vals);
+			PM2GameController.GetScripty().Evaluate("devconsole", "KAR_DO_SUSPECTMEETING", out vals, true);
+			Assert.False(PM2SceneLogicMain.Get().GetQuestManager().IsQuestStageCompletedOrFailed("MainPlot", "20_40_ReportBack"));
 		}
 
 		[Fact]

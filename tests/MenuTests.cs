@@ -16,6 +16,9 @@ namespace Teldelin.Tests
 		public void J15_AnOptionChangesTheSettingAtOnceAndAfterARestart()
 		{
 			string path = CConfig.GetFilePath(), original = File.ReadAllText(path);
+			// on a machine whose numbers are written with a decimal comma
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("pl-PL");
 			try
 			{
 				Game.Menu();
@@ -29,7 +32,7 @@ namespace Teldelin.Tests
 				Game.Showing("sldMusicVolume: 40");
 				Game.Showing("chkQuestNotifications: [ ]");
 			}
-			finally { File.WriteAllText(path, original); }
+			finally { File.WriteAllText(path, original); System.Globalization.CultureInfo.CurrentCulture = culture; }
 		}
 
 		[Fact]

@@ -82,6 +82,8 @@ namespace Teldelin.Tests
 			Game.Do("wait 3");
 			Assert.Equal("DeckA_Meeting", Application.loadedLevelName);
 			Assert.True(Quests.IsQuestStageCompletedOrFailed("MainPlot", "20_40_ReportBack"));
+			// the meeting goes on from the stage it was called on
+			Assert.DoesNotContain("Updated: Sabotage aboard", Game.Log.Substring(Game.Log.IndexOf("scene DeckA_Meeting loaded")));
 		}
 
 		[Fact]
@@ -233,6 +235,7 @@ namespace Teldelin.Tests
 			GameObject survivor = Teldelin.Host.Prefabs.Vignettes.Find(v => v.name == "vig_endroom_survivor");
 			Assert.Equal(K.Lang.GetStr("ending", "AleksandraBoyel"), survivor.transform.Find("_vig_endroom_survivor_cover_survivorname").GetComponent<dfLabel>().Text);
 			Assert.Contains(K.Lang.GetStr("ending", "Interview_boyel_InfluencedNone"), survivor.transform.Find("_vig_endroom_survivor_cover_body0").GetComponent<dfRichTextLabel>().Text);
+			Assert.Contains(K.Lang.GetStr("ending", "Interview_boyel_savedby_unknown"), survivor.transform.Find("_vig_endroom_survivor_cover_body0").GetComponent<dfRichTextLabel>().Text);
 			Game.StandAt(-20.5f, -27);
 			Game.Do("wait 1");
 			Assert.Equal("MainMenu", Application.loadedLevelName);

@@ -273,7 +273,7 @@ namespace Teldelin {
 				if (_GV.GetBool("Char." + _SavedPerson + ".PlayerIntroducedSelf", false))
 					_SurvivorStatement += GetText("Interview_savedby_player");
 				else
-					_SurvivorStatement += GetText("Interview_borovik_savedby_unknown");
+					_SurvivorStatement += GetText(strInterviewNode + "savedby_unknown");
 
 				_SurvivorStatement += "\n\n";
 
@@ -330,7 +330,8 @@ namespace Teldelin {
 
 					_SurvivorStatement += "\n\n";
 
-					if (s._DrunknessLevel <= 0)
+					// A missing state counts as a sober one, as a new state would be.
+					if (s == null || s._DrunknessLevel <= 0)
 					{
 						_AirflightGreenlit = true;
 						_SurvivorStatement += GetText(strInterviewNode + "DrunkNot");

@@ -177,7 +177,7 @@ public class KarGeneralSceneScript : PM2EntityBehavior
 				if(_IntroSkipDefaultGizmo != null && !PM2SceneLogicMain.Get().GameplayVars().GetBool("Player.Stats.FirstGizmo.HasBeenPickedUp",false))
 				{
 					PM2SceneLogicMain.Get().GameplayVars().SetStr("Player.Stats.FirstGizmo",_IntroSkipDefaultGizmo.name);
-					PM2SceneLogicMain.Get().GameplayVars().SetBool("Player.Stats.HasBeenPickedUp",true);
+					PM2SceneLogicMain.Get().GameplayVars().SetBool("Player.Stats.FirstGizmo.HasBeenPickedUp",true);
 					PM2SceneLogicMain.Get().SpawnItemToPlayer(_IntroSkipDefaultGizmo);
 				}
 
@@ -244,7 +244,7 @@ public class KarGeneralSceneScript : PM2EntityBehavior
 	/// </summary>
 	public void DoBigBang()
 	{
-		if(_TremorsEnabled)
+		if(_TremorsEnabled && _TremorMan != null)
 		{
 			_TremorLastTime = PM2SceneLogicMain.Get().GetGameTime();
 

@@ -71,6 +71,11 @@ public class KarInteractablePunchcardReaderLogic : PM2.Interactable.PM2Interacta
             return false;
         }
 
+        if( _IsPunchcardInserted ) {
+            // A card is in already.
+            return false;
+        }
+
         var playerInventory = inInteractor.GetComponent<PM2.Inventory.PM2InventoryHandler>();
         if( playerInventory && playerInventory.HasItemOfID( _ReqPunchcardID ) ) {
             // The card leaves the inventory before the reader state changes. Success returns true,

@@ -78,9 +78,11 @@ public class KarScriptEvaluator : PM2ScriptEvaluator
 		}
 		else if( command == "KAR_DO_SUSPECTMEETING" )
 		{
-			PM2SceneLogicMain.Get().GetQuestManager().SetQuestStage( "MainPlot", "20_40_ReportBack" );
-			PM2SceneLogicMain.Get().GetQuestManager().SetQuestStageCompleted( "MainPlot", "20_40_ReportBack" );
-			PM2SceneLogicMain.Get().FadeOutTeleportPlayerTo( "DeckA_Meeting.wp_playerspawn", 1f, 0f );
+			if ( !inVerifyOnly ) {
+				PM2SceneLogicMain.Get().GetQuestManager().SetQuestStage( "MainPlot", "20_40_ReportBack" );
+				PM2SceneLogicMain.Get().GetQuestManager().SetQuestStageCompleted( "MainPlot", "20_40_ReportBack" );
+				PM2SceneLogicMain.Get().FadeOutTeleportPlayerTo( "DeckA_Meeting.wp_playerspawn", 1f, 0f );
+			}
 		}
 		else if( command == "WS_SEND" )
 		{

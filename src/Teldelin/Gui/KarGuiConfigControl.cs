@@ -138,8 +138,9 @@ public class KarGuiConfigControl : MonoBehaviour
             Log.Error("KarGuiConfigControl for Var [" + _VarName + "] is of type [" + _VarType.ToString() + "] but it doesn't have dfSlider!");
         }
         else{
-          // float.Parse throws if the stored string is not a number.
-          float v = float.Parse(_VarValue);
+          // Settings are written with invariant numbers; a missing or unreadable value reads as 0.
+          float v;
+          float.TryParse(_VarValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v);
 
           // Remap it
           float p = (v - _VarMin) / (_VarMax  - _VarMin);

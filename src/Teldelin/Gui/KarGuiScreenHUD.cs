@@ -346,8 +346,6 @@ public class KarGuiScreenHUD : KGuiScreenLogic
     else{
       _sprOverlayChase.Opacity = Math.SpeedLerp(_sprOverlayChase.Opacity, 0f, _IconFadeSpeed, deltaTime);
       _sprOverlay.Opacity = Math.SpeedLerp(_sprOverlay.Opacity, _OverlayOpacity, _IconFadeSpeed, deltaTime);
-
-      _ChasedIconOpacity = Math.SpeedLerp(_ChasedIconOpacity, 0f, _IconFadeSpeed, deltaTime);
     }
 
     _ChasedIconOpacity = Math.SpeedLerp(_ChasedIconOpacity, isChasing ? 1 : 0, _IconFadeSpeed, deltaTime);

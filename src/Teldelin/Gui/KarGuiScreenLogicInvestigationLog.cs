@@ -141,7 +141,7 @@ namespace Teldelin.Gui
             CQuest rQuest = _QuestLibrary.GetQuest(inQuestID);
             if (rQuest == null)
             {
-                fullText = "Quest " + inQuestID + " not found!";
+                questInfoLabel.Text = "Quest " + inQuestID + " not found!";
                 headerLabel.Text = "????";
                 rPortraitSprite.Texture = _UnknownPortraitText;
                 return;

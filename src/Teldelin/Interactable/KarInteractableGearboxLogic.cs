@@ -178,9 +178,9 @@ public class KarInteractableGearboxLogic : PM2InteractableBase {
 		}
 		
 		// fade in/out
-		if( _OnTriggerFadeInOutDur >= 0 )
+		if( _OnTriggerFadeInOutDur > 0 )
 		{
-			// Any duration of zero or more runs a fade out with no hold, then a fade back in. A
+			// A duration above zero runs a fade out with no hold, then a fade back in. Zero or a
 			// negative value skips the fade.
 			PM2ScreenFader lScrFader = PM2SceneLogicMain.Get().GetComponent<PM2ScreenFader>();
 			if( lScrFader ){

@@ -108,13 +108,13 @@ public class KarDeckAFinSceneScripts : PM2EntityBehavior
 		if(_Questy.IsQuestCompletedOrFailed("FreeThePrisoner") && _PrisonerNPC)
 		{ PM2SceneLogicMain.Get(true).GameplayVars().SetBool("Finale.PrisonerPresent", true); }
 		// The flag lives in GameplayVars, so an earlier presence decision holds across loads.
-		if(!PM2SceneLogicMain.Get(true).GameplayVars().GetBool("Finale.PrisonerPresent", false))
+		if(!PM2SceneLogicMain.Get(true).GameplayVars().GetBool("Finale.PrisonerPresent", false) && _PrisonerNPC)
 		_PrisonerNPC.SetActive(false);
 		
 		if(_Questy.IsQuestCompletedOrFailed("FavorBorovik") && _TeldelinNPC)
 		{ PM2SceneLogicMain.Get(true).GameplayVars().SetBool("Finale.TeldelinMissing", true); }
 		// A Teldelin marked missing stays hidden on every later start.
-		if(PM2SceneLogicMain.Get(true).GameplayVars().GetBool("Finale.TeldelinMissing", false))
+		if(PM2SceneLogicMain.Get(true).GameplayVars().GetBool("Finale.TeldelinMissing", false) && _TeldelinNPC)
 		_TeldelinNPC.SetActive(false);
 		
 		if(_ZeppelinOutsideToShow)
@@ -177,7 +177,7 @@ public class KarDeckAFinSceneScripts : PM2EntityBehavior
 			// debug config flag opens it at any stage.
 			PM2InteractableDoorLogic msDoorLogic = (_BalconyDoors)?(_BalconyDoors.GetComponent<PM2InteractableDoorLogic>()):(null);
 			if(msDoorLogic == null)
-			{ K.Log.Warn(GetType().Name + ": Object " + _BalconyDoors.name + " doesn't have DoorLogic!"); }
+			{ K.Log.Warn(GetType().Name + ": Object " + (_BalconyDoors ? _BalconyDoors.name : "null") + " doesn't have DoorLogic!"); }
 			else if(msDoorLogic._IsLocked)
 			{ 
 				K.Log.Msg(GetType().Name + ": Unlocking door " + _BalconyDoors.name); 

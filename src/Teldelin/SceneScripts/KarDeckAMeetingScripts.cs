@@ -55,7 +55,8 @@ namespace Teldelin.SceneScripts
             _Questy = PM2SceneLogicMain.Get(true).GetQuestManager();
 
             // If the script/test begins at this point in the story we still need to get this quest stage set.
-            if (! _Questy.IsQuestOnStage("MainPlot", "20_40_ReportBack"))
+            // Called from deck A, the quest is already on the meeting stage.
+            if (! _Questy.IsQuestOnStage("MainPlot", "20_40_ReportBack") && ! _Questy.IsQuestOnStage("MainPlot", "20_50_TheMeeting"))
             {
                 _Questy.SetQuestStage("MainPlot", "20_40_ReportBack", true);
                 _Questy.SetQuestStageCompleted("MainPlot", "20_40_ReportBack"); //Can't set currentStage and completeStage for same stage
