@@ -20,20 +20,16 @@ namespace K
 			catch (Exception e) { Log.Error("IO: CreateDirectory " + inPath + ": " + e.Message); return false; }
 		}
 
-		public static List<string> GetFilesInDir(string inDir)
-		{
-			List<string> names = new List<string>();
-			foreach (string f in Directory.GetFiles(Norm(inDir)))
-				names.Add(Path.GetFileName(f));
-			names.Sort();
-			return names;
-		}
+		public static List<string> GetFilesInDir(string inDir) { return SortedNames(Directory.GetFiles(Norm(inDir))); }
 
-		public static List<string> GetFoldersInDir(string inDir)
+		public static List<string> GetFoldersInDir(string inDir) { return SortedNames(Directory.GetDirectories(Norm(inDir))); }
+
+		// The last part of each path, sorted.
+		static List<string> SortedNames(string[] inPaths)
 		{
 			List<string> names = new List<string>();
-			foreach (string d in Directory.GetDirectories(Norm(inDir)))
-				names.Add(Path.GetFileName(d));
+			foreach (string p in inPaths)
+				names.Add(Path.GetFileName(p));
 			names.Sort();
 			return names;
 		}

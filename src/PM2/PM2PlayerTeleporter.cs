@@ -27,22 +27,17 @@ namespace PM2 {
         }
 
         public void FadeoutTeleport() {
-            if( _FadeOutTime > 0 ) {
-                PM2ScreenFader fader = PM2SceneLogicMain.Get().
-                    GetComponent<PM2ScreenFader>();
+            PM2ScreenFader fader = PM2SceneLogicMain.Get().
+                GetComponent<PM2ScreenFader>();
 
-                if(fader != null){
-                    PM2SceneLogicMain.Get( ).GetComponent<PM2ScreenFader>( ).FadeToBlack( _FadeOutTime );
-                    // The jump waits for the fade-out plus the pause. With game time 10, fade-out
-                    // 1 and pause 0.1, it happens at 11.1.
-                    _TeleportTime = PM2SceneLogicMain.Get().GetGameTime() + _FadeOutTime + 
-                        _FadePauseTime;
-                } else {
-                    // With no fader to fade, the jump comes after the pause alone.
-                    _TeleportTime = PM2SceneLogicMain.Get().GetGameTime() + _FadePauseTime;
-                }
+            if( _FadeOutTime > 0 && fader != null ) {
+                fader.FadeToBlack( _FadeOutTime );
+                // The jump waits for the fade-out plus the pause. With game time 10, fade-out
+                // 1 and pause 0.1, it happens at 11.1.
+                _TeleportTime = PM2SceneLogicMain.Get().GetGameTime() + _FadeOutTime + 
+                    _FadePauseTime;
             } else {
-                // With no fade-out, the jump comes after the pause alone.
+                // With no fade-out, or no fader to fade, the jump comes after the pause alone.
                 _TeleportTime = PM2SceneLogicMain.Get().GetGameTime() + _FadePauseTime;
             }
         }

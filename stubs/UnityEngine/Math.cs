@@ -65,10 +65,9 @@ namespace UnityEngine
     {
         public float x, y, z, w;
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-        internal static readonly Quaternion Identity = new Quaternion(0, 0, 0, 1);
-        public static Quaternion identity { get { return Identity; } }
+        public static readonly Quaternion identity = new Quaternion(0, 0, 0, 1);
         // A zero quaternion (what `new Quaternion()` gives) acts as no rotation.
-        internal Quaternion Safe { get { return (x == 0 && y == 0 && z == 0 && w == 0) ? Identity : this; } }
+        internal Quaternion Safe { get { return (x == 0 && y == 0 && z == 0 && w == 0) ? identity : this; } }
 
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {
@@ -96,7 +95,7 @@ namespace UnityEngine
         public static Quaternion LookRotation(Vector3 forward)
         {
             forward = forward.normalized;
-            if (forward.sqrMagnitude < 1e-10f) return Identity;
+            if (forward.sqrMagnitude < 1e-10f) return identity;
             float yaw = (float)(Math.Atan2(forward.x, forward.z) * 180.0 / Math.PI);
             float pitch = (float)(-Math.Asin(Mathf.Clamp(forward.y, -1, 1)) * 180.0 / Math.PI);
             return Euler(new Vector3(pitch, yaw, 0));

@@ -202,6 +202,7 @@ namespace UnityEngine
         [SerializeField] bool _enabled = true;
         internal bool _awoken, _started;
         internal void SetEnabledSilently(bool value) { _enabled = value; }
+        internal virtual void EnabledChanged(bool value) { }
         public bool enabled
         {
             get { return _enabled; }
@@ -209,8 +210,7 @@ namespace UnityEngine
             {
                 if (_enabled == value) return;
                 _enabled = value;
-                // an audio source stops when disabled, and plays again only if it plays on awake
-                if (this is AudioSource source) { if (!value) source.Stop(); else if (source.playOnAwake) source.Play(); }
+                EnabledChanged(value);
                 if (_awoken && gameObject.activeInHierarchy) World.Send(this as MonoBehaviour, value ? "OnEnable" : "OnDisable", null);
             }
         }
@@ -240,7 +240,7 @@ namespace UnityEngine
         internal Transform _parent;
         internal List<Transform> _children = new List<Transform>();
         internal Vector3 _localPosition;
-        internal Quaternion _localRotation = Quaternion.Identity;
+        internal Quaternion _localRotation = Quaternion.identity;
         internal Vector3 _localScale = Vector3.one;
 
         public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; } }

@@ -125,6 +125,8 @@ namespace UnityEngine
         }
         public void Pause() { if (_playing && _pausedAt < 0) _pausedAt = Time.realtimeSinceStartup; }
         public void Stop() { _playing = false; _pausedAt = -1; }
+        // stops when disabled, and plays again only if it plays on awake
+        internal override void EnabledChanged(bool value) { if (!value) Stop(); else if (playOnAwake) Play(); }
     }
 
     public class Rigidbody : Component

@@ -470,12 +470,13 @@ namespace PM2.Achievements
 			
 			for (int i = 0; i < _Achievements.KeyValuePairs.Count; i++)
 			{
-				var id = _Achievements.KeyValuePairs[i].Value._ID;
+				var achievement = _Achievements.KeyValuePairs[i].Value;
+				var id = achievement._ID;
 				
 				bool result = false;
 				SteamUserStats.GetAchievement(id, out result);
 				resultStr += "\n> " + id + " = " + result;
-				_Achievements.KeyValuePairs[i].Value.Unlocked = false;
+				achievement.Unlocked = false;
 				
 				SteamUserStats.ClearAchievement(id);
 			}
@@ -516,23 +517,24 @@ namespace PM2.Achievements
 			for (int i = 0; i < _Achievements.KeyValuePairs.Count; i++)
 			{
 				bool result = false;
-				var id = _Achievements.KeyValuePairs[i].Value._ID;
+				var achievement = _Achievements.KeyValuePairs[i].Value;
+				var id = achievement._ID;
 				SteamUserStats.GetAchievement(id, out result);
 				resultStr += "\n> " + id + " = " + result;
 
 				// When a clear is requested, Steam unlocks are not copied locally, because
 				// everything is cleared below.
 				if (!clear)
-					_Achievements.KeyValuePairs[i].Value.Unlocked = result;
+					achievement.Unlocked = result;
 				
 				int tmp;
-				if (!string.IsNullOrEmpty(_Achievements.KeyValuePairs[i].Value._SteamStat))
+				if (!string.IsNullOrEmpty(achievement._SteamStat))
 				{
-					SteamUserStats.GetStat(_Achievements.KeyValuePairs[i].Value._SteamStat, out tmp);
+					SteamUserStats.GetStat(achievement._SteamStat, out tmp);
 					
 					// Progress is restored without unlocking, so loading stats never queues
 					// announcements.
-					_Achievements.KeyValuePairs[i].Value.SetProgressNoUnlock(tmp);
+					achievement.SetProgressNoUnlock(tmp);
 				}
 			}
 
