@@ -446,8 +446,8 @@ public class KPlayerFPSController : MonoBehaviour
 
 		RaycastHit rayHit;
 		// Every layer except "Player" is tested, so the player's own collider is not returned.
-		int  pickUpFilter = ~(1 << LayerMask.NameToLayer("Player"));
-		if (Physics.Raycast(myTransform.position, Vector3.down, out rayHit, 10, pickUpFilter))
+		int  notPlayerMask = ~(1 << LayerMask.NameToLayer("Player"));
+		if (Physics.Raycast(myTransform.position, Vector3.down, out rayHit, 10, notPlayerMask))
 		{
 			return rayHit.collider.gameObject;
 		}

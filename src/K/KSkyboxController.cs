@@ -16,13 +16,13 @@ namespace K
 			// Retried every frame, logging each miss, until an object tagged MainCamera exists.
 			if (_MainCamera == null)
 			{
-				GameObject gameObject = GameObject.FindGameObjectWithTag("MainCamera");
-				if (gameObject == null)
+				GameObject mainCameraGO = GameObject.FindGameObjectWithTag("MainCamera");
+				if (mainCameraGO == null)
 				{
 					Log.Error("SkyBox Controller failed to find MainCamera");
 					return;
 				}
-				_MainCamera = gameObject.GetComponent<Camera>();
+				_MainCamera = mainCameraGO.GetComponent<Camera>();
 			}
 			if (_myCamera == null)
 			{

@@ -78,7 +78,7 @@ namespace K
             {
                 // Alpha changes by 1/_FadeTime per second, so with _FadeTime 1 a full fade takes
                 // one second.
-                _CurrentFade = Mathf.Clamp01(_CurrentFade - Time.deltaTime * ((1)/_FadeTime));
+                _CurrentFade = Mathf.Clamp01(_CurrentFade - Time.deltaTime * (1.0f / _FadeTime));
                 UpdateFaderColor();
                 if (_CurrentFade <= 0.0f)
                 {
@@ -102,7 +102,7 @@ namespace K
 
             if (_State == 2)
             {
-                _CurrentFade = Mathf.Clamp01(_CurrentFade + Time.deltaTime * ((1) / _FadeTime));
+                _CurrentFade = Mathf.Clamp01(_CurrentFade + Time.deltaTime * (1.0f / _FadeTime));
                 UpdateFaderColor();
                 if (_CurrentFade >= 1.0f)
                 {

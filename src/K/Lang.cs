@@ -398,7 +398,7 @@ public class CLocalizationManager
 					{
 						str = str.TrimEnd(trimChars);
 						if (String.IsNullOrEmpty(str))
-							Log.WarnOnce("KLocalization: ERROR: Empty tag [" + key.ToString() + "] in Category " + inCategory);
+							Log.WarnOnce("KLocalization: ERROR: Empty tag [" + key + "] in Category " + inCategory);
 						
 						// Hashtable.Add throws on a duplicate key, which sends control to the
 						// catch and drops the rest of this category.
