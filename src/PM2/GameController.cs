@@ -238,7 +238,7 @@ namespace PM2
 		{
 			sIsGameplayReady = false;
 			
-			GameObject[] gos = (GameObject[])FindObjectsOfType(typeof(GameObject));;
+			GameObject[] gos = (GameObject[])FindObjectsOfType(typeof(GameObject));
 			foreach (GameObject go in gos) {
 				if (go != null && go != gameObject) {
 					
@@ -589,7 +589,7 @@ namespace PM2
 							si._SaveName = val;
 							break;
 						case "Demo":
-							si._IsDemo = (val.Trim() == "1") ? true : false;
+							si._IsDemo = val.Trim() == "1";
 							break;
 						case "Version":
 							si._GameVersion = val;
@@ -627,7 +627,7 @@ namespace PM2
 							si._GameTime = float.Parse(val);
 							break;
 						case "AutoSave":
-							si._IsAutoSave = (val.Trim() == "1") ? true : false;
+							si._IsAutoSave = val.Trim() == "1";
 							break;
 						default:
 							Log.Error("SaveGame: Reading Save [" + saveFile + "] has unknow value in header: " + hl);

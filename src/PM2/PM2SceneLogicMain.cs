@@ -1024,16 +1024,16 @@ namespace PM2
 		}
 
 
-		public void	HandleGuardCaughtPlayer( string inTeleprtWaypoint )
+		public void	HandleGuardCaughtPlayer( string inTeleportWaypoint )
 		{
 			PM2GameController.GetScenarioData()._PlayerCaughtByGuardAndResetCount++;
 
 			// teleports to the teleport waypoint when caught
-			if( !string.IsNullOrEmpty( inTeleprtWaypoint ) )
+			if( !string.IsNullOrEmpty( inTeleportWaypoint ) )
 			{
 				// Moves the player straight away, without the fade used by
 				// FadeOutTeleportPlayerTo.
-				_PlayerTeleporter.TeleportPlayerToWaypoint( inTeleprtWaypoint );
+				_PlayerTeleporter.TeleportPlayerToWaypoint( inTeleportWaypoint );
 				_PlayerTeleporter.UncrouchPlayer();
 			}
 			// else returns to the beginning
@@ -1152,8 +1152,8 @@ namespace PM2
 				return false;
 			}
 
-			PM2.Vignette.PM2VignetteObject vignett = vigLib.GetVignettePrefab( inVigID );
-			return ShowVignette( vignett.gameObject );
+			PM2.Vignette.PM2VignetteObject vignette = vigLib.GetVignettePrefab( inVigID );
+			return ShowVignette( vignette.gameObject );
 		}
 
 		// additional semi-manual controls for the world generator, etc

@@ -35,15 +35,15 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 			return true;
 		
 		// Manually split to allow for QUOTED strings with spaces.
-		string[] cmds2 = Regex.Split(inScript, @"(?<=^[^""]*(?:""[^""]*""[^""]*)*) (?=(?:[^""]*""[^""]*"")*[^""]*$)");
+		string[] cmds = Regex.Split(inScript, @"(?<=^[^""]*(?:""[^""]*""[^""]*)*) (?=(?:[^""]*""[^""]*"")*[^""]*$)");
 		
-		if (cmds2.Length == 0)
+		if (cmds.Length == 0)
 			return true;
 
 		// The split breaks on spaces with an even number of double quotes on each side, so GV_SET
 		// name "a b" gives three tokens with the quotes kept. Repeated spaces give empty tokens.
 		// Only the command name is uppercased; arguments keep their case.
-		string cmd = cmds2[0].ToUpper();
+		string cmd = cmds[0].ToUpper();
 
 		if (cmd == "QUIT")
 		{
@@ -58,79 +58,79 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 		
 		else if (cmd == "GV_GET" || cmd == "GV_GETSWITCH")
 		{
-			if (TestCmdsLength(inContext, cmds2, 2))
+			if (TestCmdsLength(inContext, cmds, 2))
 			{
 				if (inVerifyOnly)
 				{
-					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds2[1]))
-						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] GameVar [" + cmds2[1] + "] undefined");
+					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds[1]))
+						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] GameVar [" + cmds[1] + "] undefined");
 				}
 				else
 				{
-					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds2[1]))
+					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds[1]))
 					{
-						K.Log.Error("Scripty[" + inContext + "]: Command (" + cmd + ") called on undefined GameplayVar (" + cmds2[1] + ")");
+						K.Log.Error("Scripty[" + inContext + "]: Command (" + cmd + ") called on undefined GameplayVar (" + cmds[1] + ")");
 						// An undefined variable still counts as handled, but no value is returned.
 						return true;
 					}
 					
 					// A fourth token, when present, is passed as GetStr's second argument.
 					oReturnVals.Add(PM2SceneLogicMain.Get(true).GameplayVars().GetStr(
-						cmds2[1], cmds2.Length >= 4 ? cmds2[3] : string.Empty));
+						cmds[1], cmds.Length >= 4 ? cmds[3] : string.Empty));
 				}
 			}
 		}
 
 		else if (cmd == "GV_SET")
 		{
-			if (TestCmdsLength(inContext, cmds2, 3))
+			if (TestCmdsLength(inContext, cmds, 3))
 			{
 				if (inVerifyOnly)
 				{
-					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds2[1]))
-						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] GameVar [" + cmds2[1] + "] undefined");
+					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds[1]))
+						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] GameVar [" + cmds[1] + "] undefined");
 				}
 				else
 				{
-					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds2[1]))
+					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds[1]))
 					{
-						K.Log.Error("Scripty[" + inContext + "]: Command (" + cmd + ") called on undefined GameplayVar (" + cmds2[1] + ")");
+						K.Log.Error("Scripty[" + inContext + "]: Command (" + cmd + ") called on undefined GameplayVar (" + cmds[1] + ")");
 						return true;
 					}
 					
 					// The split keeps quotes, so they are stripped before storing.
-					PM2SceneLogicMain.Get(true).GameplayVars().SetStr(cmds2[1], K.Strings.UnwrapDoubleQuotes(cmds2[2]));
+					PM2SceneLogicMain.Get(true).GameplayVars().SetStr(cmds[1], K.Strings.UnwrapDoubleQuotes(cmds[2]));
 				}
 			}
 		}
 
 		else if (cmd == "GV_ADDNUM")
 		{
-			if (TestCmdsLength(inContext, cmds2, 3))
+			if (TestCmdsLength(inContext, cmds, 3))
 			{
 				if (inVerifyOnly)
 				{
-					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds2[1]))
-						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] GameVar [" + cmds2[1] + "] undefined");
+					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds[1]))
+						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] GameVar [" + cmds[1] + "] undefined");
 				}
 				else
 				{
-					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds2[1]))
+					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds[1]))
 					{
-						K.Log.Error("Scripty[" + inContext + "]: Command (" + cmd + ") called on undefined GameplayVar (" + cmds2[1] + ")");
+						K.Log.Error("Scripty[" + inContext + "]: Command (" + cmd + ") called on undefined GameplayVar (" + cmds[1] + ")");
 						return true;
 					}
 
 					float valToAdd = 0.0f;
 					// A non-numeric amount logs an error and leaves the variable unchanged.
-					if (!float.TryParse(cmds2[2], out valToAdd))
+					if (!float.TryParse(cmds[2], out valToAdd))
 						K.Log.Error("Scripty[" + inContext + "]: Command needs a numeric value: " + inScript);
 					else
 					{
 						// Example: stored 2.5 plus amount 1 stores 3.5; a stored value that fails
 						// to read uses 0 as passed here.
-						float existing = PM2SceneLogicMain.Get(true).GameplayVars().GetFloat(cmds2[1], 0.0f);
-						PM2SceneLogicMain.Get(true).GameplayVars().SetFloat(cmds2[1], existing + valToAdd);
+						float existing = PM2SceneLogicMain.Get(true).GameplayVars().GetFloat(cmds[1], 0.0f);
+						PM2SceneLogicMain.Get(true).GameplayVars().SetFloat(cmds[1], existing + valToAdd);
 					}
 				}
 			}
@@ -138,22 +138,22 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 
 		else if (cmd == "GV_IFTRUE")
 		{
-			if (TestCmdsLength(inContext, cmds2, 2))
+			if (TestCmdsLength(inContext, cmds, 2))
 			{
 				if (inVerifyOnly)
 				{
-					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds2[1]))
-						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] GameVar [" + cmds2[1] + "] undefined");
+					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds[1]))
+						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] GameVar [" + cmds[1] + "] undefined");
 				}
 				else
 				{
-					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds2[1]))
+					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds[1]))
 					{
-						K.Log.Error("Scripty[" + inContext + "]: Command (" + cmd + ") called on undefined GameplayVar (" + cmds2[1] + ")");
+						K.Log.Error("Scripty[" + inContext + "]: Command (" + cmd + ") called on undefined GameplayVar (" + cmds[1] + ")");
 						return true;
 					}
 					
-					bool val = PM2SceneLogicMain.Get(true).GameplayVars().GetBool(cmds2[1], false);
+					bool val = PM2SceneLogicMain.Get(true).GameplayVars().GetBool(cmds[1], false);
 					// The result is the string "true" or "false".
 					oReturnVals.Add(val ? "true" : "false");
 				}
@@ -162,22 +162,22 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 
 		else if (cmd == "GV_IFFALSE")
 		{
-			if (TestCmdsLength(inContext, cmds2, 2))
+			if (TestCmdsLength(inContext, cmds, 2))
 			{
 				if (inVerifyOnly)
 				{
-					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds2[1]))
-						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] GameVar [" + cmds2[1] + "] undefined");
+					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds[1]))
+						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] GameVar [" + cmds[1] + "] undefined");
 				}
 				else
 				{
-					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds2[1]))
+					if (!PM2SceneLogicMain.Get(true).GameplayVars().HasKey(cmds[1]))
 					{
-						K.Log.Error("Scripty[" + inContext + "]: Command (" + cmd + ") called on undefined GameplayVar (" + cmds2[1] + ")");
+						K.Log.Error("Scripty[" + inContext + "]: Command (" + cmd + ") called on undefined GameplayVar (" + cmds[1] + ")");
 						return true;
 					}
 					
-					bool val = PM2SceneLogicMain.Get(true).GameplayVars().GetBool(cmds2[1], false);
+					bool val = PM2SceneLogicMain.Get(true).GameplayVars().GetBool(cmds[1], false);
 					// Inverted form of GV_IFTRUE: a stored true yields "false".
 					oReturnVals.Add(val ? "false" : "true");
 				}
@@ -189,7 +189,7 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 			// Always adds exactly one value, which is empty outside convo, while verifying, or
 			// when there is no speaker state.
 			string val = string.Empty;
-			if (TestCmdsLength(inContext, cmds2, 2) && inContext == "convo")
+			if (TestCmdsLength(inContext, cmds, 2) && inContext == "convo")
 			{
 				if (inVerifyOnly)
 				{
@@ -199,7 +199,7 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 					if (charState == null)
 						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] Dummy CharState not set.");
 					else
-					if (!charState.HasCharvar(cmds2[1]))
+					if (!charState.HasCharvar(cmds[1]))
 						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] Char Var undefined");
 				}
 				else
@@ -207,7 +207,7 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 					PM2CharacterState charState = PM2SceneLogicMain.Get(true).GetConvoManager().GetCurrentSpeakerCharState();
 					if (charState != null)
 					{
-						val = charState.GetCharVar(cmds2[1]);
+						val = charState.GetCharVar(cmds[1]);
 					}
 					else
 						K.Log.Error("PM2 Scripty: Current Convo speaker Char State not found! CMD: " + cmd);
@@ -219,7 +219,7 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 		else if (cmd == "CHARVAR_SET")
 		{
 			// Only acts in convo context; elsewhere nothing happens and no error is logged.
-			if (TestCmdsLength(inContext, cmds2, 3) && inContext == "convo")
+			if (TestCmdsLength(inContext, cmds, 3) && inContext == "convo")
 			{
 				if (inVerifyOnly)
 				{
@@ -227,14 +227,14 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 					if (charState == null)
 						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] Dummy CharState not set.");
 					else
-					if (!charState.HasCharvar(cmds2[1]))
+					if (!charState.HasCharvar(cmds[1]))
 						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] Char Var undefined");
 				}
 				else
 				{
 					PM2CharacterState charState = PM2SceneLogicMain.Get(true).GetConvoManager().GetCurrentSpeakerCharState();
 					if (charState != null)
-						charState.SetCharVar(cmds2[1], K.Strings.UnwrapDoubleQuotes(cmds2[2]));
+						charState.SetCharVar(cmds[1], K.Strings.UnwrapDoubleQuotes(cmds[2]));
 					else
 						K.Log.Error("PM2 Scripty: Current Convo speaker Char State not found! CMD: " + cmd);
 				}
@@ -243,7 +243,7 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 
 		else if (cmd == "CHARVAR_ADDNUM")
 		{
-			if (TestCmdsLength(inContext, cmds2, 3) && inContext == "convo")
+			if (TestCmdsLength(inContext, cmds, 3) && inContext == "convo")
 			{
 				if (inVerifyOnly)
 				{
@@ -251,7 +251,7 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 					if (charState == null)
 						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] Dummy CharState not set.");
 					else
-					if (!charState.HasCharvar(cmds2[1]))
+					if (!charState.HasCharvar(cmds[1]))
 						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] Char Var undefined");
 				}
 				else
@@ -260,13 +260,13 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 					if (charState != null)
 					{
 						float valToAdd = 0.0f;
-						if (float.TryParse(cmds2[2], out valToAdd))
+						if (float.TryParse(cmds[2], out valToAdd))
 						{
 							float existing = 0.0f;
 							// Both the stored charvar and the amount must parse as floats. The sum
 							// is written back as a string, so "3" and "2.5" give "5.5".
-							if (float.TryParse(charState.GetCharVar(cmds2[1]), out existing))
-								charState.SetCharVar(cmds2[1], (existing + valToAdd).ToString());
+							if (float.TryParse(charState.GetCharVar(cmds[1]), out existing))
+								charState.SetCharVar(cmds[1], (existing + valToAdd).ToString());
 							else
 								K.Log.Error("PM2 Scripty: Current Convo Speaker CharVar failed nuemrical TryParse, CMD: " + cmd);
 						}
@@ -289,12 +289,12 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 
 		else if (cmd == "PLAYER_HAS_ITEM")
 		{
-			if (TestCmdsLength(inContext, cmds2, 2))
+			if (TestCmdsLength(inContext, cmds, 2))
 			{
 				if (inVerifyOnly)
 				{
-					if (!PM2SceneLogicMain.Get(true).ItemOfIDExists(cmds2[1]))
-						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] Item [" + cmds2[1] + "] does not exist in catalog!");
+					if (!PM2SceneLogicMain.Get(true).ItemOfIDExists(cmds[1]))
+						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] Item [" + cmds[1] + "] does not exist in catalog!");
 				}
 				else
 				{
@@ -302,7 +302,7 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 					Inventory.PM2InventoryHandler invHandler = player.GetComponent<Inventory.PM2InventoryHandler>();
 					if (invHandler)
 					{
-						bool val = invHandler.HasItemOfID(cmds2[1]);
+						bool val = invHandler.HasItemOfID(cmds[1]);
 						oReturnVals.Add(val ? "true" : "false");
 					}
 					else
@@ -313,12 +313,12 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 
 		else if (cmd == "PLAYER_REMOVE_ITEM")
 		{
-			if (TestCmdsLength(inContext, cmds2, 2))
+			if (TestCmdsLength(inContext, cmds, 2))
 			{
 				if (inVerifyOnly)
 				{
-					if (!PM2SceneLogicMain.Get(true).ItemOfIDExists(cmds2[1]))
-						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] Item [" + cmds2[1] + "] does not exist in catalog!");
+					if (!PM2SceneLogicMain.Get(true).ItemOfIDExists(cmds[1]))
+						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] Item [" + cmds[1] + "] does not exist in catalog!");
 				}
 				else
 				{
@@ -326,7 +326,7 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 					Inventory.PM2InventoryHandler invHandler = player.GetComponent<Inventory.PM2InventoryHandler>();
 					if (invHandler)
 					{
-						Inventory.PM2InvItemBase item = invHandler.GetItemOfID(cmds2[1]);
+						Inventory.PM2InvItemBase item = invHandler.GetItemOfID(cmds[1]);
 						if (item == null)
 							K.Log.Error("Scripty[" + inContext + "]: " + cmd + " Can't remove item, Player doesn't have it!");
 
@@ -341,23 +341,23 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 
 		else if (cmd == "ITEM_SPAWN_TO_PLAYER" || cmd == "PLAYER_GIVE_ITEM")
 		{
-			if (TestCmdsLength(inContext, cmds2, 2))
+			if (TestCmdsLength(inContext, cmds, 2))
 			{
 				if (inVerifyOnly)
 				{
-					if (!PM2SceneLogicMain.Get(true).ItemOfIDExists(cmds2[1]))
-						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] Item [" + cmds2[1] + "] does not exist in catalog!");
+					if (!PM2SceneLogicMain.Get(true).ItemOfIDExists(cmds[1]))
+						K.Log.Error("Scripty Verify[" + inContext + "][" + inScript + "] Item [" + cmds[1] + "] does not exist in catalog!");
 				}
 				else
 				{
-					PM2SceneLogicMain.Get(true).SpawnItemToPlayer(cmds2[1], true);
+					PM2SceneLogicMain.Get(true).SpawnItemToPlayer(cmds[1], true);
 				}
 			}
 		}
 		
 		else if (cmd == "PLAYER_GET_LOOT")
 		{
-			if (TestCmdsLength(inContext, cmds2, 1))
+			if (TestCmdsLength(inContext, cmds, 1))
 			{
 				if (inVerifyOnly == false)
 				{
@@ -376,7 +376,7 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 		
 		else if (cmd == "PLAYER_GIVE_LOOT")
 		{
-			if (TestCmdsLength(inContext, cmds2, 2))
+			if (TestCmdsLength(inContext, cmds, 2))
 			{
 				if (inVerifyOnly == false)
 				{
@@ -390,7 +390,7 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 					{
 						// A non-numeric amount logs an error and adds nothing, as GV_ADDNUM does.
 						int val;
-						if (!int.TryParse(cmds2[1], out val))
+						if (!int.TryParse(cmds[1], out val))
 							K.Log.Error("Scripty[" + inContext + "]: Command needs a numeric value: " + inScript);
 						else
 							invHandler._LootAmount += val;
@@ -419,11 +419,11 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 		
 		else if (cmd == "ILLICIT_ADD_PLAYER_SUSPICION")
 		{
-			if (TestCmdsLength(inContext, cmds2, 2))
+			if (TestCmdsLength(inContext, cmds, 2))
 			{
 				if (!inVerifyOnly)
 				{
-					int addAmt = int.Parse(cmds2[1]);
+					int addAmt = int.Parse(cmds[1]);
 					PM2SceneLogicMain.GetIllicit().AddPlayerSuspicionLevel(addAmt);
 				}
 			}
@@ -431,11 +431,11 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 		
 		else if (cmd == "ILLICIT_SET_PLAYER_SUSPICION")
 		{
-			if (TestCmdsLength(inContext, cmds2, 2))
+			if (TestCmdsLength(inContext, cmds, 2))
 			{
 				if (!inVerifyOnly)
 				{
-					int setAmt = int.Parse(cmds2[1]);
+					int setAmt = int.Parse(cmds[1]);
 					PM2SceneLogicMain.GetIllicit().SetPlayerSuspicionLevel(setAmt);
 				}
 			}
@@ -446,7 +446,7 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 			// Defaults to "0" outside convo, while verifying, or without a speaker state, so a
 			// value is always returned.
 			int attitude = 0;
-			if (TestCmdsLength(inContext, cmds2, 1) &&
+			if (TestCmdsLength(inContext, cmds, 1) &&
 				inContext == "convo")
 			{
 				if (!inVerifyOnly)
@@ -463,14 +463,14 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 
 		else if (cmd == "ADD_MY_ATTITUDE_TO_PLAYER")
 		{
-			if (TestCmdsLength(inContext, cmds2, 2) &&
+			if (TestCmdsLength(inContext, cmds, 2) &&
 				inContext == "convo")
 			{
 				if (!inVerifyOnly)
 				{
 					PM2CharacterState charState = PM2SceneLogicMain.Get(true).GetConvoManager().GetCurrentSpeakerCharState();
 					if (charState != null)
-						charState._AttitudeToPlayer += int.Parse(cmds2[1]);
+						charState._AttitudeToPlayer += int.Parse(cmds[1]);
 					else
 						K.Log.Error("PM2 Scripty: Convo Speaker doesn't have current Char State! CMD: " + cmd);
 				}
@@ -479,7 +479,7 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 
 		else if (cmd == "ADD_NPC_DRUNKNESS")
 		{
-			if (TestCmdsLength(inContext, cmds2, 2))
+			if (TestCmdsLength(inContext, cmds, 2))
 			{
 				// In convo, the target is the current speaker and the second token is the amount.
 				// Elsewhere the second token is a character ID and the third is the amount.
@@ -489,19 +489,19 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 					{
 						PM2CharacterState charState = PM2SceneLogicMain.Get(true).GetConvoManager().GetCurrentSpeakerCharState();
 						if (charState != null)
-							charState._DrunknessLevel += int.Parse(cmds2[1]);
+							charState._DrunknessLevel += int.Parse(cmds[1]);
 						else
 							K.Log.Error("PM2 Scripty: Convo Speaker doesn't have current Char State! CMD: " + cmd);
 					}
 				}
-				else if (TestCmdsLength(inContext, cmds2, 3)) // Global
+				else if (TestCmdsLength(inContext, cmds, 3)) // Global
 				{
 					if (!inVerifyOnly)
 					{
-						string charID = cmds2[1];
+						string charID = cmds[1];
 						PM2CharacterState charState = PM2GameController.GetScenario().LibChars().GetCharacterStateOfID(charID);
 						if (charState != null)
-							charState._DrunknessLevel += int.Parse(cmds2[2]);
+							charState._DrunknessLevel += int.Parse(cmds[2]);
 						else
 							K.Log.Error("PM2 Scripty: failed to find Char state! CMD: " + cmd);
 					}
@@ -513,7 +513,7 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 		{
 			// Uses the same "0" default as GET_MY_ATTITUDE_TO_PLAYER.
 			int drunk = 0;
-			if (TestCmdsLength(inContext, cmds2, 1) &&
+			if (TestCmdsLength(inContext, cmds, 1) &&
 				inContext == "convo")
 			{
 				if (!inVerifyOnly)
@@ -579,11 +579,11 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 			if (inContext == "convo" &&
 				!inVerifyOnly)
 			{
-				if ((bool)(PM2SceneLogicMain.Get(true)))
+				if (PM2SceneLogicMain.Get(true))
 				{
 					// An optional second token is passed as the body anim state, or null when
 					// absent. Both command names take this same path.
-					string bodyAnimState = cmds2.Length > 1 ? cmds2[1] : null;
+					string bodyAnimState = cmds.Length > 1 ? cmds[1] : null;
 					PM2SceneLogicMain.Get(true).HandleGuardCaughtPlayer(bodyAnimState);
 				}
 				else
@@ -631,11 +631,11 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 		
 		else if (cmd == "PLAYER_VIEWED_VIG")
 		{
-			if (TestCmdsLength(inContext, cmds2, 2))
+			if (TestCmdsLength(inContext, cmds, 2))
 			{
 				// Unwrapped before either branch, so the catalog check and the viewed check use
 				// the same ID.
-				string vigID = K.Strings.UnwrapDoubleQuotes(cmds2[1]);
+				string vigID = K.Strings.UnwrapDoubleQuotes(cmds[1]);
 				if (inVerifyOnly)
 				{
 					if (!PM2GameController.GetScenario().LibVig().HasVignette(vigID))
@@ -651,9 +651,9 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 
 		else if (cmd == "PLAYER_MET")
 		{
-			if (TestCmdsLength(inContext, cmds2, 2))
+			if (TestCmdsLength(inContext, cmds, 2))
 			{
-				string charID = K.Strings.UnwrapDoubleQuotes(cmds2[1]);
+				string charID = K.Strings.UnwrapDoubleQuotes(cmds[1]);
 				PM2CharacterState charState = PM2GameController.GetScenario().LibChars().GetCharacterStateOfID(charID);
 				// An unknown ID yields "false" in both modes. A known ID yields a value only
 				// outside verification.
@@ -673,9 +673,9 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 
 		else if (cmd == "PLAYER_SET_HAS_MET")
 		{
-			if (TestCmdsLength(inContext, cmds2, 3))
+			if (TestCmdsLength(inContext, cmds, 3))
 			{
-				string charID = K.Strings.UnwrapDoubleQuotes(cmds2[1]);
+				string charID = K.Strings.UnwrapDoubleQuotes(cmds[1]);
 				PM2CharacterState charState = PM2GameController.GetScenario().LibChars().GetCharacterStateOfID(charID);
 				if (charState == null)
 				{
@@ -686,7 +686,7 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 					bool val = false;
 					// On a failed parse val stays false, so any token other than "true", in any
 					// case, marks the character as not met.
-					bool.TryParse(cmds2[2], out val);
+					bool.TryParse(cmds[2], out val);
 					charState._HasMetPlayer = val;
 				}
 			}
@@ -701,10 +701,10 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 				PM2SceneLogicMain.Get(true).HandlePlayerCheated();
 				
 				GameObject player = PM2SceneLogicMain.GetPlayerGO();
-				if ((bool)(player))
+				if (player)
 				{
 					K.KPlayerFPSController fpsCtrl = player.GetComponent<K.KPlayerFPSController>();
-					if ((bool)(fpsCtrl))
+					if (fpsCtrl)
 					{
 						// Each call flips noclip, so calling it twice restores the previous state.
 						fpsCtrl._IsNoclipping = !fpsCtrl._IsNoclipping;
@@ -757,20 +757,20 @@ public class PM2ScriptEvaluator : K.KScriptEvaluator
 				// marks the player.
 				PM2SceneLogicMain.Get(true).HandlePlayerCheated();
 				
-				if (TestCmdsLength(inContext, cmds2, 3))
+				if (TestCmdsLength(inContext, cmds, 3))
 				{
 					Quest.PM2QuestSystem qsys = PM2SceneLogicMain.Get(true).GetQuestManager();
-					string questID = K.Strings.UnwrapDoubleQuotes(cmds2[1]);
+					string questID = K.Strings.UnwrapDoubleQuotes(cmds[1]);
 					int stageNum = -1;
 					// A numeric third token selects the stage by number, anything else by name:
 					// "DB_QJUMP q1 3" versus "DB_QJUMP q1 intro".
-					if (int.TryParse(cmds2[2], out stageNum))
+					if (int.TryParse(cmds[2], out stageNum))
 					{
 						qsys.SetQuestStageNum(questID, stageNum, true);
 					}
 					else
 					{
-						qsys.SetQuestStage(questID, cmds2[2], true);
+						qsys.SetQuestStage(questID, cmds[2], true);
 					}
 				}
 			}

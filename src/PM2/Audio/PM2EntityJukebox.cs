@@ -60,7 +60,7 @@ namespace PM2.Audio
 			bool bIsAudioEnabled = IsAudioEnabled();
 			float maxVolume = GetMaxVolume();
 
-			AudioSource[] audioSources = base.GetComponents<AudioSource>();
+			AudioSource[] audioSources = GetComponents<AudioSource>();
 			foreach(AudioSource source in audioSources)
 			{
 				if (source.enabled != bIsAudioEnabled)
@@ -82,7 +82,7 @@ namespace PM2.Audio
 			if (_myAudioSource == null || _myAudioSource.clip != null)
 			{
 				// create a new AudioSource
-				_myAudioSource = base.gameObject.AddComponent<AudioSource>();
+				_myAudioSource = gameObject.AddComponent<AudioSource>();
 			}
 			// 1 is fully 3D positional sound and 0 is flat 2D.
 			_myAudioSource.panLevel = _Is3D ? 1.0f : 0.0f;

@@ -200,7 +200,7 @@ namespace PM2.Interactable
                 if(_IsLocked && K.Globals.sCfg.GetBool("CHEATS.AutoUnlockDoor", false))
                 {
                     _IsLocked = false;
-                    K.Log.Msg("CHEAT: AutoUnlockDoor " + base.name);
+                    K.Log.Msg("CHEAT: AutoUnlockDoor " + name);
                 }
 
                 // The swing side is recomputed on every open so the door swings away from the

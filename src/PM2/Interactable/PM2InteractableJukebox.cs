@@ -15,8 +15,8 @@ namespace PM2.Interactable
 
 		public override bool HandleInteractedWith(GameObject inInteractor, PM2InvItemBase inTool)
 		{
-			Animator animator = base.GetComponent<Animator>();
-			PM2EntityJukebox jukebox = base.gameObject.GetComponent<PM2EntityJukebox>();
+			Animator animator = GetComponent<Animator>();
+			PM2EntityJukebox jukebox = GetComponent<PM2EntityJukebox>();
 			if (jukebox)
 			{
 				jukebox.TogglePause();

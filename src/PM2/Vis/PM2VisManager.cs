@@ -25,7 +25,7 @@ namespace PM2.Vis
       
       // Only sectors that are active at start are tracked. A sector enabled later is never culled
       // or used as a neighbour.
-      PM2VisSector[] sectors = UnityEngine.Object.FindObjectsOfType<PM2VisSector>();
+      PM2VisSector[] sectors = FindObjectsOfType<PM2VisSector>();
 
       foreach (var currSector in sectors)
       {

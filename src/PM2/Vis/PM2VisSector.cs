@@ -103,7 +103,7 @@ namespace PM2.Vis
       {
         return;
       }
-      PM2VisSector[] sectors = UnityEngine.Object.FindObjectsOfType<PM2VisSector>();
+      PM2VisSector[] sectors = FindObjectsOfType<PM2VisSector>();
       foreach (var currSec in sectors)
       {
         if (currSec == this ||
