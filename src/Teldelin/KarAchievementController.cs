@@ -376,12 +376,12 @@ namespace Teldelin
             if (ach != null)
             {
                 // Each of the four vignettes adds at most 1, giving a count of 0 to 4.
-                var invesiCount = 0;
-                invesiCount += PM2.PM2SceneLogicMain.Get().HasPlayerViewedVignette("vig_pcargo_borovik_thecargo")?1:0;
-                invesiCount += PM2.PM2SceneLogicMain.Get().HasPlayerViewedVignette("vig_boyel_passport0")?1:0;
-                invesiCount += PM2.PM2SceneLogicMain.Get().HasPlayerViewedVignette("vig_pcargo_pogromski_thecargo")?1:0;
-                invesiCount += PM2.PM2SceneLogicMain.Get().HasPlayerViewedVignette("vig_pcargo_teldelin_thecargo")?1:0;
-                UpdateSingleProgress(ach, invesiCount);
+                var investigationCount = 0;
+                investigationCount += PM2.PM2SceneLogicMain.Get().HasPlayerViewedVignette("vig_pcargo_borovik_thecargo")?1:0;
+                investigationCount += PM2.PM2SceneLogicMain.Get().HasPlayerViewedVignette("vig_boyel_passport0")?1:0;
+                investigationCount += PM2.PM2SceneLogicMain.Get().HasPlayerViewedVignette("vig_pcargo_pogromski_thecargo")?1:0;
+                investigationCount += PM2.PM2SceneLogicMain.Get().HasPlayerViewedVignette("vig_pcargo_teldelin_thecargo")?1:0;
+                UpdateSingleProgress(ach, investigationCount);
             }
         }
 
@@ -391,12 +391,12 @@ namespace Teldelin
             if (ach != null)
             {
                 var listVigs = _GameData.GetViewedVignettePrefabs();
-                int num = 0;
+                int readCount = 0;
                 
                 // A null or empty category counts every viewed vignette.
                 if(string.IsNullOrEmpty(inVigCategory))
                 {
-                    num = listVigs.Count;
+                    readCount = listVigs.Count;
                 }
                 else
                 {
@@ -404,12 +404,12 @@ namespace Teldelin
                         PM2.Vignette.PM2VignetteObject vig = listVigs[i];
                         if (vig._Category.ToLower() == inVigCategory.ToLower())
                         {
-                            num++;
+                            readCount++;
                         }
                     }
                 }
 
-                UpdateSingleProgress(ach, num);
+                UpdateSingleProgress(ach, readCount);
             }
         }
 

@@ -185,7 +185,7 @@ public class KarCrewDeckSceneScripts : PM2.PM2EntityBehavior {
             PM2.PM2SceneLogicMain.Get().PlayerHasItem( "item_parachutes" ) 
         ) {
             // Once the guard is destroyed the reference tests as null, so this runs only once.
-            UnityEngine.Object.Destroy( _GuardToDisableOnParachutePickup );
+            Destroy( _GuardToDisableOnParachutePickup );
         }
     }
 

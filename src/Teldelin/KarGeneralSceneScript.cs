@@ -85,7 +85,7 @@ public class KarGeneralSceneScript : PM2EntityBehavior
                                 {
                                     Log.Msg("Removing Char [" + suspob.name + "] because he was taken away as a suspect!");
                                     suspob.SetActive(false);
-                                    UnityEngine.Object.DestroyImmediate(suspob);
+                                    DestroyImmediate(suspob);
                                 }
                                 else
                                 {

@@ -208,17 +208,17 @@ public class KarGuiScreenHUD : KGuiScreenLogic
     }
 
     //...Determine crosshair
-    GameObject pig = PM2SceneLogicMain.Get().GetPlayerInteractObject();
+    GameObject interactGO = PM2SceneLogicMain.Get().GetPlayerInteractObject();
     // Later checks override earlier ones: talk beats take, take and view beat interact, and
     // interact beats normal.
     ECrosshair ch = ECrosshair.ENormal;
-    if (pig != null){
+    if (interactGO != null){
       
-      if (pig.GetComponent<PM2InteractableBase>() != null){
+      if (interactGO.GetComponent<PM2InteractableBase>() != null){
         ch = ECrosshair.EInteract;
       }
 
-      PM2InvItemBase asItem = pig.GetComponent<PM2InvItemBase>();
+      PM2InvItemBase asItem = interactGO.GetComponent<PM2InvItemBase>();
       if (asItem){
         if (asItem is PM2InvItemVignette){
           ch = ECrosshair.EView;
@@ -228,11 +228,11 @@ public class KarGuiScreenHUD : KGuiScreenLogic
         }
       }
 
-      if (pig.GetComponent<KarInteractableGizmoGiverLogic>() != null || pig.GetComponent<KarInteractableLootLogic>() != null){
+      if (interactGO.GetComponent<KarInteractableGizmoGiverLogic>() != null || interactGO.GetComponent<KarInteractableLootLogic>() != null){
         ch = ECrosshair.ETake;
       }
 
-      PM2CharProfile profile = pig.GetComponent<PM2CharProfile>();
+      PM2CharProfile profile = interactGO.GetComponent<PM2CharProfile>();
       if (profile && profile.GetConversation() != null){
         ch = ECrosshair.ETalk;
       }

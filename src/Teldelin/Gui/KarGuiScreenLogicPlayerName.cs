@@ -29,9 +29,9 @@ namespace Teldelin.Gui
 
 			// Lookups by child name require the prefab to contain btnSign, txtboxFirstName and
 			// txtboxLastName, since GetComponent is called on each result directly.
-			_btnSign = Unity.FindGameObjectChildRecursive(base.gameObject,"btnSign").GetComponent<dfButton>();
-			_lblFirstName = Unity.FindGameObjectChildRecursive(base.gameObject,"txtboxFirstName").GetComponent<dfTextbox>();
-			_lblLastName = Unity.FindGameObjectChildRecursive(base.gameObject,"txtboxLastName").GetComponent<dfTextbox>();
+			_btnSign = Unity.FindGameObjectChildRecursive(gameObject,"btnSign").GetComponent<dfButton>();
+			_lblFirstName = Unity.FindGameObjectChildRecursive(gameObject,"txtboxFirstName").GetComponent<dfTextbox>();
+			_lblLastName = Unity.FindGameObjectChildRecursive(gameObject,"txtboxLastName").GetComponent<dfTextbox>();
 
 			_btnSign.Click += HandleSign;
 		}

@@ -30,10 +30,10 @@ namespace Teldelin.Gui
 		{
 			base.HandlePushedOnStack();
 
-			_SaveListbox = Unity.FindGameObjectChildRecursive(base.gameObject,"SaveGameListbox").GetComponent<dfListbox>();
-			_btnSave = Unity.FindGameObjectChildRecursive(base.gameObject,"btnSave").GetComponent<dfButton>();
-			_btnLoad = Unity.FindGameObjectChildRecursive(base.gameObject,"btnLoad").GetComponent<dfButton>();
-			_btnErase = Unity.FindGameObjectChildRecursive(base.gameObject,"btnErase").GetComponent<dfButton>();
+			_SaveListbox = Unity.FindGameObjectChildRecursive(gameObject,"SaveGameListbox").GetComponent<dfListbox>();
+			_btnSave = Unity.FindGameObjectChildRecursive(gameObject,"btnSave").GetComponent<dfButton>();
+			_btnLoad = Unity.FindGameObjectChildRecursive(gameObject,"btnLoad").GetComponent<dfButton>();
+			_btnErase = Unity.FindGameObjectChildRecursive(gameObject,"btnErase").GetComponent<dfButton>();
 
 			// Save shows only in a loaded scenario with GAME.SaveAnywhere on. Erase and Load stay
 			// hidden until a row is selected.

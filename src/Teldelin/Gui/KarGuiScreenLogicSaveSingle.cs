@@ -25,11 +25,11 @@ namespace Teldelin.Gui
 		{
 			base.HandlePushedOnStack();
 
-			_btnYes = Unity.FindGameObjectChildRecursive(base.gameObject,"btnYes").GetComponent<dfButton>();
-			_btnNo = Unity.FindGameObjectChildRecursive(base.gameObject,"btnNo").GetComponent<dfButton>();
-			_btnClose = Unity.FindGameObjectChildRecursive(base.gameObject,"btnClose").GetComponent<dfButton>();
-			_ProgressLabel = Unity.FindGameObjectChildRecursive(base.gameObject,"lblProgress").GetComponent<dfLabel>();
-			_SaveNameLabel = Unity.FindGameObjectChildRecursive(base.gameObject,"lblSaveName").GetComponent<dfLabel>();
+			_btnYes = Unity.FindGameObjectChildRecursive(gameObject,"btnYes").GetComponent<dfButton>();
+			_btnNo = Unity.FindGameObjectChildRecursive(gameObject,"btnNo").GetComponent<dfButton>();
+			_btnClose = Unity.FindGameObjectChildRecursive(gameObject,"btnClose").GetComponent<dfButton>();
+			_ProgressLabel = Unity.FindGameObjectChildRecursive(gameObject,"lblProgress").GetComponent<dfLabel>();
+			_SaveNameLabel = Unity.FindGameObjectChildRecursive(gameObject,"lblSaveName").GetComponent<dfLabel>();
 			if( _SaveNameLabel == null ) {
 				Log.Error( "failed to find SaveName Label!" );
 			}
@@ -83,7 +83,7 @@ namespace Teldelin.Gui
 				string str = Lang.GetStr( "GUI", "SavingGame" );
 				// The percent format multiplies by 100, e.g. section "Level" at 0.4567 gives "
 				// Level = 45.67%".
-				_ProgressLabel.Text = str + System.String.Format( " {0} = {1:0.00%}", section, complete );
+				_ProgressLabel.Text = str + string.Format( " {0} = {1:0.00%}", section, complete );
 			}
 		}
 	}

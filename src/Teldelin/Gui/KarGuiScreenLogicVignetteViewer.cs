@@ -78,7 +78,7 @@ namespace Teldelin.Gui
 			// spawn new vignette if we don't have one
 				if( _VignetteInstance == null ) {
 
-					dfGUIManager guiman = base.GetComponent<dfGUIManager>();
+					dfGUIManager guiman = GetComponent<dfGUIManager>();
 					if( !guiman ) {
 						Log.Error( "KarGuiScreenLogicVignetteViewer: Can't show vigentte " + _VignettePrefab.name + " because we don't have a dfGUIManager Component!" );
 						return;

@@ -577,7 +577,7 @@ public class KarDeckAFinSceneScripts : PM2EntityBehavior
 					
 					if(_FadeoutMessagesGUI)
 					{
-						GameObject msInst = UnityEngine.Object.Instantiate(_FadeoutMessagesGUI) as GameObject;
+						GameObject msInst = Instantiate(_FadeoutMessagesGUI) as GameObject;
 						KarGuiScreenLogicEndgameMessages msLogic = msInst.GetComponent<KarGuiScreenLogicEndgameMessages>();
 						msLogic._Messages = _EndgameText._FadeoutMessages;
 						_FadeoutMessagesGUIInstance = msLogic;
