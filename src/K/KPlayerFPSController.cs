@@ -148,8 +148,7 @@ public class KPlayerFPSController : MonoBehaviour
 	public Ray GetLookRay()
 	{
 		if (_myFPSViewController == null)	{return new Ray();		}
-		Ray r = new Ray(_myFPSViewController.GetCamera().transform.position, _myFPSViewController.GetCamera().transform.forward);
-		return r;
+		return new Ray(_myFPSViewController.GetCamera().transform.position, _myFPSViewController.GetCamera().transform.forward);
 	}
 	
 	

@@ -62,7 +62,7 @@ namespace K
                 Log.Error("No fading screens!");
                 return;
             }
-            _Screens[_CurrentScreen].gameObject.SetActive(true);
+            _Screens[_CurrentScreen].SetActive(true);
         }
 
         protected void UpdateFaderColor()
@@ -113,7 +113,7 @@ namespace K
                     {
                         // After the last screen the index passes the end and every screen is
                         // switched off, so the final hold shows only the opaque panel.
-                        _Screens[i].gameObject.SetActive(_CurrentScreen == i);
+                        _Screens[i].SetActive(_CurrentScreen == i);
                     }                
                     return;
                 }
