@@ -34,15 +34,16 @@ namespace PM2
 		{
 			if (IsConversing() || inConvo == null)
 				return;
-			CNodeThread first = inConvo.GetEntryThread(inEntryPoint);
+			string entry = string.IsNullOrEmpty(inEntryPoint) ? KConversation.sDefaultEntry : inEntryPoint;
+			CNodeThread first = inConvo.GetEntryThread(entry);
 			if (first == null)
 			{
-				Log.Error("PM2ConvoSystem: conversation [" + inConvo.GetFileName() + "] has no entry point " + (string.IsNullOrEmpty(inEntryPoint) ? KConversation.sDefaultEntry : inEntryPoint));
+				Log.Error("PM2ConvoSystem: conversation [" + inConvo.GetFileName() + "] has no entry point " + entry);
 				return;
 			}
 			_Convo = inConvo;
 			_Speaker = inSpeaker;
-			Log.Msg("PM2ConvoSystem: " + (inSpeaker ? inSpeaker.name : "nobody") + " talks (" + inConvo.GetFileName() + ", " + (string.IsNullOrEmpty(inEntryPoint) ? KConversation.sDefaultEntry : inEntryPoint) + ")");
+			Log.Msg("PM2ConvoSystem: " + (inSpeaker ? inSpeaker.name : "nobody") + " talks (" + inConvo.GetFileName() + ", " + entry + ")");
 			PM2AIBrainNPC brain = inSpeaker ? inSpeaker.GetComponent<PM2AIBrainNPC>() : null;
 			if (brain)
 				brain.HandleConversationBeginning(PM2SceneLogicMain.GetPlayerGO());
